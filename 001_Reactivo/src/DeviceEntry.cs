@@ -1,0 +1,98 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Net;
+
+/// <summary>
+/// Network settings for a device output, matched to frame outputs by serial and output number.
+/// </summary>
+internal sealed class DeviceEntry
+{
+    private int serial;
+
+    private int output;
+
+    private List<int> channels;
+
+    private IPAddress address;
+
+    public bool HasChannels()
+    {
+        if (GetChannels() != null)
+        {
+            return GetChannels().Count > 0;
+        }
+        return false;
+    }
+
+    public int Serial
+    {
+        get
+        {
+            return serial;
+        }
+        set
+        {
+            serial = value;
+        }
+    }
+
+    public int Output
+    {
+        get
+        {
+            return output;
+        }
+        set
+        {
+            output = value;
+        }
+    }
+
+    public List<int> GetChannels()
+    {
+        return channels;
+    }
+    public void SetChannels(List<int> b)
+    {
+        channels = b;
+    }
+
+    public IPAddress GetAddress()
+    {
+        return address;
+    }
+    public void SetAddress(IPAddress b)
+    {
+        address = b;
+    }
+
+    /// <summary>
+    /// Builds text such as "serial address Output:n LightIDs:count"; leaves out the address, a zero
+    /// output and an empty channel list.
+    /// </summary>
+    public override string ToString()
+    {
+        StringBuilder b = new StringBuilder();
+        b.Append(Serial.ToString());
+        if (GetAddress() != null)
+        {
+            b.Append(' ');
+            b.Append(GetAddress().ToString());
+        }
+        if (Output != 0)
+        {
+            b.Append(" Output:");
+            b.Append(Output.ToString());
+        }
+        if (GetChannels() != null)
+        {
+            if (GetChannels().Count > 0)
+            {
+                b.Append(" LightIDs:");
+                b.Append(GetChannels().Count.ToString());
+            }
+        }
+        return b.ToString();
+    }
+}

@@ -1,0 +1,38 @@
+using Reactivo.Data.IniFileItems;
+using Reactivo.Data.Scenes.Grabber;
+using ValneVio.SystemUtils;
+
+/// <summary>
+/// Reload the last used workspace
+/// </summary>
+sealed class LoadLastWorkspaceCommand : CommandBase
+{
+    /// <summary>
+    /// Execote the options
+    /// </summary>
+    public override void Execute()
+    {
+        // Stop render loop
+        AppServices.GetRenderLoop().Stop();
+
+        // Stops the render loop first so no frame renders while the workspace is replaced.
+        var ini = AppServices.GetIniItems().GetItem<ProgramIniItems>();
+
+        // Empty workspace name
+        if (string.IsNullOrEmpty(ini.LastWorkspaceFilename))
+        {
+            string app_path = ImportantWindowsDirectories.GetDocumentWithPath("Reactivo", "");
+            // With no previous file, the Reactivo documents folder path is used as the file name.
+            ini.LastWorkspaceFilename = app_path;
+        }
+
+        // Load workspace
+        new SaveXmlCommand(ini.LastWorkspaceFilename).Execute();
+
+        // Saves the ini so the chosen file name is kept.
+        new SaveIniCommand().Execute();
+
+        // Close all scene grabbers
+        SceneGrabber.CloseAllGrabbers();
+    }
+}

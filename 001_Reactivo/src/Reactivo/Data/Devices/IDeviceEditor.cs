@@ -1,0 +1,13 @@
+using Reactivo.Common.Devices;
+using System.Windows.Media;
+
+namespace Reactivo.Data.Devices
+{
+    /// <summary>
+    /// Draws a device in the editor.
+    /// </summary>
+    interface IDeviceEditor
+    {
+        void Draw(DrawingContext dc);
+    }
+}

@@ -1,0 +1,68 @@
+using System;
+
+namespace ValneVio.SystemUtils
+{
+	/// <summary>
+	/// Call records a request and its parameter; AssureCall starts it asynchronously, at most one
+	/// run at a time, and later requests merge into one with the last parameter.
+	/// </summary>
+	public class DelayedAsyncCaller
+	{
+        public delegate void DParamFunc(object param);
+
+        public DelayedAsyncCaller()
+		{
+		}
+
+        public bool IsInCall { get { return _asyncCaller != null; } }
+
+        public void Call(object param = null)
+        {
+            // Does nothing until a function is added.
+            if (functionsToCall == null)
+                return;
+
+            _asyncWaiting = true;
+            _asyncParam = param;
+        }
+
+        public void AssureCall()
+        {
+            if (!_asyncWaiting)
+                return;
+
+            if (_asyncCaller != null)
+                return;
+
+            _asyncWaiting = false;
+            // Delegate BeginInvoke is supported only on .NET Framework.
+            _asyncCaller = functionsToCall.BeginInvoke(_asyncParam, InvocationEnded, this);
+        }
+
+        public void AddFunc(DParamFunc func)
+        {
+            functionsToCall += func;
+        }
+
+        private static void InvocationEnded(IAsyncResult ar)
+        {
+            DelayedAsyncCaller asyncCaller = (DelayedAsyncCaller)ar.AsyncState;
+
+            try
+            {
+                asyncCaller.functionsToCall.EndInvoke(ar);
+            }
+            catch (ArgumentNullException)
+            { }
+
+            // Clears the running marker, so the next AssureCall may start a waiting request.
+            asyncCaller._asyncCaller = null;
+        }
+
+        public DParamFunc functionsToCall;
+
+        private IAsyncResult _asyncCaller = null;
+        private bool _asyncWaiting;
+        private object _asyncParam;
+    }
+}
