@@ -115,3 +115,9 @@ namespace ValneVio.Ethernet
 
     }
 }
+
+namespace ValneVio.Ethernet
+{
+    /// <summary>The name the programs use for SoltetixUDPSocket.</summary>
+    public class StclUDPSocket : SoltetixUDPSocket { }
+}

@@ -1,4 +1,3 @@
-using RDiLib;
 using ValneVio.Mathematics;
 using ValneVio.SystemUtils;
 using System;

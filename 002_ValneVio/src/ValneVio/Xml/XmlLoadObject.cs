@@ -10,12 +10,13 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Windows;
+using Color = System.Drawing.Color;
 using System.Xml;
 
 namespace ValneVio.Xml
 {
     /// <summary>
-    /// Fills fields marked with XmlSoltetixSerialized from child nodes, matching each attribute's
+    /// Fills fields marked with XmlStclSerialized from child nodes, matching each attribute's
     /// SaveName to a node name.
     /// </summary>
     public static class XmlLoadObject
@@ -34,7 +35,7 @@ namespace ValneVio.Xml
                 (o as IXmlLoadObjectInitBefore).InitBeforeLoad();
             }
 
-            XmlSoltetixSerialized att;
+            XmlStclSerialized att;
 
             //- walk up the inheritance tree
             var type = o.GetType();
@@ -45,7 +46,7 @@ namespace ValneVio.Xml
             {
                 var fields = type.GetFields(
                         BindingFlags.NonPublic | BindingFlags.Instance)
-                   .Where(f => Attribute.IsDefined(f, typeof(XmlSoltetixSerialized)));
+                   .Where(f => Attribute.IsDefined(f, typeof(XmlStclSerialized)));
                 foreach (var field in fields)
                 {
                     // Array fields are emptied first because loading appends one element per node.
@@ -67,14 +68,14 @@ namespace ValneVio.Xml
 
                 //- go through each field in the object
                 {
-                    List<XmlSoltetixSerialized> loadedXmlAttributes = new List<XmlSoltetixSerialized>();
+                    List<XmlStclSerialized> loadedXmlAttributes = new List<XmlStclSerialized>();
                     // Every child node is tested against every field. If a scalar field has
                     // several matching nodes, the last one wins.
                     foreach (XmlNode childNode in parent.ChildNodes)
                     {
                         foreach (var field in fields)
                         {
-                            att = (XmlSoltetixSerialized)field.GetCustomAttribute(typeof(XmlSoltetixSerialized));
+                            att = (XmlStclSerialized)field.GetCustomAttribute(typeof(XmlStclSerialized));
                             if (att.SaveName != childNode.Name)
                             {
                                 continue;
@@ -128,7 +129,7 @@ namespace ValneVio.Xml
 
                     foreach (var field in fields)
                     {
-                        att = (XmlSoltetixSerialized)field.GetCustomAttribute(typeof(XmlSoltetixSerialized));
+                        att = (XmlStclSerialized)field.GetCustomAttribute(typeof(XmlStclSerialized));
                         // A required field with no matching node, or with a scalar node that
                         // failed, fails the whole load.
                         if (att.IsRequired && !loadedXmlAttributes.Contains(att))
@@ -164,7 +165,7 @@ namespace ValneVio.Xml
             FieldInfo field,
             XmlLoadFile xlf,
             XmlNode childNode,
-            XmlSoltetixSerialized att, SimpleLog sl)
+            XmlStclSerialized att, SimpleLog sl)
         {
             if (!LoadListFieldOfParentObject(field.GetValue(parent), xlf, childNode, att, sl)
                 && !LoadArrayFieldOfParentObject(parent, field, xlf, childNode, att, sl))
@@ -181,7 +182,7 @@ namespace ValneVio.Xml
             object parentFieldOfValueAsList,
             XmlLoadFile xlf,
             XmlNode childNode,
-            XmlSoltetixSerialized att, SimpleLog sl)
+            XmlStclSerialized att, SimpleLog sl)
         {
             // Only works on a generic IList that already exists. A null list field is treated as
             // not a list.
@@ -209,7 +210,7 @@ namespace ValneVio.Xml
         // add element to array
         private static bool LoadArrayFieldOfParentObject(
             object parent, FieldInfo field,
-            XmlLoadFile xlf, XmlNode childNode, XmlSoltetixSerialized att, SimpleLog sl)
+            XmlLoadFile xlf, XmlNode childNode, XmlStclSerialized att, SimpleLog sl)
         {
             if (!field.FieldType.IsArray)
             {
@@ -244,7 +245,7 @@ namespace ValneVio.Xml
         /// Builds a value of the given type from one node. Returns null on any failure, and most
         /// failures are logged.
         /// </summary>
-        private static object ConstructObjByTypeFromXml(Type classType, XmlSoltetixSerialized att,
+        private static object ConstructObjByTypeFromXml(Type classType, XmlStclSerialized att,
             XmlLoadFile xlf, XmlNode childNode, SimpleLog sl)
         {
             if (classType.IsEnum)
@@ -484,7 +485,7 @@ namespace ValneVio.Xml
 
         // 이 함수는 childNode 아래에 node들에 대한 함수이다
         private static bool LoadOneXmlChildNode(object parent, System.Reflection.FieldInfo field,
-            XmlSoltetixSerialized att, XmlLoadFile xlf, XmlNode childNode, SimpleLog sl)
+            XmlStclSerialized att, XmlLoadFile xlf, XmlNode childNode, SimpleLog sl)
         {
             if (TypeUtils.IsNumericType(field.FieldType))
             {
@@ -584,7 +585,7 @@ namespace ValneVio.Xml
             return true;
         }
 
-        private static bool LoadArrayFieldOfParentObject(object parent, XmlSoltetixSerialized att,
+        private static bool LoadArrayFieldOfParentObject(object parent, XmlStclSerialized att,
             XmlLoadFile xlf, XmlNode node, System.Reflection.FieldInfo field, SimpleLog sl)
         {
             if (!field.FieldType.IsArray)
@@ -651,7 +652,7 @@ namespace ValneVio.Xml
         }
 
         private static bool LoadListFieldOfParentObject(
-            XmlSoltetixSerialized att,
+            XmlStclSerialized att,
             XmlLoadFile xlf,
             XmlNode node,
             object parentList,

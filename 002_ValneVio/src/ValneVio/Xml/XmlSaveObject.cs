@@ -38,7 +38,7 @@ namespace ValneVio.Xml
             if (sl == null)
                 sl = new SimpleLog();
 
-            XmlSoltetixSerialized att = null;
+            XmlStclSerialized att = null;
 
             Boolean success = true;
 
@@ -54,14 +54,14 @@ namespace ValneVio.Xml
                 var fieldValueOptions = type.GetFields(
                     BindingFlags.NonPublic | BindingFlags.Instance)
                     .Where(field =>
-                         Attribute.IsDefined(field, typeof(XmlSoltetixSerialized)));
+                         Attribute.IsDefined(field, typeof(XmlStclSerialized)));
 
                 Boolean hasAtLeastOnePropertyToSave = false;
 
                 foreach (var fieldValue in fieldValueOptions)
                 {
                     hasAtLeastOnePropertyToSave = true;
-                    att = (XmlSoltetixSerialized)fieldValue.GetCustomAttribute(typeof(XmlSoltetixSerialized));
+                    att = (XmlStclSerialized)fieldValue.GetCustomAttribute(typeof(XmlStclSerialized));
 
 
                     var fieldObject = fieldValue.GetValue(o);
@@ -187,7 +187,7 @@ namespace ValneVio.Xml
         /// Writes types that need no recursion directly into fieldElem and returns true; false
         /// means the caller must treat the value as a class object.
         /// </summary>
-        private static bool xSPR(object fieldObject, XmlSaveFile xmlFile, XmlElement fieldElem, XmlSoltetixSerialized att, SimpleLog sl)
+        private static bool xSPR(object fieldObject, XmlSaveFile xmlFile, XmlElement fieldElem, XmlStclSerialized att, SimpleLog sl)
         {
             Type fieldType = fieldObject.GetType();
             // Numeric values use ToString with the current culture, so the decimal separator in

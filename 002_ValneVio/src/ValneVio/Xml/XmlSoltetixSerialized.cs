@@ -3,7 +3,7 @@ using System;
 namespace ValneVio.Xml
 {
     //https://stackoverflow.com/questions/6260510/how-to-write-an-attribute-to-modify-an-objects-property
-    public class XmlSoltetixSerialized : System.Attribute
+    public class XmlStclSerialized : System.Attribute
     {
         private string saveName;
         private string childName;
@@ -22,9 +22,9 @@ namespace ValneVio.Xml
         /// Without a name SaveName is null, and CreateElement would reject it when the field is
         /// saved.
         /// </summary>
-        public XmlSoltetixSerialized() { }
+        public XmlStclSerialized() { }
 
-        public XmlSoltetixSerialized(string saveName)
+        public XmlStclSerialized(string saveName)
         {
             this.SaveName = saveName;
         }

@@ -7,7 +7,6 @@ using System.Windows.Media;
 
 using System.Collections.Generic;
 using System.IO;
-using ValneVio.IO;
 using ValneVio.Mathematics;
 
 namespace ValneVio.Xml
