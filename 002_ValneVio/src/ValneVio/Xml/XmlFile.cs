@@ -29,7 +29,7 @@ namespace ValneVio.Xml
             originalCulture = Thread.CurrentThread.CurrentCulture;
             // Number parsing and formatting on this thread follow this culture until Close
             // restores the original.
-            Thread.CurrentThread.CurrentCulture = new CultureInfo(187);
+            Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
         }
     }
 }

@@ -190,8 +190,8 @@ namespace ValneVio.Xml
         private static bool xSPR(object fieldObject, XmlSaveFile xmlFile, XmlElement fieldElem, XmlStclSerialized att, SimpleLog sl)
         {
             Type fieldType = fieldObject.GetType();
-            // Numeric values use ToString with the current culture, so the decimal separator in
-            // the file follows the machine settings.
+            // Numeric values use ToString with the thread culture XmlFile.Init set (invariant), so
+            // the decimal separator in the file is always a point.
             if (TypeUtils.IsNumericType(fieldType))
             {
                 // simple object like int,string with no children in the XML 

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using System.Xml;
+using ValneVio.ArtNet;
+using ValneVio.IniFile;
+using ValneVio.Xml;
+using Xunit;
+
+public class ValneVioCoreTests
+{
+    class Settings : IIniFileItem2
+    {
+        [XmlStclSerialized(SaveName = "Count")] private int count;
+        [XmlStclSerialized(SaveName = "Text")] private string text = string.Empty;
+        [XmlStclSerialized(SaveName = "Item")] private List<int> items = new List<int>();
+
+        public Settings() { }
+        public Settings(int count, string text, params int[] items) { this.count = count; this.text = text; this.items.AddRange(items); }
+        public string Values => count + "|" + text + "|" + string.Join(",", items);
+
+        public string Name => "Section";
+        public bool Load(XmlLoadFile loadFile, XmlNode parent) { return XmlLoadObject.Load(this, loadFile, parent); }
+        public void Save(XmlSaveFile saveFile, XmlElement parent) { XmlSaveObject.Save(this, saveFile, parent); }
+    }
+
+    [Fact]
+    public void XmlSaveLoad_RoundTripsAttributedFieldsThroughFile()
+    {
+        string path = Path.GetTempFileName();
+        try
+        {
+            var save = new XmlSaveFile();
+            Assert.True(save.Init("Root", out XmlElement root, path, null));
+            Assert.True(XmlSaveObject.Save(new Settings(42, "a b", 3, 1, 2), save, root));
+            Assert.True(save.Close());
+
+            var load = new XmlLoadFile();
+            Assert.True(load.Open(path, "Root", null));
+            var loaded = new Settings();
+            Assert.True(XmlLoadObject.Load(loaded, load, load.RootNode));
+            load.Close();
+            Assert.Equal("42|a b|3,1,2", loaded.Values);
+        }
+        finally { File.Delete(path); }
+    }
+
+    [Fact]
+    public void ArtNetOutPacket_BytesFollowArtDmxLayout()
+    {
+        var packet = new ArtNetOutPacket();
+        packet.InitAndGetArray(7, 1, 0x0102, 4, out byte[] buffer, out int start);
+        buffer[start] = 0xAA; buffer[start + 3] = 0x55;
+
+        var expected = new List<byte>(Encoding.ASCII.GetBytes("Art-Net\0"));
+        expected.AddRange(new byte[] { 0x00, 0x50, 0, 14, 7, 1, 0x02, 0x01, 0, 4, 0xAA, 0, 0, 0x55 });
+        Assert.Equal(expected.ToArray(), new ArraySegment<byte>(packet.BA.Array, 0, packet.BA.UsedLength));
+    }
+
+    [Fact]
+    public void IniFile2_WritesThenReadsBackSection()
+    {
+        string app = "ValneVioTest" + Guid.NewGuid().ToString("N");
+        try
+        {
+            Assert.True(new IniFile2(app, "sub", "Settings").SaveFile(new[] { new Settings(5, "x", 9) }));
+            var loaded = new Settings();
+            Assert.True(new IniFile2(app, "sub", "Settings").TryToLoadFile(new[] { loaded }));
+            Assert.Equal("5|x|9", loaded.Values);
+        }
+        finally
+        {
+            Directory.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), app), true);
+        }
+    }
+}
