@@ -1,0 +1,77 @@
+// Stand-in for StclSharpDX's DXControl: a Windows Forms control that hosts a D3DApplicationInControl and renders it on HandleIdle.
+using System;
+using System.Diagnostics;
+using System.Windows.Forms;
+
+namespace StclSharpDX
+{
+    public class DXControl : UserControl
+    {
+        private D3DApplicationInControl d3dApp;
+
+        public DXControl()
+        {
+            SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+        }
+
+        /// <summary>
+        /// The application is started on this control's window once both exist.
+        /// </summary>
+        public D3DApplicationInControl D3DApp
+        {
+            get { return d3dApp; }
+            set
+            {
+                d3dApp = value;
+                TryInitialize();
+            }
+        }
+
+        /// <summary>
+        /// Renders one frame if the application has a device; does nothing otherwise.
+        /// </summary>
+        public void HandleIdle()
+        {
+            if (d3dApp != null && d3dApp.IsInitialized)
+                d3dApp.Render();
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            TryInitialize();
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            if (d3dApp != null && d3dApp.IsInitialized)
+                d3dApp.Resize(ClientSize.Width, ClientSize.Height);
+        }
+
+        protected override void OnPaintBackground(PaintEventArgs e)
+        {
+            // The swap chain covers the whole control once it runs.
+            if (d3dApp == null || !d3dApp.IsInitialized)
+                base.OnPaintBackground(e);
+        }
+
+        /// <summary>
+        /// Where Direct3D 11 can't start (no Windows, no device) the control stays blank.
+        /// </summary>
+        private void TryInitialize()
+        {
+            if (d3dApp == null || d3dApp.IsInitialized || !IsHandleCreated)
+                return;
+            try
+            {
+                d3dApp.Initialize(Handle, ClientSize.Width, ClientSize.Height);
+            }
+            catch (Exception ex)
+            {
+                Trace.WriteLine("Direct3D preview not started: " + ex.Message);
+                d3dApp.Dispose();
+            }
+        }
+    }
+}
