@@ -45,6 +45,7 @@ namespace MahApps.Metro.Controls.Dialogs
     public class ProgressDialogController
     {
         private readonly Window window;
+        private bool closed;
         private readonly TextBlock text = new TextBlock { Margin = new Thickness(10) };
         private readonly ProgressBar bar = new ProgressBar { Height = 16, Margin = new Thickness(10), Maximum = 1 };
 
@@ -61,6 +62,7 @@ namespace MahApps.Metro.Controls.Dialogs
                 panel.Children.Add(cancel);
             }
             window = new Window { Title = title, Content = panel, Width = 360, SizeToContent = SizeToContent.Height, Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner };
+            window.Closed += (s, e) => closed = true;
             window.Show();
         }
 
@@ -76,7 +78,7 @@ namespace MahApps.Metro.Controls.Dialogs
 
         public Task CloseAsync()
         {
-            window.Dispatcher.Invoke(() => window.Close());
+            window.Dispatcher.Invoke(() => { if (!closed) window.Close(); });
             return Task.CompletedTask;
         }
     }

@@ -67,7 +67,8 @@ namespace StclSharpDX
 
         public void Present()
         {
-            swapChain?.Present(1, PresentFlags.None);
+            // No wait for vertical sync: the caller paces the frames on the GUI thread.
+            swapChain?.Present(0, PresentFlags.None);
         }
 
         private void CreateSizeDependentResources()

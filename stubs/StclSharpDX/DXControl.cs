@@ -42,6 +42,16 @@ namespace StclSharpDX
             TryInitialize();
         }
 
+        /// <summary>
+        /// A recreated handle gets a new swap chain: the application is released here and started
+        /// again in OnHandleCreated.
+        /// </summary>
+        protected override void OnHandleDestroyed(EventArgs e)
+        {
+            d3dApp?.Dispose();
+            base.OnHandleDestroyed(e);
+        }
+
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);

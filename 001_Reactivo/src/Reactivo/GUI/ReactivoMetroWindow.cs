@@ -38,6 +38,11 @@ namespace Reactivo.GUI
         protected bool ApplySize { get => applySize; set => applySize = value; }
 
         /// <summary>
+        /// The executable's folder, ending with a separator.
+        /// </summary>
+        protected static string ExeDirWithEndSlash => AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>
         /// Loads the icon from a path relative to the executable directory and assigns a copy of
         /// the decoded bitmap rather than the frame itself.
         /// </summary>
@@ -46,7 +51,7 @@ namespace Reactivo.GUI
             set
             {
                 var fromUri = BitmapFrame.Create(new Uri(ExeDirWithEndSlash + value, UriKind.RelativeOrAbsolute));
-                Icon = fromUri.CopyBitmapSource();
+                Icon = WPFUtils.CopyBitmapSource(fromUri);
             }
         }
 
