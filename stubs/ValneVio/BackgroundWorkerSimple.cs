@@ -21,7 +21,7 @@ namespace ValneVio.GUIUtils
             var dispatcher = Dispatcher.CurrentDispatcher;
             var thread = new Thread(() =>
             {
-                while (running)
+                while (running && !dispatcher.HasShutdownStarted)
                 {
                     // Checked again on the GUI thread, so no update runs after Stop returns there.
                     dispatcher.Invoke(() => { if (running) GuiUpdate?.Invoke(); });
