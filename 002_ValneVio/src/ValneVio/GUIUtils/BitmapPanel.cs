@@ -5,7 +5,6 @@ using ValneVio.SystemUtils;
 
 using System.Drawing.Imaging;
 using ValneVio.Mathematics;
-using ValneVio.SharedMemory;
 
 namespace ValneVio.GUIUtils
 {

@@ -1,6 +1,5 @@
 using System.Drawing;
 
-using ValneVio.SharedMemory;
 
 namespace ValneVio.GUIUtils
 {

@@ -86,16 +86,16 @@ namespace ValneVio.WPF.GUI
 
         #region Events
 
-        public event DCLIEventHandler Delete;
+        public event CustomListItemEventHandler Delete;
         public event DCLIEventHandlerWithReturnBool AskBeforeDeleting;
-        public event DCLIEventHandler Edit;
-        public event DCLIEventHandler CustomAction;
-        public event DCLIEventHandler CustomAction2;
+        public event CustomListItemEventHandler Edit;
+        public event CustomListItemEventHandler CustomAction;
+        public event CustomListItemEventHandler CustomAction2;
 
         /// <summary>
         /// Occurs when a drag and drop makes the item move somewhere else.
         /// </summary>
-        public event DCLIEventHandler DragAndDrop;
+        public event CustomListItemEventHandler DragAndDrop;
 
         /// <summary>
         /// Occurs when the item is selected.

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ValneVio.Extensions;
 using ValneVio.Mathematics;
 
 namespace ValneVio.WPF.GUI

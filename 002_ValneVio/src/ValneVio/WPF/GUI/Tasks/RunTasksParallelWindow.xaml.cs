@@ -1,4 +1,3 @@
-using ValneVio.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
