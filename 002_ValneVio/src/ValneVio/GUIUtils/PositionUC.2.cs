@@ -29,50 +29,50 @@ namespace ValneVio.GUIUtils
             // Appearance setters repaint only in design mode; at run time the new look appears on
             // the next repaint from another cause.
             set
-            { backgrColor = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); }
+            { backgrColor = value; if (Utils.IsInDesignMode) Invalidate(); }
         }
 
         SolidBrush scrollbarBackgr = new SolidBrush(System.Drawing.SystemColors.ControlDark);
         [System.ComponentModel.Category("Custom Appearance")]
         public Color ScrollbarBackgrColor
-        { get { return scrollbarBackgr.Color; } set { scrollbarBackgr.Color = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); } }
+        { get { return scrollbarBackgr.Color; } set { scrollbarBackgr.Color = value; if (Utils.IsInDesignMode) Invalidate(); } }
 
         SolidBrush scrollbarButtonBackgr = new SolidBrush(System.Drawing.SystemColors.ControlDarkDark);
         [System.ComponentModel.Category("Custom Appearance")]
         public Color ScrollbarButtonColor
-        { get { return scrollbarButtonBackgr.Color; } set { scrollbarButtonBackgr.Color = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); } }
+        { get { return scrollbarButtonBackgr.Color; } set { scrollbarButtonBackgr.Color = value; if (Utils.IsInDesignMode) Invalidate(); } }
 
         SolidBrush centerButtonBackgr = new SolidBrush(System.Drawing.SystemColors.ControlLight);
         [System.ComponentModel.Category("Custom Appearance")]
         public Color CenterButtonColor
-        { get { return centerButtonBackgr.Color; } set { centerButtonBackgr.Color = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); } }
+        { get { return centerButtonBackgr.Color; } set { centerButtonBackgr.Color = value; if (Utils.IsInDesignMode) Invalidate(); } }
 
         Pen buttonsOutline = new Pen(Color.Black);
         [System.ComponentModel.Category("Custom Appearance")]
         public Color ButtonsOutlineColor
-        { get { return buttonsOutline.Color; } set { buttonsOutline.Color = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); } }
+        { get { return buttonsOutline.Color; } set { buttonsOutline.Color = value; if (Utils.IsInDesignMode) Invalidate(); } }
 
         Pen borderPen = new Pen(Color.Black);
         [System.ComponentModel.Category("Custom Appearance")]
         public Color BorderPenColor
-        { get { return borderPen.Color; } set { borderPen.Color = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); } }
+        { get { return borderPen.Color; } set { borderPen.Color = value; if (Utils.IsInDesignMode) Invalidate(); } }
 
         Pen crossPen = new Pen(Color.Black);
         [System.ComponentModel.Category("Custom Appearance")]
         public Color CrossColor
-        { get { return crossPen.Color; } set { crossPen.Color = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); } }
+        { get { return crossPen.Color; } set { crossPen.Color = value; if (Utils.IsInDesignMode) Invalidate(); } }
 
         Pen backgrCirclePen = new Pen(System.Drawing.SystemColors.ControlLight);
         [System.ComponentModel.Category("Custom Appearance")]
         public Color CircleColor
-        { get { return backgrCirclePen.Color; } set { backgrCirclePen.Color = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); } }
+        { get { return backgrCirclePen.Color; } set { backgrCirclePen.Color = value; if (Utils.IsInDesignMode) Invalidate(); } }
 
         bool drawBackgrCircle = true;
         [System.ComponentModel.Category("Custom Appearance")]
         public bool DrawBackgrCircle
         {
             get { return drawBackgrCircle; }
-            set { drawBackgrCircle = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); }
+            set { drawBackgrCircle = value; if (Utils.IsInDesignMode) Invalidate(); }
         }
 
         int scrollbarsWidth = 10;
@@ -80,7 +80,7 @@ namespace ValneVio.GUIUtils
         public int ScrollbarsWidth
         {
             get { return scrollbarsWidth; }
-            set { scrollbarsWidth = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); }
+            set { scrollbarsWidth = value; if (Utils.IsInDesignMode) Invalidate(); }
         }
 
         bool drawPositionText = true;
@@ -88,7 +88,7 @@ namespace ValneVio.GUIUtils
         public bool DrawPositionText
         {
             get { return drawPositionText; }
-            set { drawPositionText = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); }
+            set { drawPositionText = value; if (Utils.IsInDesignMode) Invalidate(); }
         }
 
         string descriptionText = string.Empty;
@@ -96,7 +96,7 @@ namespace ValneVio.GUIUtils
         public string DescriptionText
         {
             get { return descriptionText; }
-            set { descriptionText = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); }
+            set { descriptionText = value; if (Utils.IsInDesignMode) Invalidate(); }
         }
 
         Font positinTextFnt = Utils.GetSafeFont((float)8);
@@ -104,18 +104,18 @@ namespace ValneVio.GUIUtils
         public Font PositionTextFont
         {
             get { return positinTextFnt; }
-            set { positinTextFnt = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); }
+            set { positinTextFnt = value; if (Utils.IsInDesignMode) Invalidate(); }
         }
 
         SolidBrush positinTextColor = new SolidBrush(System.Drawing.SystemColors.ControlDark);
         [System.ComponentModel.Category("Custom Appearance")]
         public Color PositionTextColor
-        { get { return positinTextColor.Color; } set { positinTextColor.Color = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); } }
+        { get { return positinTextColor.Color; } set { positinTextColor.Color = value; if (Utils.IsInDesignMode) Invalidate(); } }
 
         Pen scrollbarTickColor = new Pen(Color.Black);
         [System.ComponentModel.Category("Custom Appearance")]
         public Color ScrollbarTickColor
-        { get { return scrollbarTickColor.Color; } set { scrollbarTickColor.Color = value; if (ValneVio.Utils.IsInDesignMode) Invalidate(); } }
+        { get { return scrollbarTickColor.Color; } set { scrollbarTickColor.Color = value; if (Utils.IsInDesignMode) Invalidate(); } }
 
 
 
@@ -568,7 +568,7 @@ namespace ValneVio.GUIUtils
             // Arrow keys and Ctrl+C/V are handled before normal key processing while focused;
             // every key-down is consumed, and keys other than the arrows and Ctrl+C/V still
             // repaint and raise PositionChanged without moving.
-            if (msg.Msg == ValneVio.SystemUtils.MiscSystemUtils.WM_KEYDOWN && this.Focused)
+            if (msg.Msg == (int)Utils.Win32Messages.WM_KEYDOWN && this.Focused)
             {
                 int posw = this.position.X, posh = this.position.Y;
                 int step = 1;

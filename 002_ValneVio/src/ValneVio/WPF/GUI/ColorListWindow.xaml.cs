@@ -239,7 +239,7 @@ namespace ValneVio.WPF.GUI
             double hue;
             double sat;
             double bri;
-            global::ColorConverter.ColorToHSV(out hue, out sat, out bri, selectedColor.ToSoltetixColor());
+            HSV.ColorToHSV(out hue, out sat, out bri, selectedColor.ToSoltetixColor());
             // The HSV fractions 0..1 are mapped onto the 0..255 scrollbar range. Example: hue 0.5
             // gives 127.
             HueScrollbar.Value = (int)(hue * 255);
@@ -373,7 +373,7 @@ namespace ValneVio.WPF.GUI
         /// <summary>
         /// 色が変化したときに発生するイベントです
         /// </summary>
-        public DColorChanged ColorChanged;
+        public ColorPicker.DColorChanged ColorChanged;
 
         public ColorListWindow()
         {
@@ -416,7 +416,7 @@ namespace ValneVio.WPF.GUI
             // HSV carries no white channel, so the white value is saved and restored around the
             // conversion.
             byte w = selectedColor.W;
-            selectedColor = new ColorRGBW(global::ColorConverter.HSVToColor(hue, sat, bri));
+            selectedColor = new ColorRGBW(HSV.HSVToColor(hue, sat, bri));
             selectedColor.W = w;
             setColorRingColor();
             refreshDesignationtTab();

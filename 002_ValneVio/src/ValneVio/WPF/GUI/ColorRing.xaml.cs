@@ -11,7 +11,7 @@ namespace ValneVio.WPF.GUI
         /// The W channel is kept across hue and saturation edits; the ring only changes R, G and B.
         /// </summary>
         private Performance.ColorRGBW color = Performance.ColorsRGBW.White;
-        public DColorChanged ColorChanged;
+        public ColorPicker.DColorChanged ColorChanged;
         
         public ColorRing()
         {

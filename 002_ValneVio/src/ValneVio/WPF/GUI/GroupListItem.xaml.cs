@@ -370,7 +370,7 @@ namespace ValneVio.WPF.GUI {
         private void OnDeleteButtonClick(object sender, RoutedEventArgs e) {
             // Answering No cancels everything. On Yes, subscribers get Delete before the item
             // leaves its parent list, so the item is still in ParentList.Items while they run.
-            if (MessageBox.Show(ResourceStrings.aft(614139408), string.Empty, MessageBoxButton.YesNo) == MessageBoxResult.No) {
+            if (MessageBox.Show(StringTable.aft(614139408), string.Empty, MessageBoxButton.YesNo) == MessageBoxResult.No) {
                 return;
             }
             if (Delete != null) { Delete(this);}

@@ -104,7 +104,7 @@ namespace ValneVio.WPF.GUI {
                 string result = Text.Substring(0, this.SelectionStart) + e.Text + Text.Substring(this.SelectionStart + this.SelectionLength, Text.Length - this.SelectionStart - this.SelectionLength);
                 // Empty text or this resource string store 0, or the range bound closest to 0,
                 // without raising ValueChanged.
-                if (result == string.Empty || result == ResourceStrings.aft(614181235)) {
+                if (result == string.Empty || result == StringTable.aft(614181235)) {
                     if (0 < minValue) { this._Value = minValue;
                     }else if (maxValue < 0) {_Value = maxValue;}
                     else { _Value = 0; }

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Media;
 using ValneVio.Performance;
+using Color = System.Windows.Media.Color;
 
 namespace ValneVio.WPF.GUI
 {

@@ -19,7 +19,7 @@ namespace ValneVio.WPF.GUI.ListWithItem {
 
         public Item() { }
 
-        public virtual string Type { get { return ResourceStrings.aft(614178585); } }
+        public virtual string Type { get { return StringTable.aft(614178585); } }
 
         public string Title { get { return title; } set { title = value; SomethingChanged(); } }
 

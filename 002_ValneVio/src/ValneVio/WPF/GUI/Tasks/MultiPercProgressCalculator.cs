@@ -32,7 +32,7 @@ namespace ValneVio.WPF.GUI.Tasks
         {
             // Out-of-range values throw instead of being clamped, so the average also stays in [0,
             // 1].
-            if (false == progress.IsInRange(0.0d, 1.0d))
+            if (false == MathUtils.IsInRange(progress, 0.0d, 1.0d))
             {
                 throw new ArgumentOutOfRangeException("Progress value should be " +
                                                 "in range [0.0d, 1.0d]");
