@@ -1,4 +1,4 @@
-// Stand-in for the maker's BackgroundWorkerSimple (not in ValneVio): a background thread that raises GuiUpdate on the starting thread's dispatcher about 60 times a second.
+// BackgroundWorkerSimple, written from its callers: a background thread that raises GuiUpdate on the starting thread's dispatcher about 60 times a second.
 using System;
 using System.Threading;
 using System.Windows.Threading;
