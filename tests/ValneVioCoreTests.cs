@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
+using System.Net;
 using ValneVio.ArtNet;
+using ValneVio.ArtNet.Poll;
 using ValneVio.IniFile;
 using ValneVio.Xml;
 using Xunit;
@@ -72,6 +74,32 @@ public class ValneVioCoreTests
         finally
         {
             Directory.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), app), true);
+        }
+    }
+
+    [Fact]
+    public void ArtNetPeriodicPoll_ParsesReplyOfNodeOnLoopback()
+    {
+        using (var node = new Stubs.Devices.ArtNetNodeStandIn(123456, 0) { Output = 2, Universes = new[] { 0x123, 0x125 } })
+        {
+            ArtNetPeriodicPoll.PollAddress = IPAddress.Loopback;
+            ArtNetPeriodicPoll.PollPort = node.Port;
+            var poll = new ArtNetPeriodicPoll { WaitReplyDuration = 500 };
+            try
+            {
+                Assert.True(poll.Start());
+                Assert.True(poll.SendRequest());
+                var reply = Assert.Single(poll.Replies);
+                Assert.Equal("E131Box_12", reply.LongName);
+                Assert.Equal(IPAddress.Loopback, reply.IP);
+                Assert.Equal(new ushort[] { 0x123, 0x125 }, reply.UsedOutUniverses);
+            }
+            finally
+            {
+                poll.Stop();
+                ArtNetPeriodicPoll.PollAddress = IPAddress.Broadcast;
+                ArtNetPeriodicPoll.PollPort = 6454;
+            }
         }
     }
 }

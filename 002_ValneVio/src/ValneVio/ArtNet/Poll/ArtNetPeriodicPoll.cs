@@ -15,6 +15,13 @@ namespace ValneVio.ArtNet.Poll
         List<UdpClient> artNetPollSocks = new List<UdpClient>();
 
         public long WaitReplyDuration { get => pollWaitDuration; set => pollWaitDuration = value; }
+
+        /// <summary>
+        /// Where polls are sent. Broadcast polls the network of every adapter; any other address
+        /// (127.0.0.1 for test runs) is polled through one socket bound to all interfaces.
+        /// </summary>
+        public static IPAddress PollAddress { get; set; } = IPAddress.Broadcast;
+        public static int PollPort { get; set; } = 6454;
         public List<ArtNetPoll.ArtNetPollReply> Replies { get => arnNetPollReply; }
 
         public ArtNetPeriodicPoll()
@@ -28,6 +35,12 @@ namespace ValneVio.ArtNet.Poll
             Stop();
 
             EZLogger.LogFunctionNameInfo();
+
+            if (!PollAddress.Equals(IPAddress.Broadcast))
+            {
+                artNetPollSocks.Add(new UdpClient(new IPEndPoint(IPAddress.Any, SocketUtils.GetFreeUDPPort(10000))));
+                return true;
+            }
 
             foreach (var neta in NetworkAdapters.GetAvailableValidNetworks())
             {
@@ -67,7 +80,7 @@ namespace ValneVio.ArtNet.Poll
             // latest poll.
             Replies.Clear();
 
-            IPEndPoint ipe = new IPEndPoint(IPAddress.Broadcast, 6454);
+            IPEndPoint ipe = new IPEndPoint(PollAddress, PollPort);
             artNetPollSocks.ForEach(a => { a.Send(sendBuff, sendBuff.Length, ipe); });
 
             MeasureDuration mdWait = new MeasureDuration(true);
