@@ -79,7 +79,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
     /// <summary>
     /// Remove all selected curves
     /// </summary>
-    public override void DeleteSelection()
+    public override void DeletePressed()
     {
         // The selected curves are collected first because removing strokes while walking the
         // selection would shift the indexes it refers to.
@@ -108,7 +108,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
         GetOwner().RaiseStatusChanged(StringTable.hr(1176691823));
         // The selection is cleared after deletion, since its indexes would now point at other
         // strokes or past the end.
-        GetOwner().GetSelectionSet().rq();
+        GetOwner().GetSelectionSet().ClearUniverses();
         GetOwner().RaiseClearRequested();
         GetOwner().RaiseRefreshRequested();
     }
@@ -230,7 +230,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
             }
             else
             {
-                GetOwner().GetSelectionSet().rq();
+                GetOwner().GetSelectionSet().ClearUniverses();
             }
             GetOwner().RaiseClearRequested();
         }
@@ -292,7 +292,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
         }
         // Selection is kept per shape: each mapping holds the shape index as its universe and the
         // stroke indexes as its channels.
-        UniverseMapping mapping = GetOwner().GetSelectionSet().rk().Find(m => m.GetUniverse() == GetOwner().GetShapes().IndexOf(nearestShape));
+        UniverseMapping mapping = GetOwner().GetSelectionSet().GetUniverses().Find(m => m.GetUniverse() == GetOwner().GetShapes().IndexOf(nearestShape));
         if (mapping == null)
         {
             UniverseMapping newMapping = new UniverseMapping();
@@ -300,7 +300,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
             // No mapping for this shape yet, so a new one is created holding just the picked
             // stroke.
             newMapping.GetChannels().Add(nearestShape.GetStrokes().IndexOf(nearestCurve));
-            GetOwner().GetSelectionSet().rk().Add(newMapping);
+            GetOwner().GetSelectionSet().GetUniverses().Add(newMapping);
             GetOwner().RaiseClearRequested();
             return true;
         }
@@ -325,7 +325,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
     /// </summary>
     private bool TryStartMoveOfSelection(PointerState pointer)
     {
-        foreach (UniverseMapping mapping in GetOwner().GetSelectionSet().rk())
+        foreach (UniverseMapping mapping in GetOwner().GetSelectionSet().GetUniverses())
         {
             // Mappings whose shape index is out of range are skipped, so a stale selection cannot
             // index past the shape list.
@@ -413,11 +413,11 @@ internal abstract class BaseCurveTool : Shell.ToolBase
             }
         }
         // Do pixel-round, if requested
-        if (GetOwner().GetEditState().lq())
+        if (GetOwner().GetEditState().GetUseGrid())
         {
             // Rounding is done with Floor on the value scaled by lo(); with lo() = 100, 0.1234
             // gives 0.12 and -0.1234 gives -0.13.
-            Point rounded_motion = new Point(Math.Floor(DeltaMotion.X * GetOwner().GetEditState().lo()) / GetOwner().GetEditState().lo(), Math.Floor(DeltaMotion.Y * GetOwner().GetEditState().lo()) / GetOwner().GetEditState().lo());
+            Point rounded_motion = new Point(Math.Floor(DeltaMotion.X * GetOwner().GetEditState().GetGridResolution()) / GetOwner().GetEditState().GetGridResolution(), Math.Floor(DeltaMotion.Y * GetOwner().GetEditState().GetGridResolution()) / GetOwner().GetEditState().GetGridResolution());
             DeltaMotion = (Vector)rounded_motion;
         }
         // Replace every selected curve by its moved original
@@ -461,7 +461,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
         m_PreventiveBoundingRect = WPFUtils.PointsToRect(pointer.GetPosition(), GetAnchorPoint());
         // The selection is rebuilt from scratch on every move, so curves that leave the box are
         // deselected.
-        GetOwner().GetSelectionSet().rq();
+        GetOwner().GetSelectionSet().ClearUniverses();
         ForEachPoint(SelectCurveInBox, null);
         GetOwner().RaiseClearRequested();
     }

@@ -133,7 +133,7 @@ sealed class CurveEditTool : ToolBase
         BezierCurve new_curve = new BezierCurve(AppServices.GetWorkspace().GetElem<Reactivo.Data.WESettings>().NextCurveID);
         new_curve.GetPoints().Add(new LedLine(e.GetPosition()));
         selected_shape.GetStrokes().Add(new_curve);
-        GetOwner().GetSelectionSet().rq();
+        GetOwner().GetSelectionSet().ClearUniverses();
         GetOwner().SelectNode(shape, new_curve, 0);
         GetOwner().RaiseClearRequested();
         m_editRevertText = StringTable.hr(1176692052);
@@ -289,7 +289,7 @@ sealed class CurveEditTool : ToolBase
         Pen pen;
         List<int> selected_indices = GetOwner().GetSelectionSet()[0].GetSecondaryChannels();
         LedLine first_point = curve.GetPoints()[0];
-        pen = selected_indices.Contains(0) ? GetOwner().GetDrawStyle().pq() : GetOwner().GetDrawStyle().po();
+        pen = selected_indices.Contains(0) ? GetOwner().GetDrawStyle().GetHighlightPen() : GetOwner().GetDrawStyle().GetOutlinePen();
         CurveRenderer.DrawHandle(drawingContext, GetOwner().GetDrawStyle().PixelSize, pen, first_point.GetMainPoint());
 
         // A single-point curve has only one end handle.
@@ -299,7 +299,7 @@ sealed class CurveEditTool : ToolBase
         }
 
         LedLine last_point = curve.GetPoints().Last();
-        pen = selected_indices.Contains(curve.GetPoints().Count - 1) ? GetOwner().GetDrawStyle().pq() : GetOwner().GetDrawStyle().po();
+        pen = selected_indices.Contains(curve.GetPoints().Count - 1) ? GetOwner().GetDrawStyle().GetHighlightPen() : GetOwner().GetDrawStyle().GetOutlinePen();
         CurveRenderer.DrawHandle(drawingContext, GetOwner().GetDrawStyle().PixelSize, pen, last_point.GetMainPoint());
     }
 }

@@ -660,3 +660,16 @@ public sealed partial class GeometryUtils
         }
     }
 }
+
+/// <summary>
+/// Region code of a point against a clip rectangle (Cohen-Sutherland); Inside is no bit set.
+/// </summary>
+[Flags]
+public enum ClipRegionFlags
+{
+    Inside = 0,
+    Left = 1,
+    Right = 2,
+    Down = 4,
+    Up = 8
+}

@@ -101,7 +101,7 @@ internal sealed class PathEditTool : Shell.ToolBase
         }
     }
 
-    public override void Reset()
+    public override void DeletePressed()
     {
     }
 
@@ -193,8 +193,8 @@ internal sealed class PathEditTool : Shell.ToolBase
         // Backup of the values the dialog can change, taken before any callback runs.
         LedLine backup = line.Clone();
 
-        Shell.BezierDataDialog dialog =
-            new Shell.BezierDataDialog();
+        Shell.LedLineDefaultsDlg dialog =
+            new Shell.LedLineDefaultsDlg();
         dialog.SetFirstValue(line.GetLedCount());
         dialog.SetSecondValue(line.GetPixelDiameter());
         dialog.SetScale(line.GetGradient());
@@ -238,7 +238,7 @@ internal sealed class PathEditTool : Shell.ToolBase
     /// Writes dialog values into the edited line; for the first segment it removes the offset of
     /// one that EditLine added.
     /// </summary>
-    public void ApplyDialogResult(Shell.BezierDataDialog d)
+    public void ApplyDialogResult(Shell.LedLineDefaultsDlg d)
     {
         if (isFirstLine)
         {

@@ -24,7 +24,7 @@ internal sealed class ShapeEditTool : ToolBase
     {
     }
 
-    public override void OnDelete()
+    public override void DeletePressed()
     {
         SelectedPointRemover.RemoveSelectedPoints(GetOwner());
     }

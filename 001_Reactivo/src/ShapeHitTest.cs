@@ -1,4 +1,3 @@
-using Reactivo.Data.KeyframeObjects;
 using ValneVio.Editor;
 using System;
 using System.Collections.Generic;

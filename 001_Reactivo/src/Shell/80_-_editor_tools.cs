@@ -12,7 +12,7 @@ static class SelectedPointRemover
     /// </summary>
     public static void RemoveSelectedPoints(ToolContext context)
     {
-        if (context.GetSelectionSet().rk().Count != 1)
+        if (context.GetSelectionSet().GetUniverses().Count != 1)
         {
             return;
         }

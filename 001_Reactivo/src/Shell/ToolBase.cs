@@ -140,7 +140,7 @@ namespace Shell
         {
             // Selection entries whose shape index or point index is out of range are skipped
             // without raising an error.
-            foreach (UniverseMapping selection in GetOwner().GetSelectionSet().rk())
+            foreach (UniverseMapping selection in GetOwner().GetSelectionSet().GetUniverses())
             {
                 if (!Arrays.IsInArrayRange(selection.GetUniverse(), GetOwner().GetShapes()))
                 {
@@ -181,14 +181,14 @@ namespace Shell
         /// <returns>the snapped point</returns>
         protected Point SnapToGrid(Point point)
         {
-            if (!GetOwner().GetEditState().lq() || GetOwner().GetEditState().lo() <= 0)
+            if (!GetOwner().GetEditState().GetUseGrid() || GetOwner().GetEditState().GetGridResolution() <= 0)
             {
                 return point;
             }
 
             return new Point(
-                (Math.Floor(point.X * GetOwner().GetEditState().lo()) + 0.5) / GetOwner().GetEditState().lo(),
-                (Math.Floor(point.Y * GetOwner().GetEditState().lo()) + 0.5) / GetOwner().GetEditState().lo());
+                (Math.Floor(point.X * GetOwner().GetEditState().GetGridResolution()) + 0.5) / GetOwner().GetEditState().GetGridResolution(),
+                (Math.Floor(point.Y * GetOwner().GetEditState().GetGridResolution()) + 0.5) / GetOwner().GetEditState().GetGridResolution());
         }
 
         protected bool IsDragging()

@@ -34,7 +34,7 @@ namespace Reactivo.GUI.Settings
             SearchDevices = new RelayCommand((c) => { Context.RunCommand(new Search()); }, null);
             // The active tool deletes its selected points or curves first, then the device data is
             // refreshed from the edited shapes.
-            DeletePointsCurves = new RelayCommand((c) => { Context.CurrentTool.OnDeleteKeyPressed(); Context.RunCommand(new UpdateWEDevices()); }, null);
+            DeletePointsCurves = new RelayCommand((c) => { Context.CurrentTool.DeletePressed(); Context.RunCommand(new UpdateWEDevices()); }, null);
             Undo = new RelayCommand((c) => { Context.RunCommand(new DoUndo()); }, null);
             Redo = new RelayCommand((c) => { Context.RunCommand(new DoRedo()); }, null);
 
@@ -66,7 +66,7 @@ namespace Reactivo.GUI.Settings
                 SelectedTool = Tools[0];
         }
 
-        public Window Parent { get => Context.BGContext.Parent; set => Context.BGContext.Parent = value; }
+        public Window Parent { get => Context.BGContext.GetHostWindow(); set => Context.BGContext.SetHostWindow(value); }
 
         public ICommand SearchDevices { get; private set; }
         public ICommand AddDevice { get; private set; }
@@ -107,7 +107,7 @@ namespace Reactivo.GUI.Settings
         /// <summary>
         /// Toggling the grid triggers a redraw of the canvas and a scene render as well.
         /// </summary>
-        public bool GridEnabled { get => Context.BGContext.BgGrid.IsEnabled; set { Context.BGContext.BgGrid.IsEnabled = value; OnRedrawRequired(); OnPropertyChange(nameof(GridEnabled)); } }
+        public bool GridEnabled { get => Context.BGContext.GetEditState().GetUseGrid(); set { Context.BGContext.GetEditState().SetUseGrid(value); OnRedrawRequired(); OnPropertyChange(nameof(GridEnabled)); } }
 
         public ToolBase SelectedTool { get => Context.CurrentTool; set { Context.CurrentTool = value; OnPropertyChange(nameof(SelectedTool)); RedrawRequired?.Invoke(); } }
 
@@ -116,13 +116,13 @@ namespace Reactivo.GUI.Settings
         /// </summary>
         public void SelectDevices(List<int> selectedDevices)
         {
-            Context.BGContext.BgSelection.LoadUniverses(selectedDevices);
+            Context.BGContext.GetSelectionSet().LoadUniverses(selectedDevices);
             Context.AddTemporarySelection();
         }
 
         public List<int> GetSelectedDevices()
         {
-            return Context.BGContext.BgSelection.GetUniverses().Select(sel => sel.GetUniverse()).ToList();
+            return Context.BGContext.GetSelectionSet().GetUniverses().Select(sel => sel.GetUniverse()).ToList();
         }
 
         /// <summary>

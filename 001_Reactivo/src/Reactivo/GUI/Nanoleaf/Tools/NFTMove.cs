@@ -28,9 +28,9 @@ namespace Reactivo.GUI.Nanoleaf.Tools
         {
             base.Draw(ddc);
 
-            foreach (var d in NFC.Data.Devices)
+            foreach (var d in Context.Data.Devices)
             {
-                if (NFC.IsSelected(d))
+                if (Context.IsSelected(d))
                 {
                     var scb = new WPFDrawing.SolidColorBrush(WPFDrawing.Color.FromArgb(200, 255, 0, 0));
                     var p = new WPFDrawing.Pen(scb, ddc.PixelSize);
@@ -95,12 +95,12 @@ namespace Reactivo.GUI.Nanoleaf.Tools
         /// </summary>
         protected override bool OnLeftDown(PointerState mc)
         {
-            var device = NFC.GetSelectedDevice();
+            var device = Context.GetSelectedDevice();
             if(device == null)
             {
                 if(TryToSelectOtherDevice(mc.GetPosition()))
                 {
-                    device = NFC.GetSelectedDevice();
+                    device = Context.GetSelectedDevice();
                     if (device == null)
                         return false;
 
@@ -132,7 +132,7 @@ namespace Reactivo.GUI.Nanoleaf.Tools
 
                 if (TryToSelectOtherDevice(mc.GetPosition()))
                 {
-                    device = NFC.GetSelectedDevice();
+                    device = Context.GetSelectedDevice();
                     if (device == null)
                         return false;
 
@@ -147,7 +147,7 @@ namespace Reactivo.GUI.Nanoleaf.Tools
 
         protected override void OnMouseMove(PointerState mc)
         {
-            var device = NFC.GetSelectedDevice();
+            var device = Context.GetSelectedDevice();
             if (device == null)
                 return;
 
@@ -181,12 +181,12 @@ namespace Reactivo.GUI.Nanoleaf.Tools
                 device.CaptureArea = area;
                 // Fires on every move, which also sends the devices to the core through the view
                 // model.
-                NFC.CallDataChanged();
+                Context.CallDataChanged();
             }
             else if (captureType == Capturing.Child)
             {
                 MouseMoveChild(new ChildTransformContext() { MouseInfo = mc, Device = device });
-                NFC.CallDataChanged();
+                Context.CallDataChanged();
             }
         }
 
@@ -194,7 +194,7 @@ namespace Reactivo.GUI.Nanoleaf.Tools
         {
             if(captureType == Capturing.Child)
             {
-                var device = NFC.GetSelectedDevice();
+                var device = Context.GetSelectedDevice();
                 if (device != null)
                     MouseUpChild(new ChildTransformContext() { MouseInfo = mc, Device = device });
             }
@@ -216,18 +216,18 @@ namespace Reactivo.GUI.Nanoleaf.Tools
         {
             // Clears the selection before searching, so a click on empty space leaves nothing
             // selected.
-            NFC.Selection.Clear();
+            Context.Selection.Clear();
 
             // Devices are tested in list order; the first hit wins when areas overlap.
-            for (int i = 0; i < NFC.Data.Devices.Count; i++)
+            for (int i = 0; i < Context.Data.Devices.Count; i++)
             {
-                var d = NFC.Data.Devices[i];
+                var d = Context.Data.Devices[i];
                 var devicePts = CaptureAreaToPts(d.CaptureArea);
 
                 if(IsPtInRect(pos, devicePts))
                 {
-                    NFC.Selection.SelectDevices(i);
-                    NFC.CallSelectionChanged();
+                    Context.Selection.SelectDevices(i);
+                    Context.CallSelectionChanged();
                     return true;
                 }
             }

@@ -54,8 +54,8 @@ namespace Reactivo.GUI.Nanoleaf.Tools
 
             // Half the icon size, converted from device pixels into scene units, so each icon is
             // centred on its corner.
-            double w = NFC.DrawSettings.FromDevice(rotateIcon.PixelWidth / 2);
-            double h = NFC.DrawSettings.FromDevice(rotateIcon.PixelHeight / 2);
+            double w = Context.DrawSettings.FromDevice(rotateIcon.PixelWidth / 2);
+            double h = Context.DrawSettings.FromDevice(rotateIcon.PixelHeight / 2);
             for (int i = 0; i < boundary.Count; i++)
             {
                 var pt = boundary[i];

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using ValneVio;
 using ValneVio.SystemUtils;
@@ -19,10 +20,10 @@ namespace Reactivo.GUI.Settings.Commands
             EZLogger.LogFunctionNameInfo();
             var toDel = new List<ReactivoDevice>();
 
-            for (int curSel = 0; curSel < context.BGContext.Scene.SelectedShapes.Count; curSel++)
+            for (int curSel = 0; curSel < context.BGContext.GetSelectionSet().GetUniverses().Count; curSel++)
             {
 
-                int i = context.BGContext.Scene.SelectedShapes[curSel].Tag;
+                int i = context.BGContext.GetSelectionSet().GetUniverses()[curSel].GetUniverse();
 
                 if (Arrays.IsInArrayRange(i, context.CurrentData.Devices))
                 {
@@ -39,8 +40,8 @@ namespace Reactivo.GUI.Settings.Commands
                 context.CurrentData.Devices.Remove(nd);
             }
             // Shapes are cleared and rebuilt because the remaining devices now have new indices.
-            context.BGContext.Scene.Clear();
-            context.BGContext.SetDevices(Colors.DeviceNormalFill);
+            context.BGContext.GetSelectionSet().ClearUniverses();
+            context.BGContext.SetShapes(context.CurrentData.Devices.Select(x => x.BG).ToList());
 
             context.RunCommand(new UpdateWEDevices());
             context.RunCommand(new Init());

@@ -1,3 +1,4 @@
+using System.Linq;
 using Reactivo.GUI.Settings.Undo;
 using ValneVio.SystemUtils;
 using Reactivo.Data.Devices;
@@ -17,11 +18,11 @@ namespace Reactivo.GUI.Settings.Commands
         /// </summary>
         public static ReactivoDevice GetSingleSelectedDevice(SettContext context)
         {
-            if (context.BGContext.Scene.SelectedShapes.Count != 1)
+            if (context.BGContext.GetSelectionSet().GetUniverses().Count != 1)
                 return null;
 
 
-            int i = context.BGContext.Scene.SelectedShapes[0].Tag;
+            int i = context.BGContext.GetSelectionSet().GetUniverses()[0].GetUniverse();
             if (!Arrays.IsInArrayRange(i, context.CurrentData.Devices))
                 return null;
 
@@ -45,7 +46,7 @@ namespace Reactivo.GUI.Settings.Commands
 
             // Runs after the dialog closes however it was closed, because edits are already
             // applied.
-            context.BGContext.SetDevices(Colors.DeviceNormalFill);
+            context.BGContext.SetShapes(context.CurrentData.Devices.Select(x => x.BG).ToList());
             context.RunCommand(new UpdateWEDevices());
             context.RunCommand(new Init());
             context.InformAboutDataChanged();

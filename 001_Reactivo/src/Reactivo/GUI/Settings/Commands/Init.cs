@@ -19,7 +19,7 @@ namespace Reactivo.GUI.Settings.Commands
         {
             EZLogger.LogFunctionNameInfo();
 
-            context.BGContext.SetRects(context.CurrentData.Devices.Select(x => x.BG).ToList());
+            context.BGContext.SetShapes(context.CurrentData.Devices.Select(x => x.BG).ToList());
             context.CurrentDataUndoStep.OldData = context.CurrentData.Clone();
         }
     }

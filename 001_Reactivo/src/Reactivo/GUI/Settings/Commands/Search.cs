@@ -1,3 +1,4 @@
+using System.Linq;
 using MahApps.Metro.Controls.Dialogs;
 using ValneVio.GUIUtils;
 using ValneVio.SystemUtils;
@@ -50,8 +51,8 @@ namespace Reactivo.GUI.Settings.Commands
             }
 
             AddDevice.AddDevices(searchCmd.GetItems(), context);
-            context.BGContext.Scene.Clear();
-            context.BGContext.SetDevices();
+            context.BGContext.GetSelectionSet().ClearUniverses();
+            context.BGContext.SetShapes(context.CurrentData.Devices.Select(x => x.BG).ToList());
         }
 
     }

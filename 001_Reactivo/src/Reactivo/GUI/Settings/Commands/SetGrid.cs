@@ -18,13 +18,13 @@ namespace Reactivo.GUI.Settings.Commands
                 NumOfDecimalPlaces = 0,
                 MinValue = 1,
                 MaxValue = 16384,
-                Value = context.BGContext.Grid.SideLength,
+                Value = context.BGContext.GetEditState().GetGridResolution(),
             };
 
             if (nw.ShowDialog() != yes)
                 return;
 
-            context.BGContext.Grid.SideLength = (int)nw.Value;
+            context.BGContext.GetEditState().SetGridResolution((int)nw.Value);
         }
     }
 }
