@@ -72,7 +72,7 @@ static class BoundsCalculator
             LedLine p2 = polyline.GetPoints()[pointIndex + 1];
             // Linear segments only need their endpoints. Curved segments are flattened into
             // points, because their control points can lie outside the drawn path.
-            if (p1.GetLineType() == CurveMode.Linear)
+            if (p1.GetLineType() == LedLine.LineCurve.Linear)
             {
                 findPointsRange(p1.GetMainX(), ref pline_min_x, ref pline_max_x);
                 findPointsRange(p2.GetMainX(), ref pline_min_x, ref pline_max_x);

@@ -173,7 +173,7 @@ internal sealed class CurveRenderer
         LedLine d = b.GetCurve()[c];
         LedLine e = b.GetCurve()[c + 1];
         // Only straight segments get an outline here; other line types show only their LED strip.
-        if (d.GetLineType() == LineType.Straight)
+        if (d.GetLineType() == LedLine.LineCurve.Linear)
         {
             b.GetDrawingContext().DrawLine(b.GetPen(), d.GetMainPoint(), e.GetMainPoint());
         }

@@ -295,7 +295,7 @@ internal static class ShapeHitTest
     public static double DistanceToCurveSegment(Point point, LedLine segFirst, LedLine segSecond, int divCnt)
     {
         // 베지어 곡선이 아니면 선분 거리를 그대로 구한다.
-        if (segFirst.GetLineType() == eGBType.NOT_BULGE)
+        if (segFirst.GetLineType() == LedLine.LineCurve.Linear)
         {
             return (DistanceToSegment(point, segFirst, segSecond));
         }
@@ -346,7 +346,7 @@ internal static class ShapeHitTest
 
         for (int i = 0; i < aItem.GetPointCount() - 1; i++)
         {
-            if (aItem[i].GetLineType() == eGBType.NOT_BULGE)
+            if (aItem[i].GetLineType() == LedLine.LineCurve.Linear)
             {
                 dist = ShapeHitTest.DistanceToSegment(point, aItem[i], aItem[i + 1]);
             }

@@ -92,7 +92,7 @@ namespace Reactivo.GUI.Nanoleaf
         protected override void OnRedraw()
         {
             // Nothing is drawn while the pixel size is infinite.
-            if (double.IsInfinity(rc.PixelSize))
+            if (double.IsInfinity(RC.PixelSize))
             {
                 return;
             }
@@ -106,10 +106,10 @@ namespace Reactivo.GUI.Nanoleaf
 
             using (var dc = (this.vc[0] as DrawingVisual).RenderOpen())
             {
-                Context.DrawSettings.PixelSize = rc.PixelSize;
+                Context.DrawSettings.PixelSize = RC.PixelSize;
                 var ctx = new DeviceDrawContext()
                 {
-                    PixelSize = rc.PixelSize,
+                    PixelSize = RC.PixelSize,
                     DrawContext = dc
                 };
                 Context.CurrentTool.Draw(ctx);

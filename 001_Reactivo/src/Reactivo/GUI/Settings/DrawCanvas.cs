@@ -102,7 +102,7 @@ namespace Reactivo.GUI.Settings
         {
             // An infinite pixel size means no usable transform exists yet, so drawing is skipped
             // until layout provides one.
-            if(Double.IsInfinity(rc.PixelSize) || settContext == null)
+            if(Double.IsInfinity(RC.PixelSize) || settContext == null)
                 return;
 
             // A single DrawingVisual is created on first draw and reused; every redraw replaces
@@ -112,7 +112,7 @@ namespace Reactivo.GUI.Settings
 
             // The tool's draw style takes the current pixel size so its rendering can follow the
             // zoom level.
-            settContext.BGContext.GetDrawStyle().PixelSize = rc.PixelSize;
+            settContext.BGContext.GetDrawStyle().PixelSize = RC.PixelSize;
             using (DrawingContext dc = (vc[0] as DrawingVisual).RenderOpen())
             {
                 settContext.CurrentTool.OnRender(dc);
@@ -120,7 +120,7 @@ namespace Reactivo.GUI.Settings
                 // visible logical area.
                 var fgBitmap = GetForegroundImage();
                 if (fgBitmap != null)
-                    dc.DrawImage(fgBitmap, rc.VisibleLogicalRect);
+                    dc.DrawImage(fgBitmap, RC.VisibleLogicalRect);
             }
         }
 
@@ -146,32 +146,32 @@ namespace Reactivo.GUI.Settings
         /// </summary>
         BitmapSource GetForegroundImage()
         {
-            if(!settContext.BGContext.GetEditState().IsGridShown())
+            if(!settContext.BGContext.GetEditState().GetUseGrid())
                 return null;
 
-            int imgWidth = (int)rc.WindowSize.Width;
-            int imgHeight = (int)rc.WindowSize.Height;
+            int imgWidth = (int)RC.WindowSize.Width;
+            int imgHeight = (int)RC.WindowSize.Height;
             bsGrid.Init(imgWidth, imgHeight);
 
-            int boxMinSize = settContext.BGContext.GetEditState().GetGridBoxMinSize();
+            int boxMinSize = settContext.BGContext.GetEditState().GetGridResolution();
             // Example: a minimum box size of 20 gives boxes 0.05 logical units wide.
             double boxLogSize = 1.0 / boxMinSize;
-            int prefBoxCntX = (int)(rc.VisibleLogicalRect.Width / boxLogSize);
+            int prefBoxCntX = (int)(RC.VisibleLogicalRect.Width / boxLogSize);
             // At least 4 pixels per box are required. For example, 300 boxes need a window at
             // least 1200 pixels wide.
             if(prefBoxCntX * 4 > imgWidth) // Too less horizontal space
                 return null;
 
-            int boxYIdx = (int)(rc.VisibleLogicalRect.Y / boxLogSize);
+            int boxYIdx = (int)(RC.VisibleLogicalRect.Y / boxLogSize);
             while(true)
             {
                 double logicalY = boxYIdx * boxLogSize;
 
-                int boxXIdx = (int)(rc.VisibleLogicalRect.X / boxLogSize);
+                int boxXIdx = (int)(RC.VisibleLogicalRect.X / boxLogSize);
                 while(true)
                 {
                     double logicalX = boxXIdx * boxLogSize;
-                    var mPt = rc.LogicalToDisplay.Transform(new System.Windows.Point(logicalX + boxLogSize / 2, logicalY + boxLogSize / 2));
+                    var mPt = RC.LogicalToDisplay.Transform(new System.Windows.Point(logicalX + boxLogSize / 2, logicalY + boxLogSize / 2));
                     // Centres that fall outside the bitmap are skipped so the byte index stays
                     // inside RawImage.
                     if(MathUtils.IsInRange(mPt.X, 0.0, imgWidth) && MathUtils.IsInRange(mPt.Y, 0.0, imgHeight))
@@ -188,12 +188,12 @@ namespace Reactivo.GUI.Settings
                     ++boxXIdx;
                     // The check runs after drawing, so one box past the right edge is still tried
                     // and partly visible boxes get their dot.
-                    if(logicalX >= rc.VisibleLogicalRect.Right)
+                    if(logicalX >= RC.VisibleLogicalRect.Right)
                         break;
                 }
 
                 ++boxYIdx;
-                if(logicalY >= rc.VisibleLogicalRect.Bottom)
+                if(logicalY >= RC.VisibleLogicalRect.Bottom)
                     break;
             }
 

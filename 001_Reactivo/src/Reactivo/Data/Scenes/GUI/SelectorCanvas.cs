@@ -57,7 +57,7 @@ namespace Reactivo.Data.Scenes.GUI
             }
 
             // pixel size
-            se.PixelSize = rc.PixelSize;
+            se.PixelSize = RC.PixelSize;
 
             // rendering context
             using (DrawingContext dc = (vc[0] as DrawingVisual).RenderOpen())

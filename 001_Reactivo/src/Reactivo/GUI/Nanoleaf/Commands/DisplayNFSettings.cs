@@ -24,7 +24,7 @@ namespace Reactivo.GUI.Nanoleaf.Commands
 
             var win = new NFDeviceSettWindow();
             win.Owner = context.ParentWindow;
-            win.ND = ndev;
+            win.Device = ndev;
             win.SomeValueChanged = this.OnSomeValueChanged;
 
             var res = win.ShowDialog();

@@ -26,7 +26,7 @@ namespace Reactivo.GUI.Nanoleaf.Commands
 
             // Only Nanoleaf devices are taken, and they are cloned, so edits in this window change
             // copies, not the workspace objects.
-            AppServices.GetWorkspace().GetElem<Data.WEDevices3RD>().Devices
+            AppServices.GetWorkspace().GetElem<Reactivo.Data.WEDevices3RD>().Devices
                 .OfType<NanoleafDevice>()
                 .ToList()
                 .ForEach(d => context.Data.Devices.Add((NanoleafDevice)d.Clone()));
