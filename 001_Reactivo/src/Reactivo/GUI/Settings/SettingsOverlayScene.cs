@@ -91,14 +91,14 @@ namespace Reactivo.GUI.Settings
 
         static bool TryToHighlightPoints(UniverseMapping gis, IFrameSource rsc, ChangeColorContext chcc)
         {
-            if(!gis.GetUniverse().IsInArrayRange(rsc.GetFrame().Frames))
+            if(!Arrays.IsInArrayRange(gis.GetUniverse(), rsc.GetFrame().Frames))
                 return false;
 
             var df = rsc.GetFrame()[gis.GetUniverse()];
             if(gis.GetChannels().Count != 1)
                 return false;
 
-            if(!gis.GetChannels()[0].IsInArrayRange(df.Curves))
+            if(!Arrays.IsInArrayRange(gis.GetChannels()[0], df.Curves))
                 return false;
 
             var c = df.Curves[gis.GetChannels()[0]];
@@ -120,7 +120,7 @@ namespace Reactivo.GUI.Settings
 
         static void HighlighAllSegments(UniverseMapping gis, IFrameSource rsc, ChangeColorContext chcc)
         {
-            if(!gis.GetUniverse().IsInArrayRange(rsc.GetFrame().Frames))
+            if(!Arrays.IsInArrayRange(gis.GetUniverse(), rsc.GetFrame().Frames))
                 return;
 
             var df = rsc.GetFrame()[gis.GetUniverse()];
@@ -130,7 +130,7 @@ namespace Reactivo.GUI.Settings
 
         static void HighlighSegments(UniverseMapping gis, IFrameSource rsc, ChangeColorContext chcc)
         {
-            if(!gis.GetUniverse().IsInArrayRange(rsc.GetFrame().Frames))
+            if(!Arrays.IsInArrayRange(gis.GetUniverse(), rsc.GetFrame().Frames))
                 return;
 
             var df = rsc.GetFrame()[gis.GetUniverse()];
@@ -148,7 +148,7 @@ namespace Reactivo.GUI.Settings
 
         static void HighlighCurve(int ci, DeviceFrame df, ChangeColorContext chcc)
         {
-            if(!ci.IsInArrayRange(df.Curves))
+            if(!Arrays.IsInArrayRange(ci, df.Curves))
                 return;
 
             df.Curves[ci].Segments.ForEach(s => HighlightSegmentColor(s, chcc));

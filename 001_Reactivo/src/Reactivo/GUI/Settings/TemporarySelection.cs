@@ -1,10 +1,8 @@
-using Reactivo.Common;
 using Reactivo.Data;
 using Reactivo.Data.Devices;
 using Reactivo.Data.Scenes.GUI;
 using ValneVio.Performance;
 using ValneVio.SystemUtils;
-using StclSharpDX.Common;
 using System.Windows;
 
 namespace Reactivo.GUI.Settings

@@ -2,9 +2,7 @@ using System;
 using MahApps.Metro.Controls.Dialogs;
 using ValneVio.SystemUtils;
 using ValneVio.WPF;
-using ValneVio.IO;
 using System.Windows;
-using ValneVio.AffineTransform;
 
 namespace Reactivo.GUI.Nanoleaf.Commands
 {

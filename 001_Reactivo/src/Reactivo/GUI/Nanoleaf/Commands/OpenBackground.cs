@@ -2,7 +2,6 @@ using System;
 using ValneVio.SystemUtils;
 using ValneVio.WPF;
 using System.Windows.Media.Imaging;
-using ValneVio.IO;
 using Microsoft.Win32;
 
 namespace Reactivo.GUI.Nanoleaf.Commands
@@ -65,7 +64,7 @@ namespace Reactivo.GUI.Nanoleaf.Commands
             {
                 // Only a user-picked file is saved to the temp path, so reopening the temp file
                 // never writes onto itself.
-                GrabBackgroundUtils.TryToSaveBackground(bi.CreateBitmapFromBitmapSource());
+                GrabBackgroundUtils.TryToSaveBackground(WPFUtils.CreateBitmapFromBitmapSource(bi));
             }
         }
 

@@ -6,7 +6,6 @@ using ValneVio.SystemUtils;
 using ValneVio.WPF;
 using ValneVio.WPF.GUI;
 using MahApps.Metro.Controls.Dialogs;
-using ValneVio.IO;
 using ValneVio.IniFile;
 
 namespace Reactivo.GUI.Settings.Commands

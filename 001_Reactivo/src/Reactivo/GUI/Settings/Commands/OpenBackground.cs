@@ -59,12 +59,12 @@ namespace Reactivo.GUI.Settings.Commands
             }
 
             sw.drawCanvas.BackgrImage = bmp;
-            context.OverlayScene.SetBitmap(bmp.CreateBitmapFromBitmapSource());
+            context.OverlayScene.SetBitmap(WPFUtils.CreateBitmapFromBitmapSource(bmp));
 
             // A newly picked file is saved as the background too, so it is reloaded next time.
             if (newFile)
             {
-                GrabBackgroundUtils.TryToSaveBackground(bmp.CreateBitmapFromBitmapSource());
+                GrabBackgroundUtils.TryToSaveBackground(WPFUtils.CreateBitmapFromBitmapSource(bmp));
             }
         }
 

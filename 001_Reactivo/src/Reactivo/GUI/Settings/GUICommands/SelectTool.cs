@@ -1,6 +1,5 @@
 using System.Windows;
 using ValneVio.Performance;
-using ValneVio.SystemIni;
 using ValneVio.WPF;
 
 namespace Reactivo.GUI.Settings.GUICommands
