@@ -8,6 +8,7 @@ using Reactivo.GUI.Nanoleaf.Commands;
 using Reactivo.GUI.Nanoleaf.Tools;
 using Reactivo.GUI.Preview;
 using Reactivo.GUI.Settings;
+using ValneVio.WPF.DXControls;
 using WPFDrawing = System.Windows.Media;
 
 namespace Reactivo.GUI.Nanoleaf

@@ -3,6 +3,7 @@ using Reactivo.Data.Devices;
 using Reactivo.Data.Scenes.GUI;
 using ValneVio.Performance;
 using ValneVio.SystemUtils;
+using StclSharpDX.Common;
 using System.Windows;
 
 namespace Reactivo.GUI.Settings
