@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using ValneVio.Cryptography;
 using ValneVio.LEDNET3;
-using ValneVio.LEDNET3.LEC3FrameStructs;
+using static ValneVio.LEDNET3.LEC3FrameStructs;
 using ValneVio.Performance;
 using ValneVio.SystemUtils;
 

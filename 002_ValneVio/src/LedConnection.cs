@@ -2,7 +2,7 @@ using System;
 using System.Net;
 
 using ValneVio.Ethernet;
-using ValneVio.LEDNET3.LEC3Structs;
+using static ValneVio.LEDNET3.LEC3Structs;
 using ValneVio.LEDNET3.LEC3Keys;
 using ValneVio.SystemUtils;
 

@@ -14,7 +14,7 @@ using ValneVio.GUIUtils;
 using ValneVio.Laser;
 using ValneVio.Laser.LaserDebug;
 using ValneVio.LEDNET3;
-using ValneVio.LEDNET3.LEC3FrameStructs;
+using static ValneVio.LEDNET3.LEC3FrameStructs;
 using ValneVio.Mathematics;
 using ValneVio.Performance;
 using ValneVio.Performance.FrameTrackers;

@@ -1,4 +1,4 @@
-using LEC3Structs;
+using static ValneVio.LEDNET3.LEC3Structs;
 using ValneVio.SystemUtils;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using System.Security;
 using ValneVio.SystemUtils.Invoker;
 using ValneVio.Xml;
 using System.ComponentModel.Design;
-using DirectShowLib;
 using System.Windows.Forms;
 
 namespace ValneVio.MIDI

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using ValneVio.LEDNET3.FrameImport;
 using ValneVio.Mathematics;
 using ValneVio.Performance;
 using ValneVio.SystemUtils;

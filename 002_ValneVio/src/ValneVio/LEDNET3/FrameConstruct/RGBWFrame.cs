@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using ValneVio.LEDNET3.FrameImport;
 using ValneVio.LEDNET3.LNTFiles.LN2;
-using ValneVio.LEDNET3.LNTFiles.LN2.LN2Structs;
+using static ValneVio.LEDNET3.LNTFiles.LN2.LN2Structs;
 using ValneVio.Performance;
 using ValneVio.SystemUtils;
 

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using ValneVio.LEDNET3.LNTFiles.LNT.LNTStructs;
+using static ValneVio.LEDNET3.LNTFiles.LNT.LNTStructs;
 using ValneVio.Performance;
 using ValneVio.SystemUtils;
 

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using ValneVio.ExtensionMethods;
 using ValneVio.Mathematics;
 
 // ---------------------------------------------------------------------------------
