@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using System;
 using System.Threading;
+using FtStatus = ValneVio.DMX.FtdiInterop.FT_STATUS;
 
 internal sealed partial class FtdiDevice
 {

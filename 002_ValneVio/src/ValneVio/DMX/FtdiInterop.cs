@@ -10,7 +10,7 @@ namespace ValneVio.DMX
     internal partial class FtdiInterop
     {
         // Enum of the return codes
-        private enum FT_STATUS
+        internal enum FT_STATUS
         {
             /// <summary>
             /// Zero is the only success code; every wrapper below treats any nonzero result as
