@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows;
-using Midi;
 
 namespace ValneVio.DMX
 {
@@ -11,7 +10,7 @@ namespace ValneVio.DMX
     internal partial class FtdiInterop
     {
         // Enum of the return codes
-        private enum FT_STATUS
+        internal enum FT_STATUS
         {
             /// <summary>
             /// Zero is the only success code; every wrapper below treats any nonzero result as
