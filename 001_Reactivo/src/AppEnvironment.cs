@@ -15,6 +15,16 @@ internal static class AppEnvironment
     private static string logFilePath = string.Empty;
     private static int counter = 0;
 
+    /// <summary>
+    /// First line of the crash message.
+    /// </summary>
+    public const string WhoopsMessage = "Whoops! Something went wrong.";
+
+    /// <summary>
+    /// The product picture the About window shows.
+    /// </summary>
+    public const string ProductPictureLocation = "pack://application:,,,/Reactivo;component/Resources/App.ico";
+
     public static CultureInfo GetSavedCulture()
     {
         return savedCulture;

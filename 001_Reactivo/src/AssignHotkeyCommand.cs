@@ -53,7 +53,7 @@ internal sealed class AssignHotkeyCommand : CommandBase
         curScene.HotKey = new HotkeyWithModifiers
                               {
                                   Key = temp.Key,
-                                  Modifiers = temp.Modifiers
+                                  Modifiers = (System.Windows.Input.ModifierKeys)temp.Modifiers
                               };
 
         // Re-registers scene hotkeys so the new binding takes effect immediately.

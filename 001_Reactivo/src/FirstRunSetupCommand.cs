@@ -133,7 +133,7 @@ internal sealed class FirstRunSetupCommand : CommandBase
             line.SetLedCount(val - 1);
             RS.GetPoints().Add(line);
             RS.GetPoints().Add(new LedLine(new System.Windows.Point(.75, val2)));
-            DD.BG.GetCurves().Add(RS);
+            DD.BG.GetStrokes().Add(RS);
             WDevices.Devices.Add(DD);
         }
         var up = new RenderSceneCommand();

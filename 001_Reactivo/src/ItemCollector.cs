@@ -29,7 +29,7 @@ internal sealed class ItemCollector : IFrameSink
     public void Submit(RenderSession session)
     {
         // Entries are added to the list without clearing, so submitting twice duplicates them.
-        foreach (DeviceEntry entry in session.GetTimer().GetEntries())
+        foreach (DeviceEntry entry in session.GetTimer().GetNodes())
         {
             GetItems().Add(entry);
         }

@@ -34,6 +34,6 @@ internal sealed class RenderFrameHandler : IFrameSink
     public void Submit(RenderSession session)
     {
         session.SetRenderFrame(GetRenderFrame());
-        session.GetDeviceRenderHub().SetIODevices(renderers);
+        session.GetDeviceRenderHub().UpdateRenderers(renderers);
     }
 }

@@ -153,6 +153,6 @@ sealed class RenderLoop
     /// </summary>
     private void updateStateDisplay()
     {
-        _Session.GetStateDisplay().afu(_Session.GetTimer().GetNodes());
+        _Session.GetStateDisplay().ApplyDeviceEntries(_Session.GetTimer().GetNodes());
     }
 }

@@ -1,7 +1,5 @@
 using Reactivo.Data.Scenes;
 using Reactivo.Data.Scenes.Grabber;
-using Reactivo.Data.Scenes.Laser;
-using StclSharpDX.Common;
 using System.Collections.ObjectModel;
 
 namespace Reactivo.GUI

@@ -1,4 +1,3 @@
-using Reactivo.Common.Devices;
 using System.Windows.Media;
 
 namespace Reactivo.Data.Devices

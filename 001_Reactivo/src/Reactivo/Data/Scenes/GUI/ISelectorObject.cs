@@ -1,5 +1,3 @@
-using StclSharpDX.Common;
-using Wpf.Common;
 
 namespace Reactivo.Data.Scenes.GUI
 {

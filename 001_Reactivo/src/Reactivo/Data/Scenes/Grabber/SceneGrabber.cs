@@ -1,4 +1,3 @@
-using Reactivo.Data.Attributes;
 using Reactivo.Data.Frames;
 using Reactivo.Data.IniFileItems;
 using Reactivo.Data.Scenes;
