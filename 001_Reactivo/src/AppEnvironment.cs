@@ -71,6 +71,19 @@ internal static class AppEnvironment
         flag = value;
     }
 
+    /// <summary>
+    /// The DisconnectDevice argument switches the program into test mode.
+    /// </summary>
+    public static void ApplyArguments(string[] args)
+    {
+        ValneVio.SystemUtils.CommandLineArguments cla = new ValneVio.SystemUtils.CommandLineArguments(args);
+        if (cla.Exists("DisconnectDevice"))
+        {
+            ValneVio.SystemUtils.EZLogger.Info("Closing in test mode");
+            SetFlag(true);
+        }
+    }
+
     public static string GetAppDataDirectory()
     {
         string path = Environment.GetFolderPath(
@@ -92,7 +105,14 @@ internal static class AppEnvironment
     {
         SetSavedCulture(Thread.CurrentThread.CurrentCulture);
         // The thread culture is saved first so it can be read back via GetSavedCulture.
-        Thread.CurrentThread.CurrentCulture = new CultureInfo(StringTable.Get(1176697765));
+        // The culture's name is a hidden string; where the StringTable stand-in gives no known
+        // culture, the thread keeps its own.
+        try
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(StringTable.Get(1176697765));
+        } catch (CultureNotFoundException)
+        {
+        }
 
         CreateLogFilePath();
     }

@@ -84,12 +84,7 @@ namespace Shell
 		{
 			// Passing the DisconnectDevice argument switches the app into test mode through
 			// AppEnvironment.SetFlag.
-			CommandLineArguments cla = new CommandLineArguments(e.Args);
-			if (cla.Exists("DisconnectDevice"))
-			{
-				EZLogger.Info("Closing in test mode");
-				AppEnvironment.SetFlag(true);
-			}
+			AppEnvironment.ApplyArguments(e.Args);
 		}
 
 		public static bool IsInDesignMode()
