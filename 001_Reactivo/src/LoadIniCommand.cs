@@ -18,8 +18,8 @@ internal sealed class LoadIniCommand : CommandBase
 
         string folder = AppEnvironment.GetSecondaryName();
 
-        // The file name comes from the string table, so the INI file loaded depends on that entry.
-        string file = StringCollection.Get("szProfileNotSelected");
+        // The file SaveIniCommand writes.
+        string file = "Solution";
 
         IniFile2 iniFile = new IniFile2(folder, AppEnvironment.GetSubfolderName(), file);
         
