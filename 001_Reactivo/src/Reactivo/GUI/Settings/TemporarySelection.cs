@@ -1,4 +1,3 @@
-using Reactivo.Common;
 using Reactivo.Data;
 using Reactivo.Data.Devices;
 using Reactivo.Data.Scenes.GUI;
