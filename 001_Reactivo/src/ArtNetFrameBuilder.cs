@@ -53,7 +53,7 @@ sealed class ArtNetFrameBuilder
             update[2] = x.Color.B;
             update[3] = x.Color.W;
 
-            dataToReturn.Append(pBytes: update, nIndexPBytes: 0, nLength: 0);
+            dataToReturn.Append(appArr: update, appendFrom: 0, numOfBytesToAppend: 0);
         });
         
         update[0] = 0;
@@ -63,7 +63,7 @@ sealed class ArtNetFrameBuilder
         // Adds at most four zero groups, and only while the buffer holds fewer than 1024 bytes.
         for (int i = 0; dataToReturn.UsedLength < 1024 && i < 4; i++)
         {
-            dataToReturn.Append(pBytes: update, nIndexPBytes: 0, nLength: 0);
+            dataToReturn.Append(appArr: update, appendFrom: 0, numOfBytesToAppend: 0);
         }
     }
 
@@ -117,7 +117,7 @@ sealed class ArtNetFrameBuilder
             //Add color data
             byte[] bytesToSendArray;
             int startByteToWrite;
-            artnetPacket.InitAndGetArray(seqNum: sequenceNumber, physical: 1, subUni: (ushort) artnetUniendx, length: 512, retArr: out bytesToSendArray, startByteToWrite: out startByteToWrite);
+            artnetPacket.InitAndGetArray(outputSequence: sequenceNumber, physical: 1, universe: (ushort) artnetUniendx, dmxSize: 512, buffer: out bytesToSendArray, bufferStart: out startByteToWrite);
             startByteToWrite += UIDOffset;
             int nextArrayIndex = startByteToWrite;
             for (int i = 0; i < numOfColorBytesToCopy; ++i)

@@ -45,14 +45,14 @@ namespace Reactivo.Data {
       WEDevices devs = AppServices.GetWorkspace().GetElem<WEDevices>();
       uint maxElementID = 0;
       foreach (ReactivoDevice device in devs.Devices) {
-        foreach (BezierCurve curve in device.BG.GetCurveList()) {
+        foreach (BezierCurve curve in device.BG.GetStrokes()) {
           if (curve.GetOrAssignCurveId() > maxElementID)
             maxElementID = curve.GetOrAssignCurveId();
         }
       }
       IEnumerable<IDevice3RD> ieDevices = AppServices.GetWorkspace().GetElem<WEDevices3RD>().Devices;
       foreach (IDevice3RD device in ieDevices) {
-        uint[] deviceElementIDs = device.GetCurveIDs();
+        List<uint> deviceElementIDs = device.GetCurveIDs();
         foreach (uint f_ElementId in deviceElementIDs) {
           if (f_ElementId > maxElementID)
             maxElementID = f_ElementId;

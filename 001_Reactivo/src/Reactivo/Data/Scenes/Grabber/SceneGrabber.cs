@@ -119,7 +119,7 @@ namespace Reactivo.Data.Scenes.Grabber
             // its own size.
             bitmapRectInMapping = null;
 
-            rsc.GetFrame().Frames.ForEach(frm =>
+            System.Array.ForEach(rsc.GetFrame().Frames, frm =>
             {
                 (frm as DeviceFrame).Curves.ForEach(c =>
                 {
@@ -180,7 +180,7 @@ namespace Reactivo.Data.Scenes.Grabber
                 bitmapRectInMapping = r;
             }
 
-            currentRContext.GetFrame().Frames.ForEach(frm =>
+            System.Array.ForEach(currentRContext.GetFrame().Frames, frm =>
            {
                var pts = (frm as DeviceFrame).Points;
                for (int i = 0; i < pts.Count; i++)

@@ -7,6 +7,7 @@ using ValneVio.Xml;
 using Reactivo.Data.Devices.Nanoleaf.Communication.Requests;
 using System.Windows;
 using Reactivo.Data.Devices.Nanoleaf.Communication.Layout;
+using DataFormat = RestSharp.DataFormat;
 
 namespace Reactivo.Data.Devices.Nanoleaf.Communication
 {
