@@ -47,6 +47,7 @@ public class StartTests
         new SaveIniCommand().Execute();
         items.ForcedIPs.Clear();
 
+        ValneVio.ArtNet.Poll.ArtNetPeriodicPoll.PollAddress = System.Net.IPAddress.Loopback;
         new LoadForcedIpsCommand().Execute();
         RenderLoop loop = AppServices.GetRenderLoop();
         try
