@@ -40,7 +40,7 @@ namespace ValneVio.Tutorials
             this.availableTutorials = new List<Tutorial>();
 
             XmlLoadFile xmlloadFile = new XmlLoadFile();
-            if (xmlloadFile.Open(filename, requiredXmlName) == false)
+            if (xmlloadFile.Open(filename, requiredXmlName, null) == false)
             {
                 return false;
             }
