@@ -15,6 +15,16 @@ internal static class AppEnvironment
     private static string logFilePath = string.Empty;
     private static int counter = 0;
 
+    /// <summary>
+    /// First line of the crash message.
+    /// </summary>
+    public const string WhoopsMessage = "Whoops! Something went wrong.";
+
+    /// <summary>
+    /// The product picture the About window shows.
+    /// </summary>
+    public const string ProductPictureLocation = "pack://application:,,,/Reactivo;component/Resources/App.ico";
+
     public static CultureInfo GetSavedCulture()
     {
         return savedCulture;
@@ -61,6 +71,19 @@ internal static class AppEnvironment
         flag = value;
     }
 
+    /// <summary>
+    /// The DisconnectDevice argument switches the program into test mode.
+    /// </summary>
+    public static void ApplyArguments(string[] args)
+    {
+        ValneVio.SystemUtils.CommandLineArguments cla = new ValneVio.SystemUtils.CommandLineArguments(args);
+        if (cla.Exists("DisconnectDevice"))
+        {
+            ValneVio.SystemUtils.EZLogger.Info("Closing in test mode");
+            SetFlag(true);
+        }
+    }
+
     public static string GetAppDataDirectory()
     {
         string path = Environment.GetFolderPath(
@@ -82,7 +105,14 @@ internal static class AppEnvironment
     {
         SetSavedCulture(Thread.CurrentThread.CurrentCulture);
         // The thread culture is saved first so it can be read back via GetSavedCulture.
-        Thread.CurrentThread.CurrentCulture = new CultureInfo(StringTable.Get(1176697765));
+        // The culture's name is a hidden string; where the StringTable stand-in gives no known
+        // culture, the thread keeps its own.
+        try
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(StringTable.Get(1176697765));
+        } catch (CultureNotFoundException)
+        {
+        }
 
         CreateLogFilePath();
     }
