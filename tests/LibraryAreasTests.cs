@@ -7,6 +7,7 @@ using System.Xml;
 using ValneVio.Abstract_Classes;
 using ValneVio.ArtNet;
 using ValneVio.Laser;
+using ValneVio.Laser.Blanking;
 using ValneVio.Laser.ILDA;
 using ValneVio.MIDI;
 using ValneVio.MIDI.Events;
@@ -38,6 +39,20 @@ public class LibraryAreasTests
                 Assert.True(LPoint.PointsAreSame(frame.Points[i], loaded.Points[i]), i + ": " + loaded.Points[i]);
         }
         finally { File.Delete(path); }
+    }
+
+    [Fact]
+    public void Blanking_JumpBetweenLitRunsIsMadeBlank()
+    {
+        var frame = new LFrame();
+        frame.AddPoint(LPoint.MakePoint(0, 0, 1, 255, 0, 0));
+        frame.AddPoint(LPoint.MakePoint(100, 0, 1, 0, 0, 0));      // blank move
+        frame.AddPoint(LPoint.MakePoint(200, 0, 1, 0, 255, 0));
+        new BlankOptimizer().OptimizeFrame(ref frame);
+        var pts = frame.Points;
+        Assert.Equal(new float[] { 0, 0, 0, 100, 100, 200, 200 }, Array.ConvertAll(pts, p => p.x));
+        Assert.Equal(new[] { false, false, true, true, false, false, true }, Array.ConvertAll(pts, p => p.IsBlank));
+        Assert.Equal(new byte[] { 10, 0, 15, 0 }, new[] { pts[1].multiplier, pts[2].multiplier, pts[3].multiplier, pts[4].multiplier });
     }
 
     [Fact]
