@@ -19,6 +19,22 @@ namespace VelveZo.SystemUtils
         public static Assembly ApplicationAssembly;
 
         /// <summary>
+        /// The assembly's types; those that can't be loaded (a base class in an absent assembly,
+        /// such as WPF under Mono) are left out.
+        /// </summary>
+        private static Type[] GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null).ToArray();
+            }
+        }
+
+        /// <summary>
         /// Find all types inherited from given parent type. Searches from assembly that calls this.
         /// </summary>
         /// <param name="parentType">Parent type. Inherited types must inherit from this type</param>
@@ -38,8 +54,7 @@ namespace VelveZo.SystemUtils
         public static Type[] FindInheritedTypes(Type parentType, Assembly assembly)
         {
             Type parentTP = parentType;
-            // If any type in the assembly fails to load, GetTypes throws and nothing is returned.
-            Type[] types = assembly.GetTypes();
+            Type[] types = GetLoadableTypes(assembly);
             // IsAssignableFrom also matches indirect descendants, abstract types and derived
             // interfaces. Only the parent type itself is excluded.
             return types.Where(childType => parentTP.IsAssignableFrom(childType) && childType != parentTP).ToArray();
@@ -115,7 +130,7 @@ namespace VelveZo.SystemUtils
         /// <returns>Types which implements given interface</returns>
         public static Type[] FindInheritedFromInterface(Type requiredInterface, Assembly assembly)
         {
-            Type[] allTypes = assembly.GetTypes();
+            Type[] allTypes = GetLoadableTypes(assembly);
             ArrayList typesWithInterface = new ArrayList();
 
             for (int typeCounter = 0; typeCounter < allTypes.Length; typeCounter++)
