@@ -42,7 +42,6 @@ using System.Windows.Markup;
 [assembly: SecurityTransparent()]
 [assembly: AllowPartiallyTrustedCallers()]
 [assembly: XmlnsDefinition("http://schemas.microsoft.com/winfx/2006/xaml/presentation", "ValneVio")]
-[assembly: XmlnsDefinition("http://schemas.microsoft.com/winfx/2006/xaml/presentation", "ValneVio.Motors")]
-[assembly: XmlnsDefinition("http://schemas.microsoft.com/winfx/2006/xaml/presentation", "ValneVio.Switches")]
-[assembly: XmlnsDefinition("http://schemas.microsoft.com/winfx/2006/xaml/presentation", "ValneVio.CastControls")]
+// ValneVio.Motors, ValneVio.Switches and ValneVio.CastControls hold no types in this library; mapping them
+// made the XAML compiler emit usings of absent namespaces into every page of the application.
 [assembly: TargetFramework(".NETFramework,Version=v4.0,Profile=Client", FrameworkDisplayName = ".NET Framework 4 Client Profile")]
