@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using ValneVio.Laser.Models;
 using ValneVio.Abstract_Classes;
 using ValneVio.WPF.GUI;
 
