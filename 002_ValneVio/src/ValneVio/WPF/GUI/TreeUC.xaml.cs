@@ -9,6 +9,7 @@ using ValneVio.WPF.GUI.TreeNamespace;
 using ValneVio.Abstract_Classes;
 using ValneVio.Editor;
 using ValneVio.Performance;
+using Color = System.Windows.Media.Color;
 
 namespace ValneVio.WPF.GUI
 {
@@ -189,6 +190,20 @@ namespace ValneVio.WPF.GUI
         public void Refresh()
         {
             treeCanvas.Redraw();
+        }
+        /// <summary>
+        /// Lets the owner draw a node's header content (HeaderContentDrawn).
+        /// </summary>
+        public void FormattedTextDrawCall(TreeNode node, DrawingContext dc, Rect area)
+        {
+            HeaderContentDrawn?.Invoke(node, dc, area);
+        }
+        /// <summary>
+        /// Passes a press in a node's header content to the owner (HeaderContentClicked).
+        /// </summary>
+        public void MouseDownInNode(TreeNode node, Point pos, Rect area, ref bool handled)
+        {
+            HeaderContentClicked?.Invoke(node, pos, area, ref handled);
         }
         #region func
         /// <summary>

@@ -1,7 +1,6 @@
 using ValneVio.Editor;
 using System;
 using System.Windows;
-using ValneVio.UserControls.Logic;
 using ValneVio.Abstract_Classes;
 
 namespace ValneVio.WPF.GUI.TreeNamespace
@@ -40,7 +39,7 @@ namespace ValneVio.WPF.GUI.TreeNamespace
             this.userControl = userControl;
 
             // The style is given a reference to this context before the selection is created.
-            style.TreeContext = this;
+            style.SetContext(this);
 
             this.selection = new TreeSelection(this);
         }

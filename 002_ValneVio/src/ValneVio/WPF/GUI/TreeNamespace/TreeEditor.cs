@@ -1,5 +1,4 @@
 using ValneVio.Editor;
-using ValneVio.UserControls.Logic;
 
 namespace ValneVio.WPF.GUI.TreeNamespace
 {

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValneVio.Abstract_Classes;
-using ValneVio.Area_Editors;
 using ValneVio.Editor;
-using ValneVio.WPF.GUI.TeXMacs.TeXNamespace;
 
 namespace ValneVio.WPF.GUI.TreeNamespace
 {

@@ -6,8 +6,6 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using ValneVio.Abstract_Classes;
 using ValneVio.Editor;
-using ValneVio.WPF.GUI.ReferenceCode;
-using ValneVio.Property;
 
 namespace ValneVio.WPF.GUI.TreeNamespace
 {

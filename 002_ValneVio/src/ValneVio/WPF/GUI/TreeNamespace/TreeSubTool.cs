@@ -4,9 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 using ValneVio.Abstract_Classes;
-using ValneVio.WPF.GUI.ReferenceCode;
 using ValneVio.Editor;
-using ValneVio.WPF.GUI.TeXMacs.TeXNamespace;
 
 namespace ValneVio.WPF.GUI.TreeNamespace
 {

@@ -1,10 +1,6 @@
 using System.Windows;
 using ValneVio.Abstract_Classes;
-using ValneVio.Area_Editors;
-using ValneVio.Codes;
-using ValneVio.Data_Transfer_Classes;
 using ValneVio.Editor;
-using ValneVio.WPF.GUI.TeXMacs.TeXNamespace;
 
 namespace ValneVio.WPF.GUI.TreeNamespace
 {
@@ -14,13 +10,13 @@ namespace ValneVio.WPF.GUI.TreeNamespace
     public class TreeTool : Tool<TreeContext, TreeEditor,TreeSelection, TreeTool, TreeSubTool>
     {
         TreeDragTool clickSubTool;
-        TreeDragSubTool movingSubTool;
+        TreeSubTool movingSubTool;
 
         public TreeTool(TreeEditor editor)
             : base(editor)
         {
             ClickSubTool = new TreeDragTool(editor);
-            MovingSubTool = new TreeDragSubTool(editor);
+            MovingSubTool = new TreeSubTool(editor);
             subTools = new TreeSubTool[]
             {
                 ClickSubTool, MovingSubTool
@@ -70,7 +66,7 @@ namespace ValneVio.WPF.GUI.TreeNamespace
         }
 
 
-        private TreeDragSubTool MovingSubTool
+        private TreeSubTool MovingSubTool
         {
             get
             {
