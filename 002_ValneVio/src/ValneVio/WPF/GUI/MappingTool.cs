@@ -4,15 +4,15 @@ namespace ValneVio.WPF.GUI
 {
     public class MappingTool : Tool<MappingContext, MappingEditor, MappingSelection, MappingTool, MappingSubTool>
     {
-        private DefaultSubTool dragNormalLayerGroupSub;
-        private HandleSubTool dragMultiLayerGroupSub;
-        private PointerSubTool dragMappingScaleSub;
+        private MappingSubTool dragNormalLayerGroupSub;
+        private MappingDragTool dragMultiLayerGroupSub;
+        private MappingSelectTool dragMappingScaleSub;
 
         public MappingTool(MappingEditor editor) : base(editor)
         {
-            dragNormalLayerGroupSub = new DefaultSubTool(editor);
-            dragMultiLayerGroupSub = new HandleSubTool(editor);
-            dragMappingScaleSub = new PointerSubTool(editor);
+            dragNormalLayerGroupSub = new MappingSubTool(editor);
+            dragMultiLayerGroupSub = new MappingDragTool(editor);
+            dragMappingScaleSub = new MappingSelectTool(editor);
             subTools = new MappingSubTool[] { dragNormalLayerGroupSub, dragMultiLayerGroupSub, dragMappingScaleSub };
         }
 
