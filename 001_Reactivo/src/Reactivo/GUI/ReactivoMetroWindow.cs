@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using MahApps.Metro.Controls;
 using ValneVio.IniFile;
-using ValneVio.IO;
 using ValneVio.SystemUtils;
 using ValneVio.WPF.GUI.WindowUtils;
 using ValneVio.WPF;
@@ -195,7 +194,7 @@ namespace Reactivo.GUI
         {
             foreach (XmlNode node in parent.ChildNodes)
             {
-                if (node.Name == "MetroWindow" && node.GetNodeAttribute("Name", out string name))
+                if (node.Name == "MetroWindow" && XmlUtils.GetNodeAttribute(node, "Name", out string name))
                 {
                     var storedWindow = new WindowScreenState();
                     if (storedWindow.Load(loadFile, node))
