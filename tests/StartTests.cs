@@ -41,6 +41,8 @@ public class StartTests
     [Fact]
     public void LoadForcedIps_LeavesARunningRenderLoopAndTheIniForcedIps()
     {
+        // Window geometry holds WPF types, which Mono lacks.
+        AppServices.GetIniItems().Items.RemoveAll(i => i.Name == "MetroWindow");
         ProgramIniItems items = AppServices.GetIniItems().GetItem<ProgramIniItems>();
         items.ForcedIPs.Clear();
         items.ForcedIPs.Add(new ForcedIP { Serial = 4242, IPAddress = "127.0.0.1" });

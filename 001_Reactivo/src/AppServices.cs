@@ -9,7 +9,8 @@ sealed class AppServices
     /// <summary>
     /// Reference to main window
     /// </summary>
-    static MainWindow _MainWindow = null;
+    // Held as object so that AppServices loads where WPF is absent (the tests under Mono).
+    static object _MainWindow = null;
 
     /// <summary>
     /// The render loop current instance
@@ -71,7 +72,7 @@ sealed class AppServices
     /// <returns></returns>
     public static MainWindow GetMainWindow()
     {
-        return _MainWindow;
+        return (MainWindow)_MainWindow;
     }
 
    
