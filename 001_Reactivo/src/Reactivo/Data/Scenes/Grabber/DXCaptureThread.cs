@@ -271,7 +271,7 @@ namespace Reactivo.Data.Scenes.Grabber
 
                     EZLogger.Info("InitDX width=" + width + " height=" + height);
                 }
-                catch (SharpDX.SharpDXException ex)
+                catch (Exception ex) when (ex is SharpDX.SharpDXException || ex is DllNotFoundException)
                 {
                     EZLogger.Error("Failed to initialize DXGI! Using GDI.");
                     EZLogger.Error(ex.ToString());
