@@ -5,6 +5,8 @@ using System.Linq;
 
 namespace ValneVio.Performance.FrameTrackers
 {
+    using Color = System.Drawing.Color;
+
     /// <summary>
     /// Draws each tracker as one timeline row. Time maps linearly onto the bitmap width, and each
     /// tick mark is coloured by its Counter.
