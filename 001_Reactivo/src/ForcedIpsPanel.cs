@@ -1,5 +1,5 @@
 /// <summary>
-/// Render-loop item carrying the forced IP list; Submit does nothing with the session.
+/// Render-loop item carrying the forced IP list; Submit hands it to the session's Art-Net dispatcher.
 /// </summary>
 internal sealed class ForcedIpsPanel : IFrameSink
 {
@@ -21,5 +21,6 @@ internal sealed class ForcedIpsPanel : IFrameSink
 
     public void Submit(RenderSession session)
     {
+        session.GetStateDisplay().SetForcedIps(forcedIps);
     }
 }

@@ -2,6 +2,7 @@ using ValneVio.SystemUtils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using Reactivo.Data.Devices;
 using Reactivo.Data.Frames;
@@ -15,6 +16,23 @@ internal sealed class FrameDispatcher : OutputDevice
     private byte frameCounter;
 
     private List<ArtNetOutput> outputs = new List<ArtNetOutput>();
+
+    private List<ForcedIP> forcedIps = new List<ForcedIP>();
+
+    /// <summary>
+    /// Serials sent to a fixed address, found by the poll or not.
+    /// </summary>
+    public void SetForcedIps(List<ForcedIP> value)
+    {
+        forcedIps = value ?? new List<ForcedIP>();
+    }
+
+    private IPAddress GetForcedAddress(int serial)
+    {
+        ForcedIP f = forcedIps.FirstOrDefault(x => x.Serial == serial);
+        IPAddress ip;
+        return f != null && IPAddress.TryParse(f.IPAddress, out ip) ? ip : null;
+    }
 
     public void Present(RenderFrame b)
     {
@@ -97,8 +115,14 @@ internal sealed class FrameDispatcher : OutputDevice
                 {
                     @class.entry.GetChannels().ForEach(class2.AddChannel);
                 }
-                class2.binding.Connect(@class.entry.GetAddress());
+                class2.binding.Connect(GetForcedAddress(@class.entry.Serial) ?? @class.entry.GetAddress());
             }
+        }
+        foreach (ArtNetOutput o in outputs)
+        {
+            IPAddress forced = GetForcedAddress(o.GetDeviceIdentifier().Serial);
+            if (forced != null)
+                o.Connect(forced);
         }
     }
 

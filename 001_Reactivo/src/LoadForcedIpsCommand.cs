@@ -13,6 +13,11 @@ internal sealed class LoadForcedIpsCommand : CommandBase
 
         new LoadIniCommand().Execute();
 
+        // A poll address from the ini replaces the broadcast before the new loop starts the scanner.
+        System.Net.IPAddress pollAddress;
+        if (System.Net.IPAddress.TryParse(AppServices.GetIniItems().GetItem<Reactivo.Data.IniFileItems.ProgramIniItems>().ArtNetPollAddress, out pollAddress))
+            ValneVio.ArtNet.Poll.ArtNetPeriodicPoll.PollAddress = pollAddress;
+
         // Replaces the render loop; it must happen after the ini load and before GetRenderLoop
         // below.
         AppServices.SetRenderLoop(new RenderLoop());

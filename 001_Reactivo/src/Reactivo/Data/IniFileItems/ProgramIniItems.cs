@@ -38,6 +38,12 @@ namespace Reactivo.Data.IniFileItems
 
         [XmlStclSerialized(SaveName = "GridRes")]
         private int gridRes = 1920;
+
+        /// <summary>
+        /// Where the Art-Net poll goes (e.g. 127.0.0.1); empty keeps the broadcast.
+        /// </summary>
+        [XmlStclSerialized(SaveName = "ArtNetPollAddress")]
+        private string artNetPollAddress = string.Empty;
         #region IIniFileSection Members
 
         /// <summary>
@@ -82,6 +88,18 @@ namespace Reactivo.Data.IniFileItems
             set
             {
                 forcedIPs = value;
+            }
+        }
+
+        public string ArtNetPollAddress
+        {
+            get
+            {
+                return artNetPollAddress;
+            }
+            set
+            {
+                artNetPollAddress = value;
             }
         }
 
