@@ -187,7 +187,7 @@ namespace Reactivo.GUI.Settings
 
             public static ColorRGBW AlphaMixColors(ColorRGBW inputColor, ColorRGBW highlightColor)
             {
-                // Alpha 255 gives pure highlight, and alpha 0 keeps the input colour.
+                // Alpha 0 gives pure highlight, and alpha 255 keeps the input colour, so a flash fades out.
                 float subAlpha = (float)highlightColor.A / 255.0f;
                 return new ColorRGBW((byte)MathUtils.LinearInterpolation((float)highlightColor.R, (float)inputColor.R, subAlpha),
                                      (byte)MathUtils.LinearInterpolation((float)highlightColor.G, (float)inputColor.G, subAlpha),
