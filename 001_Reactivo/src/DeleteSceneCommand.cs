@@ -37,6 +37,17 @@ internal sealed class DeleteSceneCommand : CommandBase
             StringTable.Get(1176691383)))
             return;
 
+        RemoveScene(banks, address, scene);
+
+        // Hotkeys are rebuilt so the deleted scene's hotkey is unregistered.
+        new SceneHotkeyRegistrar().Execute();
+    }
+
+    /// <summary>
+    /// The deletion beneath the question: the scene leaves the bank at the address.
+    /// </summary>
+    internal static void RemoveScene(Reactivo.Data.WEBanks banks, Reactivo.Data.Scenes.SceneAddress address, Reactivo.Data.Scenes.Scene scene)
+    {
         // Clears the selection and renderer before removal, so nothing keeps pointing at the
         // deleted scene.
         SelectSceneCommand select =
@@ -49,8 +60,5 @@ internal sealed class DeleteSceneCommand : CommandBase
 
         AppServices.GetMainViewModel().UpdateListOfScenes();
         AppServices.GetWorkspace().WorkspaceHasChanged = true;
-
-        // Hotkeys are rebuilt so the deleted scene's hotkey is unregistered.
-        new SceneHotkeyRegistrar().Execute();
     }
 }

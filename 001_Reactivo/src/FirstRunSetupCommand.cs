@@ -59,8 +59,7 @@ internal sealed class FirstRunSetupCommand : CommandBase
     private void RunWizard()
     {
         #region Add devices
-        // The returned task is not awaited, so this line does not pause the loop.
-        Task.Delay(1000);
+        Task.Delay(1000).Wait();
         var ADs = new ItemCollector();
         AppServices.GetRenderLoop().Enqueue(ADs);
         var timer2 = new MeasureDuration(true);
@@ -77,8 +76,7 @@ internal sealed class FirstRunSetupCommand : CommandBase
                 ADs = new ItemCollector();
                 AppServices.GetRenderLoop().Enqueue(ADs);
             }
-            // Not awaited, so the loop spins without waiting between checks.
-            Task.Delay(100);
+            Task.Delay(100).Wait();
 
             if (timer2.MeasuredTime >= 2000)
             {
@@ -108,21 +106,30 @@ internal sealed class FirstRunSetupCommand : CommandBase
         {
             val = (int)dlg.Value;
         }
+        BuildWorkspace(ADs.GetItems(), val);
+    }
+
+    /// <summary>
+    /// The wizard's work beneath its dialogs: one strip of val LEDs per found node, and a grabber
+    /// scene in bank 0, selected.
+    /// </summary>
+    internal static void BuildWorkspace(System.Collections.Generic.List<DeviceEntry> nodes, int val)
+    {
         var WDevices = AppServices.GetWorkspace().GetElem<Data.WEDevices>();
-        for (var i = 0; i < ADs.GetItems().Count; i++)
+        for (var i = 0; i < nodes.Count; i++)
         {
-            var device = ADs.GetItems()[i];
+            var device = nodes[i];
             var DD = new Data.Devices.ReactivoDevice()
             {
                 Serial = device.Serial
             };
             // A single device gets its strip at mid height, 0.5.
             var val2 = 0.5;
-            if (ADs.GetItems().Count > 1)
+            if (nodes.Count > 1)
             {
                 // Spreads strips evenly between heights 1/3 and 2/3; with 3 devices, i=1 gives
                 // f=0.5 and 1/3+1/6=0.5.
-                var f = (double)i / (double)(ADs.GetItems().Count - 1);
+                var f = (double)i / (double)(nodes.Count - 1);
                 val2 = (1.0 / 3) + (1.0 / 3) * f;
             }
 

@@ -21,8 +21,9 @@ sealed class LoadLastWorkspaceCommand : CommandBase
         // Empty workspace name
         if (string.IsNullOrEmpty(ini.LastWorkspaceFilename))
         {
-            string app_path = ImportantWindowsDirectories.GetDocumentWithPath("Reactivo", "");
-            // With no previous file, the Reactivo documents folder path is used as the file name.
+            string app_path = ImportantWindowsDirectories.GetDocumentWithPath("Reactivo", "Workspace.rws");
+            // With no previous file, the workspace goes to a file in the Reactivo documents folder.
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(app_path));
             ini.LastWorkspaceFilename = app_path;
         }
 

@@ -37,6 +37,17 @@ internal sealed class OpenWorkspaceCommand2 : CommandBase
     }
     public override void Execute()
     {
+        LoadWorkspace();
+        // Scene hotkeys are registered after all banks have loaded, so every scene's key is known.
+        if (IsLoaded())
+            new SceneHotkeyRegistrar().Execute();
+    }
+    /// <summary>
+    /// The load beneath Execute: a file that can't be opened or has another root is logged and
+    /// leaves the workspace as it is.
+    /// </summary>
+    internal void LoadWorkspace()
+    {
         EZLogger.LogFunctionNameInfo();
         EZLogger.Info(mFilePath);
         // Success is reset first, so any early return leaves IsLoaded false.
@@ -76,9 +87,5 @@ internal sealed class OpenWorkspaceCommand2 : CommandBase
             selectSceneByObject.SetScene(workspaceElementSettings[0].Scenes[0]);
             selectSceneByObject.Execute();
         }
-        // Register the hotkeys of the scenes
-        SceneHotkeyRegistrar hotkeyRegistrar = new SceneHotkeyRegistrar();
-        // Scene hotkeys are registered after all banks have loaded, so every scene's key is known.
-        hotkeyRegistrar.Execute();
     }
 }

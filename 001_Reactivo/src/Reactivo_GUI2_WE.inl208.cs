@@ -3,7 +3,7 @@ using ValneVio.SystemUtils;
 using ValneVio.Xml;
 
 /// <summary>
-/// Saves the workspace under a "Configs" root into the given file and logs an error when the file
+/// Saves the workspace under the root OpenWorkspaceCommand2 reads into the given file and logs an error when the file
 /// cannot be opened.
 /// </summary>
 internal sealed class SaveXmlCommand : CommandBase
@@ -20,12 +20,12 @@ internal sealed class SaveXmlCommand : CommandBase
         EZLogger.LogFunctionNameInfo();
         EZLogger.Info(this.fileName);
         XmlSaveFile b = new XmlSaveFile();
-        if (!b.Init("Configs", out XmlElement c, this.fileName, null))
+        if (!b.Init(StringTable.hr(1176690925), out XmlElement c, this.fileName, null))
         {
             EZLogger.Error("Error while saving configs to " + this.fileName);
             return;
         }
-        XmlElement d = b.XmlDoc.CreateElement("ControlConfigRoot");
+        XmlElement d = b.XmlDoc.CreateElement(StringTable.hr(1176690881));
         AppServices.GetWorkspace().Save(b, d);
         c.AppendChild(d);
         b.Close();

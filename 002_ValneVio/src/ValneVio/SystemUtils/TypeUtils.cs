@@ -11,7 +11,7 @@ namespace ValneVio.SystemUtils
             return type != typeof(string) && typeof(IEnumerable).IsAssignableFrom(type);
         }
 
-        /// <summary>The integer and floating-point types and decimal.</summary>
+        /// <summary>The integer and floating-point types and decimal, and enums (saved by name).</summary>
         public static bool IsNumericType(Type type)
         {
             switch (Type.GetTypeCode(type))
@@ -21,7 +21,7 @@ namespace ValneVio.SystemUtils
                 case TypeCode.Int32: case TypeCode.UInt32:
                 case TypeCode.Int64: case TypeCode.UInt64:
                 case TypeCode.Single: case TypeCode.Double: case TypeCode.Decimal:
-                    return !type.IsEnum;
+                    return true;
                 default:
                     return false;
             }

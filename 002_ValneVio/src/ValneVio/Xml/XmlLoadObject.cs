@@ -449,15 +449,15 @@ namespace ValneVio.Xml
                 if (classType.IsAbstract)
                 {
                     string typeId;
-                    // An abstract type needs a "Types" attribute on the node to choose the
-                    // concrete class. That class is looked up in the entry assembly.
-                    if (!XmlUtils.GetNodeAttribute(childNode, "Types", out typeId))
+                    // An abstract type needs the "Type" attribute XmlSaveObject writes to choose the
+                    // concrete class. That class is looked up in the application's assembly.
+                    if (!XmlUtils.GetNodeAttribute(childNode, "Type", out typeId))
                     {
                         sl.Error("Can not construct type of inherited class from xml " + classType.ToString());
                         return null;
                     }
 
-                    InheritedFinder.ConstructInheritedInstance(classType, Assembly.GetEntryAssembly(), typeId, out obj);
+                    InheritedFinder.ConstructInheritedInstance(classType, InheritedFinder.ApplicationAssembly ?? Assembly.GetEntryAssembly(), typeId, out obj);
                 }
                 else
                 {

@@ -57,7 +57,23 @@ namespace VelveZo.SystemUtils
             Type[] types = GetLoadableTypes(assembly);
             // IsAssignableFrom also matches indirect descendants, abstract types and derived
             // interfaces. Only the parent type itself is excluded.
-            return types.Where(childType => parentTP.IsAssignableFrom(childType) && childType != parentTP).ToArray();
+            return types.Where(childType => IsAssignable(parentTP, childType) && childType != parentTP).ToArray();
+        }
+
+        /// <summary>
+        /// Where the runtime lists a type whose base can't be loaded (WPF under Mono), that type
+        /// is left out like in GetLoadableTypes.
+        /// </summary>
+        private static bool IsAssignable(Type parentType, Type childType)
+        {
+            try
+            {
+                return parentType.IsAssignableFrom(childType);
+            }
+            catch (TypeLoadException)
+            {
+                return false;
+            }
         }
 
         /// <summary>

@@ -271,7 +271,8 @@ namespace Reactivo.Data.Scenes.Grabber
 
                     EZLogger.Info("InitDX width=" + width + " height=" + height);
                 }
-                catch (SharpDX.SharpDXException ex)
+                // Where DXGI itself is absent (dxgi.dll not found) the GDI fallback is taken too.
+                catch (System.Exception ex) when (ex is SharpDX.SharpDXException || ex is System.DllNotFoundException)
                 {
                     EZLogger.Error("Failed to initialize DXGI! Using GDI.");
                     EZLogger.Error(ex.ToString());
