@@ -33,7 +33,7 @@ sealed class ResizeTool : BaseCurveTool
     {
         get 
         {
-            return new BitmapImage(new System.Uri("/Resources/iRotate.png", System.UriKind.Absolute));
+            return new BitmapImage(new System.Uri("pack://application:,,,/Reactivo;component/Resources/iRotate.png", System.UriKind.Absolute));
         }
     }
 

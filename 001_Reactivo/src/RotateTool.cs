@@ -20,7 +20,7 @@ internal sealed class RotateTool : BaseCurveTool
 
     public override string Name => "Rotate";
 
-    public override BitmapImage ToolIcon => new BitmapImage(new Uri(@"Resources/Images/Rotate.png", UriKind.Absolute));
+    public override BitmapImage ToolIcon => new BitmapImage(new Uri(@"pack://application:,,,/Reactivo;component/Resources/Images/Rotate.png", UriKind.Absolute));
 
     protected override void DrawOverlay(DrawingContext b)
     {

@@ -29,7 +29,15 @@ internal sealed class SceneHotkeyRegistrar : CommandBase
             Reactivo.GUI.HotKey hotKey =
                 new Reactivo.GUI.HotKey(scene.HotKey.Key, scene.HotKey.Modifiers, true);
             hotKey.HotKeyPressed += mainWindow.SceneHotkey_HotKeyPressed;
-            AppServices.GetHotKeyHost().AddHotKey(hotKey);
+            try
+            {
+                AppServices.GetHotKeyHost().AddHotKey(hotKey);
+            }
+            catch (Reactivo.GUI.HotKeyAlreadyRegisteredException e)
+            {
+                // Reported, and the other scenes' hotkeys are still registered.
+                ValneVio.SystemUtils.EZLogger.Error("Hotkey of scene " + scene.Name + " is already used: " + e.Message);
+            }
         }));
     }
 }

@@ -15,6 +15,9 @@ namespace Reactivo.GUI
     /// </summary>
     public partial class MainWindow : ReactivoMetroWindow
     {
+        // The way back once minimising has dropped the taskbar button.
+        private readonly NotifyIcon notifyIcon = new NotifyIcon();
+
         public MainWindow()
         {
             // Registered before InitializeComponent, so anything that asks AppServices for the
@@ -27,9 +30,31 @@ namespace Reactivo.GUI
             this.DataContext = AppServices.GetMainViewModel();
             // The check mark is read from the actual startup setting, not kept as local state.
             this.miStartWithWin.IsChecked = ToggleStartupCommand.IsStartupEnabled();
+
+            notifyIcon.Icon = new System.Drawing.Icon(AppDomain.CurrentDomain.BaseDirectory + "Reactivo.GUI.Images.ReactivoIco.ico");
+            notifyIcon.Text = Title;
+            notifyIcon.MouseClick += NotifyIcon_MouseClick;
+            notifyIcon.Visible = true;
         }
 
         #region Events
+
+        /// <summary>
+        /// Left click opens the window; right click shows its context menu (Open / Start with
+        /// Windows / Exit).
+        /// </summary>
+        private void NotifyIcon_MouseClick(object sender, MouseEventArgs e)
+        {
+            if (e.Button == MouseButtons.Right)
+            {
+                this.miStartWithWin.IsChecked = ToggleStartupCommand.IsStartupEnabled();
+                this.ContextMenu.IsOpen = true;
+            }
+            else
+            {
+                OnOpenClick(sender, null);
+            }
+        }
 
         public void SceneHotkey_HotKeyPressed(object sender, HotKeyEventArgs e)
         {
@@ -59,6 +84,7 @@ namespace Reactivo.GUI
 
         private void ReactivoMetroWindow_Closed(object sender, EventArgs e)
         {
+            notifyIcon.Dispose();
             new CloseWindowCommand().Execute();
         }
 
