@@ -121,8 +121,10 @@ namespace Stubs.Devices
             }
             else if (method == "PUT" && path == api + "/effects" && Value(body, "animType") == "extControl")
             {
+                // Only a v1 request is answered with the UDP address; for v2 the controller replies with no body.
                 StreamVersionAsked = Value(body, "extControlVersion");
-                Reply(ctx, 200, "{\"streamControlIpAddr\":\"127.0.0.1\",\"streamControlPort\":\"" + UdpPort + "\",\"streamControlProtocol\":\"udp\"}");
+                if (StreamVersionAsked != "v1") Reply(ctx, 204, null);
+                else Reply(ctx, 200, "{\"streamControlIpAddr\":\"127.0.0.1\",\"streamControlPort\":\"" + UdpPort + "\",\"streamControlProtocol\":\"udp\"}");
             }
             else if (method == "PUT" && path == api + "/effects" && Value(body, "select") != null)
             {
@@ -163,8 +165,8 @@ namespace Stubs.Devices
             ctx.Response.OutputStream.Write(b, 0, b.Length);
         }
 
-        /// <summary>Packets as NanoleafRenderer builds them: panel count, then per panel its id, the
-        /// frame count (1) and per frame R, G, B, W, transition time.</summary>
+        /// <summary>Stream packets of protocol v1, as NanoleafRenderer builds them: panel count, then per
+        /// panel its id, the frame count (1) and per frame R, G, B, W, transition time.</summary>
         void ReceiveUdp()
         {
             while (running)

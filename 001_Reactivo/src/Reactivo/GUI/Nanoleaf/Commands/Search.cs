@@ -162,19 +162,14 @@ namespace Reactivo.GUI.Nanoleaf.Commands
 				{
 					EZLogger.Info("New connection created to " + ip);
 					// The device is added only when both the info and the layout could be read.
-					// The name comes from the "name" key of the info object.
-					if (nfh.GetInfo(out object info))
+					NanoleafDevice nd = TryToInitDevice(ip, nfh.Token);
+					if (nd == null)
 					{
-						LayoutNF ln = nfh.GetLayout();
-						if (ln == null)
-						{
-							MessageBoxUtils.ShowErrorInfo("Layout not read. Try repeating process again.", "Nanoleaf is not responding");
-						}
-						else
-						{
-							NanoleafDevice nd = new NanoleafDevice() { IP = ip, Token = nfh.Token, Layout = ln, Name = (string)((dynamic)info)["name"] };
-							context.Data.Devices.Add(nd);
-						}
+						MessageBoxUtils.ShowErrorInfo("Layout not read. Try repeating process again.", "Nanoleaf is not responding");
+					}
+					else
+					{
+						newDevices.Add(nd);
 					}
 				}
 			}

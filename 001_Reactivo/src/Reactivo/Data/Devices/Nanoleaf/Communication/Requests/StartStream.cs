@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 namespace Reactivo.Data.Devices.Nanoleaf.Communication.Requests
 {
 	/// <summary>
-	/// Serialized as {"write":{...}}, asking the device for external control, version v2.
+	/// Serialized as {"write":{...}}, asking the device for external control, version v1 (the packets NanoleafRenderer builds).
 	/// </summary>
 	[JsonObjectAttribute(Title = "write")]
 	class StartStream
@@ -15,6 +15,6 @@ namespace Reactivo.Data.Devices.Nanoleaf.Communication.Requests
 		public string AnimType { get; } = "extControl";
 
 		[JsonProperty("extControlVersion")]
-		public string ExtControlVersion { get; } = "v2";
+		public string ExtControlVersion { get; } = "v1";
 	}
 }
