@@ -95,6 +95,7 @@ namespace Reactivo.GUI.Settings
                 return;
 
             (curStep as Undo.DataChanged).NewData = CurrentData.Clone();
+            CurrentDataUndoStep.OldData = CurrentData.Clone();
         }
         // --------------------------------------------------------------
 
