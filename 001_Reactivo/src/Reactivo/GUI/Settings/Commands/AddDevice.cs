@@ -53,7 +53,7 @@ namespace Reactivo.GUI.Settings.Commands
             const bool yes = true;
             EZLogger.LogFunctionNameInfo();
             // Serial range 1 to 999999, whole numbers only.
-            var nw = new NumberWindow() { NumOfDecimalPlaces = 0, MinValue = 1, MaxValue = 999999, Value = 1 };
+            var nw = new NumberWindow() { NumOfDecimalPlaces = 0, MinValue = 1, MaxValue = 999999, Value = DefaultSerial };
             if (nw.ShowDialog() != yes)
                 return;
             DefaultSerial = (int)nw.Value;
