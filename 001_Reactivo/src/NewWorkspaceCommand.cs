@@ -52,9 +52,9 @@ sealed class NewWorkspaceCommand : CommandBase
                 SaveWorkspaceCommand save = new SaveWorkspaceCommand();
                 save.SetPromptOnSave(true);
                 save.Execute();
-                // If the save dialog gives no result, the new workspace is abandoned and the
+                // If the save dialog is cancelled, the new workspace is abandoned and the
                 // current one is kept.
-                if (!save.GetDialogResult().HasValue)
+                if (save.GetDialogResult() != true)
                     return;
             }
         }

@@ -24,8 +24,8 @@ internal sealed class OpenWorkspaceCommand : CommandBase
                 save.SetPromptOnSave(true);
                 save.Execute();
 
-                // A save dialog with no result stops opening, so the changes are not lost.
-                if (!save.GetDialogResult().HasValue)
+                // A cancelled save dialog stops opening, so the changes are not lost.
+                if (save.GetDialogResult() != true)
                     return;
             }
         }
