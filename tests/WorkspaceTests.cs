@@ -171,9 +171,10 @@ public class WorkspaceTests : IDisposable
     [Fact]
     public void Wizard_BuildsOneStripPerNodeAndASelectedGrabberScene()
     {
-        FirstRunSetupCommand.BuildWorkspace(new List<DeviceEntry> { new DeviceEntry { Serial = 21 }, new DeviceEntry { Serial = 22 } }, 50);
+        FirstRunSetupCommand.BuildWorkspace(new List<DeviceEntry> { new DeviceEntry { Serial = 21 }, new DeviceEntry { Serial = 22, Output = 3 } }, 50);
 
         Assert.Equal(new[] { 21, 22 }, Devices.ConvertAll(d => d.Serial));
+        Assert.Equal(new[] { 0, 3 }, Devices.ConvertAll(d => d.Output));
         Assert.Equal(1.0 / 3, Devices[0].BG[0][0].GetMainY(), 6);
         Assert.Equal(2.0 / 3, Devices[1].BG[0][1].GetMainY(), 6);
         Assert.NotEqual(Devices[0].BG[0].GetOrAssignCurveId(), Devices[1].BG[0].GetOrAssignCurveId());

@@ -121,7 +121,8 @@ internal sealed class FirstRunSetupCommand : CommandBase
             var device = nodes[i];
             var DD = new Data.Devices.ReactivoDevice()
             {
-                Serial = device.Serial
+                Serial = device.Serial,
+                Output = device.Output
             };
             // A single device gets its strip at mid height, 0.5.
             var val2 = 0.5;
