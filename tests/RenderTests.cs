@@ -96,6 +96,13 @@ public class RenderTests
         }
     }
 
+    [Fact]
+    public void Device_ListTextClosesEachBracket()
+    {
+        ReactivoDevice dev = new ReactivoDevice { Serial = 1234, Output = 2, UseRGBW = true };
+        Assert.Equal("1234 (O: 2) (RGBW) (0)", dev.ToString());
+    }
+
     private static ColorRGBW Adjust(VideoAdjustments va, byte r, byte g, byte b)
     {
         FramePoint p = new FramePoint { Color = new ColorRGBW(r, g, b) };

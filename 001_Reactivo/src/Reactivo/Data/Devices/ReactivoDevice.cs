@@ -132,18 +132,17 @@ namespace Reactivo.Data.Devices
         /// <returns></returns>
         public override string ToString()
         {
-            // The opening brackets added below are never closed.
             StringBuilder sb = new StringBuilder();
             sb.Append(serial.ToString());
             if (output != 0)
             {
-                sb.Append(" (O: " + output.ToString());
+                sb.Append(" (O: " + output.ToString() + ")");
             }
             if (useRGBW)
             {
                 sb.Append(" (RGBW)");
             }
-            sb.Append(" (" + bg.CountPoints().ToString());
+            sb.Append(" (" + bg.CountPoints().ToString() + ")");
             return sb.ToString();
         }
 
