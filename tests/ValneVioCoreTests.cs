@@ -4,6 +4,9 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using ValneVio.Ethernet;
 using ValneVio.ArtNet;
 using ValneVio.ArtNet.Poll;
 using ValneVio.IniFile;
@@ -100,6 +103,46 @@ public class ValneVioCoreTests
                 ArtNetPeriodicPoll.PollAddress = IPAddress.Broadcast;
                 ArtNetPeriodicPoll.PollPort = 6454;
             }
+        }
+    }
+
+    [Fact]
+    public void IPMacMapper_FindsMacOfAddressInArpTable()
+    {
+        string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+        string path = Environment.GetEnvironmentVariable("PATH");
+        var cache = typeof(IPMacMapper).GetField("_PIPMacPair", BindingFlags.NonPublic | BindingFlags.Static);
+        try
+        {
+            File.WriteAllText(Path.Combine(dir, "arp"), "#!/bin/sh\necho 'Interface: 192.168.0.2 --- 0x3'\necho '  192.168.0.10   44-55-66-77-88-99   dynamic'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(dir, "arp")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+            cache.SetValue(null, null);
+            Assert.Equal("44-55-66-77-88-99", IPMacMapper.FindMacFromIPAddress("192.168.0.10"));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            cache.SetValue(null, null);
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
+    public void GetFreeUDPPort_SkipsPortHeldByTwoSockets()
+    {
+        Socket Bound(int port)
+        {
+            var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+            s.Bind(new IPEndPoint(IPAddress.Loopback, port));
+            return s;
+        }
+        using (var a = Bound(0))
+        {
+            int port = ((IPEndPoint)a.LocalEndPoint).Port;
+            using (Bound(port))
+                Assert.NotEqual(port, SocketUtils.GetFreeUDPPort(port));
         }
     }
 }

@@ -54,7 +54,7 @@ namespace ValneVio.Ethernet
             }
 
             _PIPMacPair = lines
-                .Where(x => !string.IsNullOrEmpty(x) && (x.Contains("No ARP entries found") || x.Contains("No ARP Entries Found.")))
+                .Where(x => !string.IsNullOrEmpty(x) && !(x.Contains("No ARP entries found") || x.Contains("No ARP Entries Found.")))
                 .Select(x => 
                 {
                     // Splits on runs of spaces, so the first token is taken as the address and the

@@ -12,7 +12,7 @@ namespace ValneVio.Ethernet
             // Steps upward from the seed until no active UDP listener uses the port, for example
             // 5000 taken and 5001 free gives 5001.
             while (IPGlobalProperties.GetIPGlobalProperties()
-                    .GetActiveUdpListeners().Where(x => x.Port == seed).Count() == 1)
+                    .GetActiveUdpListeners().Where(x => x.Port == seed).Count() > 0)
             {
                 seed++;
             }
