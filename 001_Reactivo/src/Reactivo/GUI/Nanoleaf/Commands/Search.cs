@@ -92,7 +92,7 @@ namespace Reactivo.GUI.Nanoleaf.Commands
 		{
 			List<NetworkAdapter> networks = NetworkAdapters.GetAvailableNetworks();
 
-			if (networks.Count == 0)
+			if (networks == null || networks.Count == 0)
 			{
 				MessageBoxUtils.ShowErrorInfo("No available network adapter is found", "Nanoleaf Devices");
 				return false;
