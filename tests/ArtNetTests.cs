@@ -101,19 +101,18 @@ public class ArtNetTests
         ProgramIniItems items = AppServices.GetIniItems().GetItem<ProgramIniItems>();
         items.ForcedIPs.Clear();
         items.ForcedIPs.Add(new ForcedIP { Serial = 654321, IPAddress = "127.0.0.1" });
-        items.ArtNetPollAddress = "127.0.0.1";
+        items.ArtNetPollAddress = "127.0.0.2";
         new SaveIniCommand().Execute();
         items.ForcedIPs.Clear();
         items.ArtNetPollAddress = string.Empty;
-        // Discovery polls a port where no node listens, so only the forced address leads to the node.
-        ArtNetPeriodicPoll.PollPort = 6455;
+        // Discovery polls an address where no node listens, so only the forced address leads to the node.
         using (var node = new ArtNetNodeStandIn(654321))
         {
             new LoadForcedIpsCommand().Execute();
             RenderLoop loop = AppServices.GetRenderLoop();
             try
             {
-                Assert.Equal(IPAddress.Loopback, ArtNetPeriodicPoll.PollAddress);
+                Assert.Equal(IPAddress.Parse("127.0.0.2"), ArtNetPeriodicPoll.PollAddress);
                 ShowStrip(loop, 654321, 1);
                 ArtDmxPacket p = node.WaitForDmx(1, 5000).Last();
                 Assert.Equal(0, p.Universe);
@@ -123,7 +122,6 @@ public class ArtNetTests
             {
                 loop.Stop();
                 ArtNetPeriodicPoll.PollAddress = IPAddress.Broadcast;
-                ArtNetPeriodicPoll.PollPort = 6454;
                 items.ForcedIPs.Clear();
                 items.ArtNetPollAddress = string.Empty;
                 new SaveIniCommand().Execute();

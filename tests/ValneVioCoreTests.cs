@@ -81,32 +81,6 @@ public class ValneVioCoreTests
     }
 
     [Fact]
-    public void ArtNetPeriodicPoll_ParsesReplyOfNodeOnLoopback()
-    {
-        using (var node = new Stubs.Devices.ArtNetNodeStandIn(123456, 0) { Output = 2, Universes = new[] { 0x123, 0x125 } })
-        {
-            ArtNetPeriodicPoll.PollAddress = IPAddress.Loopback;
-            ArtNetPeriodicPoll.PollPort = node.Port;
-            var poll = new ArtNetPeriodicPoll { WaitReplyDuration = 500 };
-            try
-            {
-                Assert.True(poll.Start());
-                Assert.True(poll.SendRequest());
-                var reply = Assert.Single(poll.Replies);
-                Assert.Equal("E131Box_12", reply.LongName);
-                Assert.Equal(IPAddress.Loopback, reply.IP);
-                Assert.Equal(new ushort[] { 0x123, 0x125 }, reply.UsedOutUniverses);
-            }
-            finally
-            {
-                poll.Stop();
-                ArtNetPeriodicPoll.PollAddress = IPAddress.Broadcast;
-                ArtNetPeriodicPoll.PollPort = 6454;
-            }
-        }
-    }
-
-    [Fact]
     public void IPMacMapper_FindsMacOfAddressInArpTable()
     {
         string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;

@@ -21,7 +21,6 @@ namespace ValneVio.ArtNet.Poll
         /// (127.0.0.1 for test runs) is polled through one socket bound to all interfaces.
         /// </summary>
         public static IPAddress PollAddress { get; set; } = IPAddress.Broadcast;
-        public static int PollPort { get; set; } = 6454;
         public List<ArtNetPoll.ArtNetPollReply> Replies { get => arnNetPollReply; }
 
         public ArtNetPeriodicPoll()
@@ -80,7 +79,7 @@ namespace ValneVio.ArtNet.Poll
             // latest poll.
             Replies.Clear();
 
-            IPEndPoint ipe = new IPEndPoint(PollAddress, PollPort);
+            IPEndPoint ipe = new IPEndPoint(PollAddress, 6454);
             artNetPollSocks.ForEach(a => { a.Send(sendBuff, sendBuff.Length, ipe); });
 
             MeasureDuration mdWait = new MeasureDuration(true);
