@@ -358,7 +358,7 @@ namespace ValneVio.WPF.GUI
                     textBoxPos -= 1;
                     valueTextBox.SelectionStart = textBoxPos;
                 }
-                while (Regex.IsMatch(valueTextBox.Text, "^\\.\\d"))
+                while (Regex.IsMatch(valueTextBox.Text, "^-0\\d"))
                 {
                     valueTextBox.Text = "-" + valueTextBox.Text.Substring(2, valueTextBox.Text.Length - 2);
                     textBoxPos -= 1;

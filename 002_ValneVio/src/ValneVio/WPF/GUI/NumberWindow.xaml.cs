@@ -413,7 +413,7 @@ namespace ValneVio.WPF.GUI
             {
                 if (_numOfDecimalPlaces <= 0)
                 {
-                    if (System.Text.RegularExpressions.Regex.IsMatch(valueTextBox.Text, "^.*\\.,"))
+                    if (!System.Text.RegularExpressions.Regex.IsMatch(valueTextBox.Text, "^.*\\.,"))
                     {
                         lengthOk = true;
                     }
