@@ -38,9 +38,8 @@ namespace Reactivo.GUI.Settings.Commands
             }
 
             // Sorting reorders Devices, so shape indices used as device indices are only valid after
-            // SetShapes below rebuilds the shapes.
+            // Init below rebuilds the shapes.
             data.Devices.Sort((a, b) => a.SerialOutputIdentifier.CompareTo(b.SerialOutputIdentifier));
-            context.BGContext.SetShapes(context.CurrentData.Devices.Select(x => x.BG).ToList());
 
             context.RunCommand(new UpdateWEDevices());
             context.RunCommand(new Init());

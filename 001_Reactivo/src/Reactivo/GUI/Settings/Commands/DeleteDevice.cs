@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Collections.Generic;
 using ValneVio;
 using ValneVio.SystemUtils;
@@ -41,7 +40,6 @@ namespace Reactivo.GUI.Settings.Commands
             }
             // Shapes are cleared and rebuilt because the remaining devices now have new indices.
             context.BGContext.GetSelectionSet().ClearUniverses();
-            context.BGContext.SetShapes(context.CurrentData.Devices.Select(x => x.BG).ToList());
 
             context.RunCommand(new UpdateWEDevices());
             context.RunCommand(new Init());

@@ -1,4 +1,3 @@
-using System.Linq;
 using Reactivo.GUI.Settings.Undo;
 using ValneVio.SystemUtils;
 using Reactivo.Data.Devices;
@@ -46,7 +45,6 @@ namespace Reactivo.GUI.Settings.Commands
 
             // Runs after the dialog closes however it was closed, because edits are already
             // applied.
-            context.BGContext.SetShapes(context.CurrentData.Devices.Select(x => x.BG).ToList());
             context.RunCommand(new UpdateWEDevices());
             context.RunCommand(new Init());
             context.InformAboutDataChanged();

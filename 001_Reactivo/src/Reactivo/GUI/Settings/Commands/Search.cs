@@ -1,4 +1,3 @@
-using System.Linq;
 using MahApps.Metro.Controls.Dialogs;
 using ValneVio.GUIUtils;
 using ValneVio.SystemUtils;
@@ -52,7 +51,6 @@ namespace Reactivo.GUI.Settings.Commands
 
             AddDevice.AddDevices(searchCmd.GetItems(), context);
             context.BGContext.GetSelectionSet().ClearUniverses();
-            context.BGContext.SetShapes(context.CurrentData.Devices.Select(x => x.BG).ToList());
         }
 
     }
