@@ -51,17 +51,7 @@ namespace Stubs.Devices
         /// passed) and returns a copy of all received so far.</summary>
         public List<ArtDmxPacket> WaitForDmx(int count, int timeoutMs = 5000)
         {
-            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            lock (dmx)
-            {
-                while (dmx.Count < count)
-                {
-                    var left = end - DateTime.UtcNow;
-                    if (left <= TimeSpan.Zero || !Monitor.Wait(dmx, left))
-                        break;
-                }
-                return new List<ArtDmxPacket>(dmx);
-            }
+            return Received.WaitFor(dmx, count, timeoutMs);
         }
 
         /// <summary>Forgets the packets received so far.</summary>
@@ -93,11 +83,7 @@ namespace Stubs.Devices
                     int len = b[16] << 8 | b[17];
                     var p = new ArtDmxPacket { Universe = b[14] | b[15] << 8, Length = len, Data = new byte[Math.Min(len, b.Length - 18)] };
                     Array.Copy(b, 18, p.Data, 0, p.Data.Length);
-                    lock (dmx)
-                    {
-                        dmx.Add(p);
-                        Monitor.PulseAll(dmx);
-                    }
+                    Received.Add(dmx, p);
                 }
             }
         }

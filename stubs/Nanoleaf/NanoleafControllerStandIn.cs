@@ -69,17 +69,7 @@ namespace Stubs.Devices
         /// passed) and returns a copy of all received so far, each the panel colours of one packet.</summary>
         public List<List<NanoleafPanelColor>> WaitForFrames(int count, int timeoutMs = 5000)
         {
-            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            lock (frames)
-            {
-                while (frames.Count < count)
-                {
-                    var left = end - DateTime.UtcNow;
-                    if (left <= TimeSpan.Zero || !Monitor.Wait(frames, left))
-                        break;
-                }
-                return new List<List<NanoleafPanelColor>>(frames);
-            }
+            return Received.WaitFor(frames, count, timeoutMs);
         }
 
         void ServeHttp()
@@ -183,11 +173,7 @@ namespace Stubs.Devices
                     frame.Add(new NanoleafPanelColor { PanelId = b[i], R = b[i + 2], G = b[i + 3], B = b[i + 4], W = b[i + 5] });
                     i += 2 + 5 * Math.Max(nFrames, 1);
                 }
-                lock (frames)
-                {
-                    frames.Add(frame);
-                    Monitor.PulseAll(frames);
-                }
+                Received.Add(frames, frame);
             }
         }
 
