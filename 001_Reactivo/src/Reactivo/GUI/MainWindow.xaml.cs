@@ -31,7 +31,7 @@ namespace Reactivo.GUI
             // The check mark is read from the actual startup setting, not kept as local state.
             this.miStartWithWin.IsChecked = ToggleStartupCommand.IsStartupEnabled();
 
-            notifyIcon.Icon = new System.Drawing.Icon(AppDomain.CurrentDomain.BaseDirectory + "Reactivo.GUI.Images.ReactivoIco.ico");
+            notifyIcon.Icon = new System.Drawing.Icon(ExeDirWithEndSlash + "Reactivo.GUI.Images.ReactivoIco.ico");
             notifyIcon.Text = Title;
             notifyIcon.MouseClick += NotifyIcon_MouseClick;
             notifyIcon.Visible = true;

@@ -39,7 +39,7 @@ namespace Reactivo.GUI
         /// <summary>
         /// The executable's folder, ending with a separator.
         /// </summary>
-        protected static string ExeDirWithEndSlash => AppDomain.CurrentDomain.BaseDirectory;
+        protected static string ExeDirWithEndSlash => ImportantWindowsDirectories.GetExePath();
 
         /// <summary>
         /// Loads the icon from a path relative to the executable directory and assigns a copy of
