@@ -434,6 +434,19 @@ namespace ValneVio.LEDNET3
                     return header == LEDNETHeader;
                 }
             }
+
+            /// <summary>
+            /// The header followed by the payload, laid out as LEC3StaticCmd.InitAndCopyDataFrom
+            /// writes it.
+            /// </summary>
+            public static unsafe byte[] CreateCommand(UInt32 cmd, byte[] data)
+            {
+                byte[] raw = new byte[sizeof(LEC3Cmd) + data.Length];
+                fixed (byte* rawPtr = raw)
+                    ((LEC3Cmd*)rawPtr)->Init(cmd, (UInt32)data.Length);
+                Buffer.BlockCopy(data, 0, raw, sizeof(LEC3Cmd), data.Length);
+                return raw;
+            }
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
