@@ -100,6 +100,23 @@ public class WorkspaceTests : IDisposable
     }
 
     [Fact]
+    public void OpenAfterNoAnswer_LoadsTheFileOnce()
+    {
+        FirstRunSetupCommand.BuildWorkspace(new List<DeviceEntry> { new DeviceEntry { Serial = 11 }, new DeviceEntry { Serial = 12 } }, 30);
+        string file = Path.Combine(dir, "open.rws");
+        new SaveXmlCommand(file).Execute();
+        ws.WorkspaceHasChanged = true;
+
+        // File > Open after "No": no second question, New clears, the file loads on an empty workspace.
+        // Under Mono the hotkey registrar that follows the load can't load WPF's MainWindow.
+        Exception e = Record.Exception(() => OpenWorkspaceCommand.Open(file));
+        Assert.True(e == null || e is TypeLoadException);
+
+        Assert.Equal(new[] { 11, 12 }, Devices.ConvertAll(d => d.Serial));
+        Assert.False(ws.WorkspaceHasChanged);
+    }
+
+    [Fact]
     public void CopyPasteAndDelete_ChangeTheBank()
     {
         SColor red = new SColor { Name = "Red", HotKey = new HotkeyWithModifiers { Key = Key.F5, Modifiers = ModifierKeys.Alt } };

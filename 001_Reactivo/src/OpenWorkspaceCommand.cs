@@ -51,7 +51,17 @@ internal sealed class OpenWorkspaceCommand : CommandBase
 
         // The current workspace is reset only after a file is chosen; cancelling the file dialog
         // keeps it.
+        Open(dialog.FileName);
+    }
+
+    /// <summary>
+    /// Runs once the question is answered: the changes are saved or dropped, so New asks nothing
+    /// and clears the workspace before the load.
+    /// </summary>
+    internal static void Open(string fileName)
+    {
+        AppServices.GetWorkspace().WorkspaceHasChanged = false;
         new NewWorkspaceCommand().Execute();
-        new OpenWorkspaceCommand2(dialog.FileName).Execute();
+        new OpenWorkspaceCommand2(fileName).Execute();
     }
 }

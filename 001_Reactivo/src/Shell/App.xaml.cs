@@ -66,7 +66,8 @@ namespace Shell
 					"Error, multiple instances starting");
 
 				// Shutdown is only requested here; the constructor still runs to its end
-				// afterwards.
+				// afterwards. Without the mutex this instance did not start, so OnExit saves nothing.
+				appMutex = null;
 				Application.Current.Shutdown();
 			}
 
@@ -107,7 +108,8 @@ namespace Shell
 		protected override void OnExit(ExitEventArgs e)
 		{
 			// Runs before base.OnExit, while application state is still available.
-			new LoadLastWorkspaceCommand().Execute();
+			if (appMutex != null)
+				new LoadLastWorkspaceCommand().Execute();
 			base.OnExit(e);
 		}
 	}
