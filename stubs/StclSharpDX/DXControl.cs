@@ -1,6 +1,5 @@
 // Stand-in for StclSharpDX's DXControl: a Windows Forms control that hosts a D3DApplicationInControl and renders it on HandleIdle.
 using System;
-using System.Diagnostics;
 using System.Windows.Forms;
 
 namespace StclSharpDX
@@ -15,13 +14,16 @@ namespace StclSharpDX
         }
 
         /// <summary>
-        /// The application is started on this control's window once both exist.
+        /// The application is started on this control's window once both exist. The device is
+        /// tried here: where Direct3D 11 can't start (no Windows, no device) this throws to the caller.
         /// </summary>
         public D3DApplicationInControl D3DApp
         {
             get { return d3dApp; }
             set
             {
+                using (var probe = new DeviceManager())
+                    probe.Initialize();
                 d3dApp = value;
                 TryInitialize();
             }
@@ -66,22 +68,11 @@ namespace StclSharpDX
                 base.OnPaintBackground(e);
         }
 
-        /// <summary>
-        /// Where Direct3D 11 can't start (no Windows, no device) the control stays blank.
-        /// </summary>
         private void TryInitialize()
         {
             if (d3dApp == null || d3dApp.IsInitialized || !IsHandleCreated)
                 return;
-            try
-            {
-                d3dApp.Initialize(Handle, ClientSize.Width, ClientSize.Height);
-            }
-            catch (Exception ex)
-            {
-                Trace.WriteLine("Direct3D preview not started: " + ex.Message);
-                d3dApp.Dispose();
-            }
+            d3dApp.Initialize(Handle, ClientSize.Width, ClientSize.Height);
         }
     }
 }
