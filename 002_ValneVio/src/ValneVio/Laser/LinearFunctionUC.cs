@@ -14,7 +14,7 @@ namespace ValneVio.Laser
         Bitmap _bitmap;
 
         Color _backColor = Color.Black;
-        LaserPointEditor _engine;
+        LinearFunctionEditor _engine;
         bool _dragging = false;
 
         private System.ComponentModel.IContainer components = null;
@@ -42,9 +42,9 @@ namespace ValneVio.Laser
                     return;
                 }
 
-                _engine = new LaserPointEditor(value);
+                _engine = new LinearFunctionEditor(value);
                 // A one-pixel margin on each side keeps points on the edge visible.
-                _engine.SetArea(new Rectangle(1, 1, Width - 2, Height - 2));
+                _engine.SetDrawArea(new Rectangle(1, 1, Width - 2, Height - 2));
                 Invalidate();
             }
         }
@@ -56,10 +56,10 @@ namespace ValneVio.Laser
                 if (_engine == null)
                     return 0;
 
-                return _engine.GetPointX();
+                return _engine.SelectedPointX;
             }
 
-            set { if (_engine != null) _engine.SetPointX(value); }
+            set { if (_engine != null) _engine.SelectedPointX = value; }
         }
 
         public int SelectedPointY
@@ -69,10 +69,10 @@ namespace ValneVio.Laser
                 if (_engine == null)
                     return 0;
 
-                return _engine.GetPointY();
+                return _engine.SelectedPointY;
             }
 
-            set { if (_engine != null) _engine.SetPointY(value); }
+            set { if (_engine != null) _engine.SelectedPointY = value; }
         }
 
         //----------------------------------
@@ -105,7 +105,7 @@ namespace ValneVio.Laser
             _bitmap = new Bitmap(Size.Width, Size.Height);
 
             if (_engine != null)
-                _engine.SetArea(new Rectangle(1, 1, Size.Width - 2, Size.Height - 2));
+                _engine.SetDrawArea(new Rectangle(1, 1, Size.Width - 2, Size.Height - 2));
 
             Invalidate();
         }
@@ -118,13 +118,13 @@ namespace ValneVio.Laser
             if (e.Button == MouseButtons.Left)
             {
                 // Capturing the mouse keeps move events coming while dragging outside the control.
-                _engine.HitTest(new Point(e.X, e.Y), out _dragging);
+                _engine.LButtonDn(new Point(e.X, e.Y), out _dragging);
                 if (_dragging)
                     Capture = true;
             }
             if (e.Button == MouseButtons.Right)
             {
-                _engine.RemoveSelected(new Point(e.X, e.Y));
+                _engine.RButtonDn(new Point(e.X, e.Y));
                 OnPointChanged();
             }
             Invalidate();
@@ -138,7 +138,7 @@ namespace ValneVio.Laser
             if (_engine == null || !Capture)
                 return;
 
-            _engine.DragSelected(new Point(e.X, e.Y));
+            _engine.MouseMove(new Point(e.X, e.Y));
             Invalidate();
             OnPointChanged();
         }
@@ -148,7 +148,7 @@ namespace ValneVio.Laser
             if (_engine == null)
                 return;
 
-            _engine.EndDrag(new Point(e.X, e.Y));
+            _engine.MouseUp(new Point(e.X, e.Y));
 
             Capture = false;
             _dragging = false;
@@ -160,7 +160,7 @@ namespace ValneVio.Laser
             if (_engine == null)
                 return;
 
-            _engine.AddPointAt(new Point(e.X, e.Y));
+            _engine.LButtonDblClk(new Point(e.X, e.Y));
             Invalidate();
             OnPointChanged();
         }
