@@ -63,6 +63,12 @@ namespace ValneVio.Laser.LaserDebug
             set { frame = value; }
         }
 
+        internal Int32 SelectedPointIndex
+        {
+            get { return selectedPointIndex; }
+            set { selectedPointIndex = value; }
+        }
+
         public void SetBitmapSize(Int32 width, Int32 height)
         {
             if (width <= 0 || height <= 0)

@@ -12,7 +12,7 @@ namespace ValneVio.Laser.LaserDebug
     {
         bool _scrollingFramePapers = false;
         //===============================
-        LaserFrameRenderer _engine = new LaserFrameRenderer();
+        LFrameView _engine = new LFrameView();
 
         private System.ComponentModel.IContainer components = null;
         private Panel _panelBottom;
@@ -29,18 +29,18 @@ namespace ValneVio.Laser.LaserDebug
         public LFrameViewerUC()
         {
             InitializeComponent();
-            _checkBoxPoints.Checked = _engine.GetDisplayProps().drawPoints;
-            _checkBoxMultipliers.Checked = _engine.GetDisplayProps().drawMultipliers;
+            _checkBoxPoints.Checked = _engine.DisplayProps.drawPoints;
+            _checkBoxMultipliers.Checked = _engine.DisplayProps.drawMultipliers;
         }
 
         public LFrame Frame
         {
             // All frame, selection and view state lives in the renderer; this control only
             // forwards input and redraws.
-            get { return _engine.GetFrame(); }
+            get { return _engine.Frame; }
             set
             {
-                _engine.SetFrame(value);
+                _engine.Frame = value;
                 UpdateFrameDisplay();
                 UpdateInfoLabel();
             }
@@ -49,12 +49,12 @@ namespace ValneVio.Laser.LaserDebug
         //==============================
         private void LFrameViewerUC_Load(object sender, EventArgs e)
         {
-            _engine.Resize(_displayPanel.Width, _displayPanel.Height);
+            _engine.SetBitmapSize(_displayPanel.Width, _displayPanel.Height);
         }
 
         private void _displayPanel_Resize(object sender, EventArgs e)
         {
-            _engine.Resize(_displayPanel.Width, _displayPanel.Height);
+            _engine.SetBitmapSize(_displayPanel.Width, _displayPanel.Height);
             UpdateFrameDisplay();
         }
 
@@ -62,7 +62,7 @@ namespace ValneVio.Laser.LaserDebug
         {
             // The renderer reports whether the press started a drag; moves are forwarded only
             // while it did.
-            _scrollingFramePapers = _engine.OnMouseDown(e);
+            _scrollingFramePapers = _engine.MouseDown(e);
             UpdateFrameDisplay();
         }
 
@@ -76,13 +76,13 @@ namespace ValneVio.Laser.LaserDebug
                 return;
             }
 
-            _engine.OnMouseMove(e);
+            _engine.MouseMove(e);
             UpdateFrameDisplay();
         }
 
         private void _displayPanel_MouseUp(object sender, MouseEventArgs e)
         {
-            _engine.OnMouseUp(e);
+            _engine.MouseUp(e);
             _scrollingFramePapers = false;
             UpdateFrameDisplay();
         }
@@ -94,7 +94,7 @@ namespace ValneVio.Laser.LaserDebug
             {
                 // Recuperation du delta de la roulette de la souris
                 short wheelDelta = unchecked((short)(((int)m.WParam.ToInt64() >> 16) / 120));
-                _engine.OnMouseWheel(wheelDelta);
+                _engine.MouseWheel(wheelDelta);
                 UpdateFrameDisplay();
                 return;
             }
@@ -104,34 +104,34 @@ namespace ValneVio.Laser.LaserDebug
 
         private void _checkBoxPoints_CheckedChanged(object sender, EventArgs e)
         {
-            _engine.GetDisplayProps().drawPoints = _checkBoxPoints.Checked;
+            _engine.DisplayProps.drawPoints = _checkBoxPoints.Checked;
             UpdateFrameDisplay();
         }
 
         private void _checkBoxMultipliers_CheckedChanged(object sender, EventArgs e)
         {
-            _engine.GetDisplayProps().drawMultipliers = _checkBoxMultipliers.Checked;
+            _engine.DisplayProps.drawMultipliers = _checkBoxMultipliers.Checked;
             UpdateFrameDisplay();
         }
 
         private void _buttonPointP_Click(object sender, EventArgs e)
         {
-            _engine.SelectPrevious();
+            _engine.SelectPreviousPoint();
             UpdateFrameDisplay();
         }
 
         private void _buttonPointN_Click(object sender, EventArgs e)
         {
-            _engine.SelectNext();
+            _engine.SelectNextPoint();
             UpdateFrameDisplay();
         }
 
         private void _vscrollPointSel_ValueChanged(object sender, EventArgs e)
         {
-            if (_engine.GetFrame() == null)
+            if (_engine.Frame == null)
                 return;
             // Maps the 0 to 100 slider onto a point index, e.g. 50 on 400 points selects 200.
-            _engine.SetSelectedIndex(_vscrollPointSel.Value * _engine.GetFrame().Points.Length / 100);
+            _engine.SelectedPointIndex = _vscrollPointSel.Value * _engine.Frame.Points.Length / 100;
             // Does not call UpdateFrameDisplay, since that would write the slider value back and
             // re-enter this handler.
             DrawFrame();
@@ -145,10 +145,10 @@ namespace ValneVio.Laser.LaserDebug
         {
             DrawFrame();
 
-            if (_engine.GetSelectedIndex() < 0 || _engine.GetFrame() == null)
+            if (_engine.SelectedPointIndex < 0 || _engine.Frame == null)
                 _vscrollPointSel.Value = 0;
             else
-                _vscrollPointSel.Value = 100 * _engine.GetSelectedIndex() / _engine.GetFrame().Points.Length;
+                _vscrollPointSel.Value = 100 * _engine.SelectedPointIndex / _engine.Frame.Points.Length;
 
             UpdateInfoLabel();
         }
@@ -159,7 +159,7 @@ namespace ValneVio.Laser.LaserDebug
             // when Windows asks.
             using (Graphics graphics = _displayPanel.CreateGraphics())
             {
-                _engine.Render(graphics);
+                _engine.Paint(graphics);
             }
         }
 
@@ -167,7 +167,7 @@ namespace ValneVio.Laser.LaserDebug
         //==============================
         private void _displayPanel_Paint(object sender, PaintEventArgs e)
         {
-            _engine.Render(e.Graphics);
+            _engine.Paint(e.Graphics);
         }
 
         private void UpdateInfoLabel()
