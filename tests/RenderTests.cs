@@ -70,6 +70,29 @@ public class RenderTests
     }
 
     [Fact]
+    public void GrabScene_NanoleafsOnlySegmentGetsTheAdjustmentStoredAtIndex0()
+    {
+        Bitmap bmp = new Bitmap(10, 10);
+        using (Graphics g = Graphics.FromImage(bmp))
+            g.Clear(Color.FromArgb(200, 100, 50));
+        // The frame NanoleafDevice.ConvertToFrame builds: one curve, one segment of a point per panel, no closing segment.
+        DFSegment seg = new DFSegment();
+        seg.Points.Add(new FramePoint());
+        seg.Points.Add(new FramePoint());
+        DeviceFrame frame = new DeviceFrame(new Reactivo.Data.Devices.Nanoleaf.NanoleafDevice().ID);
+        frame.Curves.Add(new DFCurve(42));
+        frame.Curves[0].Segments.Add(seg);
+        SceneGrabber scene = new SceneGrabber { CustomGrabbedBitmap = bmp };
+        scene.SegmentAdjustments.Add(new SegmentVideoAdjustments
+        {
+            Address = new SegmentAddress(42, 0),
+            VidAdj = new VideoAdjustments { ApplyBrightness = true, Brightness = 0.5f }
+        });
+        scene.Render(new Source { Frame = new RenderFrame { Frames = new[] { frame } } });
+        Assert.All(Colors(seg), c => Assert.Equal(new ColorRGBW(100, 50, 25), c));
+    }
+
+    [Fact]
     public void GrabScene_SamplesTheScreenUnderEachLedThroughTheGaussMask()
     {
         // Where DXGI can't start, the scene grabs through GDI: the Xvfb screen, here red on the left half and blue on the right.

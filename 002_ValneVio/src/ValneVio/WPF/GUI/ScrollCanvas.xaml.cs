@@ -301,15 +301,16 @@ namespace ValneVio.WPF.GUI {
             }
             pauseRendering(true);
             double zoom = ZoomMult;
-            // This factor converts a logical offset into scrollbar units. At ZoomMult 1 it is 0
-            // and the division gives an infinite or NaN value.
+            // This factor converts a logical offset into scrollbar units.
             double scrlZoom = 1 - 1 / zoom;
             Point clickPos = e.GetPosition(child);
             // This finds the logical point now at the middle of the view. The scrollbars are then
             // shifted by the click's distance from it so the clicked point becomes the centre.
             Point centerPos = transformCanvas.RenderTransform.Inverse.Transform(new Point(contentCanvas.ActualWidth / 2, contentCanvas.ActualHeight / 2));
-            hScrollBar.Value -= (centerPos.X - clickPos.X) / scrlZoom;
-            vScrollBar.Value -= (centerPos.Y - clickPos.Y) / scrlZoom;
+            if (scrlZoom != 0) {
+                hScrollBar.Value -= (centerPos.X - clickPos.X) / scrlZoom;
+                vScrollBar.Value -= (centerPos.Y - clickPos.Y) / scrlZoom;
+            }
             changeScaling();
             resumeRendering();
         }
@@ -357,8 +358,10 @@ namespace ValneVio.WPF.GUI {
                 double zoom = ZoomMult;
                 double scrlZoom = 1 - 1 / zoom;
                 var mousePos = Mouse.GetPosition(transformCanvas);
-                hScrollBar.Value += (initMousePos.X - mousePos.X) / scrlZoom;
-                vScrollBar.Value += (initMousePos.Y - mousePos.Y) / scrlZoom;
+                if (scrlZoom != 0) {
+                    hScrollBar.Value += (initMousePos.X - mousePos.X) / scrlZoom;
+                    vScrollBar.Value += (initMousePos.Y - mousePos.Y) / scrlZoom;
+                }
                 resumeRendering();
             } else {
                 pauseRendering(true);
@@ -547,8 +550,10 @@ namespace ValneVio.WPF.GUI {
                     double zoom = ZoomMult;
                     double scrlZoom = 1 - 1 / zoom;
                     var mousePos = touches[0].Position;
-                    hScrollBar.Value += (initMousePos.X - mousePos.X) / scrlZoom;
-                    vScrollBar.Value += (initMousePos.Y - mousePos.Y) / scrlZoom;
+                    if (scrlZoom != 0) {
+                        hScrollBar.Value += (initMousePos.X - mousePos.X) / scrlZoom;
+                        vScrollBar.Value += (initMousePos.Y - mousePos.Y) / scrlZoom;
+                    }
                     resumeRendering();
                 }
             }

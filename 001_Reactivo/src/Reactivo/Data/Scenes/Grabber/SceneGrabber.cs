@@ -126,9 +126,9 @@ namespace Reactivo.Data.Scenes.Grabber
                     for (int i = 0; i< c.Segments.Count;i++)
                     {
                         SegmentAddress sa = new SegmentAddress(c.CurveID, i);
-                        // The last segment looks up the previous index, e.g. with 3 segments,
-                        // segments 1 and 2 both use index 1's adjustments.
-                        if(i == c.Segments.Count - 1)
+                        // The last segment, where one stands before it, looks up the previous index,
+                        // e.g. with 3 segments, segments 1 and 2 both use index 1's adjustments.
+                        if(i > 0 && i == c.Segments.Count - 1)
                         {
                             sa.SegmentIndex--;
                         }
