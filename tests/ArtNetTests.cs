@@ -34,11 +34,13 @@ public class ArtNetTests
         loop.Enqueue(scene);
     }
 
-    private static List<DeviceEntry> Discover(ArtNetNodeStandIn node, int waitMs)
+    private static List<DeviceEntry> Discover(ArtNetNodeStandIn node, int waitMs, bool startAgain = false)
     {
         ArtNetPeriodicPoll.PollAddress = IPAddress.Loopback;
         var scanner = new ArtNetNodeScanner();
         scanner.Start();
+        if (startAgain)
+            scanner.Start();
         try
         {
             for (int i = 0; i < waitMs / 100 && scanner.GetNodes().Count == 0; i++)
@@ -85,6 +87,12 @@ public class ArtNetTests
         Assert.Equal(3, e.Output);
         Assert.Equal(IPAddress.Loopback, e.GetAddress());
         Assert.Equal(new[] { 7 }, e.GetChannels());
+    }
+
+    [Fact]
+    public void Discovery_ListsNodeAfterTheScannerIsStartedAgain()
+    {
+        Assert.Single(Discover(new ArtNetNodeStandIn(123456) { Output = 3, Universes = new[] { 7 } }, 5000, true));
     }
 
     [Fact]

@@ -112,6 +112,8 @@ sealed class ArtNetNodeScanner
 
     private void trypStart(EasyTaskContext ctx)
     {
+        if (_ArtNetPeriodicPoll == null)
+            _ArtNetPeriodicPoll = new ArtNetPeriodicPoll();
         _ArtNetPeriodicPoll.Start();
     }
 
@@ -393,7 +395,7 @@ sealed class ArtNetNodeScanner
     /// <param name="ctx"></param>
     private void trypEnd(EasyTaskContext ctx)
     {
-        // After the thread ends the poller is gone, so Start cannot reuse this instance.
+        // After the thread ends the poller is gone, so the next thread start creates a new one.
         _ArtNetPeriodicPoll = null;
     }
 }
