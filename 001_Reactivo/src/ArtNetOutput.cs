@@ -46,7 +46,7 @@ internal sealed class ArtNetOutput
 	public bool Connect(IPAddress dest)
 	{
 		// Connecting again to the current address keeps the existing socket.
-		if (dest.Equals(GetIpAddress()))
+		if (socket != null && dest.Equals(GetIpAddress()))
 		{
 			return true;
 		}
