@@ -207,6 +207,12 @@ public sealed class BezierCurve
             return false;
         }
 
+        if (m_Points.Count == 1)
+        {
+            point = m_Points[0].GetMainPoint();
+            return true;
+        }
+
         double l = 0;
         double R = percentage * m_TotalLength;
         int i = 0;
