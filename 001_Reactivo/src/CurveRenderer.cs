@@ -210,7 +210,7 @@ internal sealed class CurveRenderer
                 double z = MathUtils.RadToDeg(o);
                 int p = e.GetLedCount();
                 // Matches the label count: only the first segment counts its start point.
-                if (d > 0)
+                if (d == 0)
                 {
                     p++;
                 }
