@@ -46,7 +46,7 @@ public sealed partial class GeometryUtils
 
         // acos = arc --  wikipedia.org/wiki/Arccos
         // half a circle is only needed
-        dd = Math.Acos(ShapeHitTest.Magnitude(new Point(s.X * e.X, s.Y * e.Y)) / (as1 * as2));
+        dd = Math.Acos(Math.Abs(s.X * e.X + s.Y * e.Y) / (as1 * as2));
 
         // Calculate angle.
         if (IsLeftOf(new Point(-s.Y, s.X), e))
