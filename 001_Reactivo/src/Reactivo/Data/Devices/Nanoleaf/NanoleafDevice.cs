@@ -497,7 +497,7 @@ namespace Reactivo.Data.Devices.Nanoleaf
             // One selector covers all panels, addressed as segment 0 of this device's curve.
             SelectorNanoleaf sel = new SelectorNanoleaf();
 
-            sel.SA = new SegmentAddress(curveID, 0);
+            sel.SA = new SegmentAddress(CurveID, 0);
 
             var mat = GetLayoutNormalizeMatrix(layout, CaptureArea);
             if (mat == null)
