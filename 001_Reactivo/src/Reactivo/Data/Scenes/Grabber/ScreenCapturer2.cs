@@ -74,11 +74,15 @@ namespace Reactivo.Data.Scenes.Grabber
 			}
 			catch (SharpDXException ex)
 			{
-				// Any duplication error tears everything down and resets the stored indices to -1,
-				// so the next call rebuilds from scratch.
-				DisposeVariables();
+				// A timeout means no new frame, so the last copied frame in the staging texture is
+				// reused. Any other duplication error tears everything down and resets the stored
+				// indices to -1, so the next call rebuilds from scratch.
+				if (ex.ResultCode.Code != SharpDX.DXGI.ResultCode.WaitTimeout.Result.Code)
+				{
+					DisposeVariables();
 
-				return false;
+					return false;
+				}
 			}
 
 			if (device == null)
