@@ -45,7 +45,8 @@ namespace Reactivo.Data.Scenes.Grabber
 			}
 			else
 			{
-				memBitmap = CustomBitmap;
+				ParseBitmapPixels(grabberFunc, CustomBitmap);
+				return true;
 			}
 
 			// Format32bppArgb is BGRA in memory, the same 4-byte layout as the DirectX capturers.
