@@ -34,7 +34,7 @@ namespace Reactivo.GUI {
       }
       for (int iii = 0; iii < wm; iii++) {
         // With hm 100, a ratio of 0.5 gives a bar 49 pixels high from the bottom.
-        byte maxHeight = ((byte)(relative[iii] * (hm - 1)));
+        int maxHeight = ((int)(relative[iii] * (hm - 1)));
         for (int jjj = 0; jjj < maxHeight; jjj++) {
           pixels[iii, ((hm - 1) - jjj)].Set(128, 128, 128);
         }
