@@ -102,9 +102,8 @@ internal sealed class RotateTool : BaseCurveTool
         if (b.GetShiftPressed()) 
         {
             double h = MathUtils.RadToDeg(d.angle);
-            // With Shift held, snaps to steps of 22.5 degrees. The int cast truncates toward zero,
-            // so -0.5 shifts the rounding: 50 degrees gives (int)1.72 = 1, which is 22.5.
-            h = (int)(h / 22.5 - 0.5) * 22.5;
+            // With Shift held, snaps to the nearest step of 22.5 degrees: 50 degrees gives 45.
+            h = Math.Round(h / 22.5, MidpointRounding.AwayFromZero) * 22.5;
             d.angle = MathUtils.DegToRad(h);
         }
         rotationState = d;

@@ -123,7 +123,7 @@ namespace Reactivo.GUI.Nanoleaf.Tools
             angle = ValneVio.Mathematics.MathUtils.RadToDeg(angle);
 
             if (cont.MouseInfo.GetShiftPressed())
-                angle = ((int)((angle / 22.5) - 0.5)) * 22.5;
+                angle = Math.Round(angle / 22.5, MidpointRounding.AwayFromZero) * 22.5;
 
             // WPF matrices apply left to right: move the centre to the origin, rotate, then move
             // back.
