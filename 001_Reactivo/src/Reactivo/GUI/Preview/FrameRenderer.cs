@@ -93,7 +93,10 @@ namespace Reactivo.GUI.Preview
                 // The batch is emptied before it is released, so it comes back to the writer with
                 // no vertices.
                 drawBatch.Clear();
-                dbVertexes.EndReading();
+                lock (dbVertexes)
+                {
+                    dbVertexes.EndReading();
+                }
             }
         }
         #endregion
