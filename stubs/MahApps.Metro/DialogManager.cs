@@ -46,6 +46,9 @@ namespace MahApps.Metro.Controls.Dialogs
     {
         private readonly Window window;
         private bool closed;
+
+        /// <summary>True once the user pressed the dialog's negative (cancel) button.</summary>
+        public bool IsCanceled { get; private set; }
         private readonly TextBlock text = new TextBlock { Margin = new Thickness(10) };
         private readonly ProgressBar bar = new ProgressBar { Height = 16, Margin = new Thickness(10), Maximum = 1 };
 
@@ -58,7 +61,7 @@ namespace MahApps.Metro.Controls.Dialogs
             if (isCancelable)
             {
                 var cancel = new Button { Content = settings.NegativeButtonText, Margin = new Thickness(10), HorizontalAlignment = HorizontalAlignment.Right };
-                cancel.Click += (s, e) => window.Close();
+                cancel.Click += (s, e) => { IsCanceled = true; window.Close(); };
                 panel.Children.Add(cancel);
             }
             window = new Window { Title = title, Content = panel, Width = 360, SizeToContent = SizeToContent.Height, Owner = owner, WindowStartupLocation = WindowStartupLocation.CenterOwner };

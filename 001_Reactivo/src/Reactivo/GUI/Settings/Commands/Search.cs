@@ -34,9 +34,15 @@ namespace Reactivo.GUI.Settings.Commands
             MeasureDuration md = new MeasureDuration(true);
             while (md.MeasuredTime < 5000)
             {
-                if (searchCmd.IsLoaded())
+                if (searchCmd.IsLoaded() || controller.IsCanceled)
                     break;
                 await Task.Delay(100);
+            }
+
+            if (controller.IsCanceled)
+            {
+                await controller.CloseAsync();
+                return;
             }
 
             // The item count is read even if the search has not finished, so it may be partial.
@@ -44,7 +50,7 @@ namespace Reactivo.GUI.Settings.Commands
             await Task.Delay(1500);
             await controller.CloseAsync();
 
-            if (searchCmd.GetItems().Count == 0)
+            if (controller.IsCanceled || searchCmd.GetItems().Count == 0)
             {
                 return;
             }
