@@ -72,14 +72,18 @@ namespace Shell
             // hooked up at Loaded.
             Loaded += (x, y) =>
                 {
-                    ValneVio.WPF.WPFUtils.FindChild<CheckBox>(this).Click += (_x, args) =>
-                        {
-                            this.Click?.Invoke(this, args);
-                            VisibilityChanged();
-                        };
+                    CheckBox check_box = ValneVio.WPF.WPFUtils.FindChild<CheckBox>(this);
+                    check_box.Click -= OnCheckBoxClick;
+                    check_box.Click += OnCheckBoxClick;
 
                     VisibilityChanged();
             };
+        }
+
+        private void OnCheckBoxClick(object sender, RoutedEventArgs args)
+        {
+            this.Click?.Invoke(this, args);
+            VisibilityChanged();
         }
 
         public event EventHandler Click;
