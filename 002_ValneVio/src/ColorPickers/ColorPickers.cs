@@ -171,6 +171,8 @@ namespace ColorPickers
 
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
+            base.OnRenderSizeChanged(sizeInfo);
+            SetHSV(hue, saturation, brightness);
             RedrawWheel();
         }
 
@@ -401,8 +403,10 @@ namespace ColorPickers
         protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
         {
             // The indicator is 4 wider and offset by 2 so it overhangs both sides.
+            base.OnRenderSizeChanged(sizeInfo);
             indicator.Width = ActualWidth + 4;
             System.Windows.Controls.Canvas.SetLeft(indicator, -2);
+            SetHSV(hue, saturation, brightness);
             RedrawGradient();
         }
 
