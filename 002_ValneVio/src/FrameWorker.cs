@@ -57,8 +57,11 @@ internal sealed class FrameWorker
 
 	public bool QueueFrame(LFrame frame)
 	{
-		pendingFrame = frame;
-		frameEvent.Set();
+		lock (frameEvent)
+		{
+			pendingFrame = frame;
+			frameEvent.Set();
+		}
 		return true;
 	}
 
@@ -81,9 +84,12 @@ internal sealed class FrameWorker
 			}
 			if (signaled == 1)
 			{
-				frame = pendingFrame;
-				pendingFrame = null;
-				frameEvent.Reset();
+				lock (frameEvent)
+				{
+					frame = pendingFrame;
+					pendingFrame = null;
+					frameEvent.Reset();
+				}
 			}
 			if (link.cqm(frame))
 			{
