@@ -64,6 +64,7 @@ internal sealed partial class FtdiDevice
         // The loop runs on its own thread so StartDevice returns at once; a failed open shows up
         // only through lastStatus.
         Thread breakThread = new Thread(RunDeviceLoop);
+        breakThread.IsBackground = true;
         breakThread.Start();
     }
 
@@ -86,9 +87,9 @@ internal sealed partial class FtdiDevice
 			// Set up the port
 			ConfigureDevice();
 
-            // Only the last ConfigureDevice step (the second purge) is checked here; earlier
-            // failures are overwritten.
-            if (lastStatus == FtStatus.FT_OK)
+            // On the first pass only the last ConfigureDevice step (the second purge) is checked;
+            // earlier failures are overwritten. Frames repeat while the latest call succeeds.
+            while (lastStatus == FtStatus.FT_OK)
             {
                 // Set break on
                 lastStatus = FT_SetBreakOn(deviceHandle);
