@@ -186,15 +186,15 @@ sealed class FtdiDmxDevice2 : IDMXDevice
         bool imm;
         if (FTDIDll.OverlappedWrite(handle, data, out imm, out overlapped))
         {
-            // pendingBytes is set only on this path; otherwise the call returns false without
-            // tracking the write.
+            // pendingBytes is set only on this path; otherwise the write already completed and
+            // the call returns true without tracking it.
             if (imm)
             {
                 writeStartMs = MiscSystemUtils.CurrentTimeMs;
                 pendingBytes = (uint)data.Length;
                 return true;
             }
-            return false;
+            return true;
         }
 
         // Closing zeroes the handle, so the next EnsureOpen retries after the one-second throttle.
