@@ -59,10 +59,16 @@ internal sealed class GraphHelper
             return num;
 
         var filters = new IBaseFilter[1];
-        // Fetching one filter per call; the loop ends at the first nonzero return, which covers
-        // both the end of the list and errors.
-        while (enumerator.Next(1, filters, IntPtr.Zero) == 0)
+        // Fetching one filter per call; when the graph changed the enumeration restarts, otherwise
+        // the loop ends at the first nonzero return, which covers both the end of the list and errors.
+        int next;
+        while ((next = enumerator.Next(1, filters, IntPtr.Zero)) == 0 || next == DsResults.E_EnumOutOfSync)
         {
+            if (next != 0)
+            {
+                enumerator.Reset();
+                continue;
+            }
             num = RenderFilterAllOutputPin(inGraph, filters[0]);
             if (num != 0)
                 return num;
