@@ -65,7 +65,18 @@ internal sealed class TreeDragTool : TreeSubTool
         r = editor.Context.Style.DeleteRect(node);
         if (r.Contains(p))
         {
-            // Deleting removes the node from its parent without touching the selection.
+            // Deleting unselects the node and any selected node it contains, then removes it from its parent.
+            for (int i = context.Selection.SelectedCount - 1; i >= 0; --i)
+            {
+                if (node.Contains(context.Selection[i]))
+                {
+                    context.Selection.Unselect(context.Selection[i]);
+                }
+            }
+            if (context.Selection.IsSelected(node))
+            {
+                context.Selection.Unselect(node);
+            }
             node.ParentNode.Remove(node);
             context.DataChanged(node);
             return true;
