@@ -16,7 +16,7 @@ namespace ValneVio.ASP.NET
             // cultures that map to one region collapse into a single entry. The list is then
             // sorted by English name.
             return CultureInfo.GetCultures(CultureTypes.SpecificCultures)
-                     .Select(a => new RegionInfo(a.LCID))
+                     .Select(a => new RegionInfo(a.Name))
                      .Select(a => new DDLStructure { Value = a.ThreeLetterISORegionName, Text = a.EnglishName })
                      .Distinct()
                      .OrderBy(a => a.Text)
