@@ -590,7 +590,7 @@ namespace ValneVio.Abstract_Classes
             for (int i = 0; i < _items.Count; i++)
             {
                 Item item = _items[i];
-                for (int p = size - item.Size; 0 <= p; p--)
+                for (int p = item.Pos; 0 <= p; p--)
                 {
                     int fromPos, freeSize;
                     if (!GetItemFreeSpace(item, out fromPos, out freeSize, p))
