@@ -104,9 +104,13 @@ namespace ValneVio.Abstract_Classes
                     foreach (KeyValuePair<int, DataMapping> item in map)
                     {
                         // Replaces only an item that starts exactly at pos; it does not check
-                        // sizes or overlap and does not hook events.
+                        // sizes or overlap.
                         if (item.Key == pos)
                         {
+                            item.Value.Changed -= DataMap_Changed;
+                            sizes.Remove(item.Value);
+                            value.Changed += DataMap_Changed;
+                            sizes[value] = value.MaxSize;
                             map[item.Key] = value;
                             return;
                         }
@@ -288,6 +292,18 @@ namespace ValneVio.Abstract_Classes
             }
             return true;
         }
+        private void _Recap()
+        {
+            foreach (KeyValuePair<int, DataMapping> dmi1 in map)
+            {
+                int s = this.Size - dmi1.Key;
+                foreach (KeyValuePair<int, DataMapping> dmi2 in map)
+                {
+                    if (dmi2.Key > dmi1.Key && dmi2.Key - dmi1.Key < s) s = dmi2.Key - dmi1.Key;
+                }
+                dmi1.Value.MaxSize = (ushort) Math.Min(sizes[dmi1.Value], s);
+            }
+        }
         private bool _Remove(DataMapping item)
         {
             lock (this)
@@ -300,7 +316,9 @@ namespace ValneVio.Abstract_Classes
                         // Removing the entry and returning right away avoids going on with an
                         // enumeration of a dictionary that has been changed.
                         map.Remove(i.Key);
+                        item.MaxSize = (ushort) sizes[item];
                         sizes.Remove(item);
+                        _Recap();
                         OnChanged(this);
                         if (Changed != null) Changed(this);
                         return true;
