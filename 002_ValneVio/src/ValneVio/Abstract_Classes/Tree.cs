@@ -147,10 +147,12 @@ namespace ValneVio.Abstract_Classes
             item.NodeAdded += AddNodeEvents;
             item.NodeRemoved += RemoveNodeEvents;
             item.SetParentTree(this);
-            // Descendants get the parent tree set, but their events are hooked only through their
-            // own NodeAdded notifications.
+            // Descendants get the parent tree set and their events hooked as well.
             foreach (TreeNode sub in item.AllNodes)
             {
+                sub.Changed += SubNode_Changed;
+                sub.NodeAdded += AddNodeEvents;
+                sub.NodeRemoved += RemoveNodeEvents;
                 sub.SetParentTree(this);
             }
             if (NodeAdded != null) NodeAdded(item);
@@ -163,6 +165,9 @@ namespace ValneVio.Abstract_Classes
             item.SetParentTree(null);
             foreach (TreeNode sub in item.AllNodes)
             {
+                sub.Changed -= SubNode_Changed;
+                sub.NodeAdded -= AddNodeEvents;
+                sub.NodeRemoved -= RemoveNodeEvents;
                 sub.SetParentTree(null);
             }
             if (NodeRemoved != null) NodeRemoved(item);
