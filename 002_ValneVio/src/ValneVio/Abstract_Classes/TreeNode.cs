@@ -690,6 +690,9 @@ namespace ValneVio.Abstract_Classes
             if (ParentNode.IsAllowedToAddWithMissingNode(out replacingNode, nodes) == false)
                 return false;
 
+            if (ParentTree == null)
+                return false;
+
             List<TreeNode> checkingNodes = new List<TreeNode>();
 
             TreeNode checkingNode = this;
