@@ -97,14 +97,14 @@ namespace ValneVio.Draw
                 p1x = p2x;
                 p2x = t;
             }
-            if (p1x < 0 || width <= p2x || p1y < 0 || height <= p1y || p2y < 0 || height <= p2y)
+            if (p1x < 0 || width <= p1x || p2x < 0 || width <= p2x || p1y < 0 || height <= p1y || p2y < 0 || height <= p2y)
                 return;
 
             int distanceX2 = p2x - p1x;
             float distanceY2 = p2y - p1y;
             for (int y = p1y; y <= p2y; ++y)
             {
-                float result = (y - p1y) / distanceY2;
+                float result = distanceY2 == 0 ? 0 : (y - p1y) / distanceY2;
                 int x = p1x + (int)(result * distanceX2);
                 int i1 = (y * width + x) * 4;
                 colors[i1] = color.B;
