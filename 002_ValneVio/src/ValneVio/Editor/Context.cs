@@ -368,7 +368,7 @@ namespace ValneVio.Editor
 
             // Signalize about all observers
             foreach (var observer in list)
-                observer.DataChanged(dataChangedProccessObject);
+                observer.DataChanged(object_);
         }
 
         /// <summary>
