@@ -217,10 +217,6 @@ namespace ValneVio.Ethernet
             // Close
             udpClient.Close();
 
-            // Silence console output
-            Console.SetOut(System.IO.TextWriter.Null);
-            Console.SetError(System.IO.TextWriter.Null);
-
             // Exit when OK
             return true;
         }
