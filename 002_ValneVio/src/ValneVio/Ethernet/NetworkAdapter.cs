@@ -244,7 +244,7 @@ namespace ValneVio.Ethernet
             // Select the first valid ipv4 address from network adapter
             var netAdapterIPv4prop = adapterProperties.UnicastAddresses.Where(x => x.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork).FirstOrDefault();
 
-            // Assumes the adapter has an IPv4 address, a gateway and at least two DNS servers;
+            // Assumes the adapter has an IPv4 address, a gateway and at least one DNS server;
             // otherwise the lines below throw.
             var currentIP   = netAdapterIPv4prop.Address;           // get current ip
             var subnetMask_ = netAdapterIPv4prop.IPv4Mask;          // get sub net mask
@@ -269,18 +269,18 @@ namespace ValneVio.Ethernet
             {
                 // Older systems set the gateway and the first DNS server with separate commands,
                 // then add the extra address.
-                cfgText = "interface ip set address " + adapter.Name + " static " + currentIP + " " + subnetMask_ +
-                          "\ninterface ip set address " + adapter.Name + " gateway=" + gateway +
-                          "\ninterface ip set dns " + adapter.Name + " static " + dnsList[0] +
-                          "\ninterface ip add dns " + adapter.Name + " "        + dnsList[1] +
-                          "\ninterface ip add address " + adapter.Name + " " + requiredIPNet + " " + subnetMask;
+                cfgText = "interface ip set address \"" + adapter.Name + "\" static " + currentIP + " " + subnetMask_ +
+                          "\ninterface ip set address \"" + adapter.Name + "\" gateway=" + gateway +
+                          "\ninterface ip set dns \"" + adapter.Name + "\" static " + dnsList[0] +
+                          (dnsList.Count > 1 ? "\ninterface ip add dns \"" + adapter.Name + "\" " + dnsList[1] : "") +
+                          "\ninterface ip add address \"" + adapter.Name + "\" " + requiredIPNet + " " + subnetMask;
             }
             else
             {
-                cfgText = "interface ip set address " + adapter.Name + " static " + currentIP + " " + subnetMask_ + " " + gateway +
-                               "\ninterface ip add dns " + adapter.Name + " " + dnsList[0] +
-                               "\ninterface ip add dns " + adapter.Name + " " + dnsList[1] +
-                               "\ninterface ip add address " + adapter.Name + " " + requiredIPNet + " " + subnetMask;
+                cfgText = "interface ip set address \"" + adapter.Name + "\" static " + currentIP + " " + subnetMask_ + " " + gateway +
+                               "\ninterface ip add dns \"" + adapter.Name + "\" " + dnsList[0] +
+                               (dnsList.Count > 1 ? "\ninterface ip add dns \"" + adapter.Name + "\" " + dnsList[1] : "") +
+                               "\ninterface ip add address \"" + adapter.Name + "\" " + requiredIPNet + " " + subnetMask;
             }
 
             if(!Directory.Exists(@".\tmp"))
@@ -311,8 +311,10 @@ namespace ValneVio.Ethernet
                 setNetProcess.StartInfo = new ProcessStartInfo
                 {
                     Verb = "runas",
+                    UseShellExecute = true,
                     WindowStyle = ProcessWindowStyle.Hidden,
-                    FileName = tempFileName
+                    FileName = "netsh.exe",
+                    Arguments = "exec " + tempFileName
                 };
 
                 setNetProcess.Start();
