@@ -142,7 +142,8 @@ namespace ValneVio.Ethernet
                     if (!connectedSocket.SendAsync(saea))
                     {
                         // caution succeeded connectedSocket.SendAsycn return false
-                        if (saea.SocketError != SocketError.Success)
+                        bool sendSucceeded = saea.SocketError == SocketError.Success;
+                        if (!sendSucceeded)
                         {
                             connectedSocket.Close();
                             connectType = AsyncConnectionState.Disconnect;
@@ -153,7 +154,7 @@ namespace ValneVio.Ethernet
 
                         isSendingFinished = true;
 
-                        return true;
+                        return sendSucceeded;
                     }
                 }
                 catch (SocketException e)
@@ -291,7 +292,7 @@ namespace ValneVio.Ethernet
             lock (this)
             {
                 // Skips cleanup if Send already reset the flag and disposed the event args.
-                if (isSendingFinished)
+                if (isSendingFinished || e != saea)
                 {
                     return;
                 }
@@ -333,11 +334,11 @@ namespace ValneVio.Ethernet
         /// </summary>
         public bool BeginAsyncReceiveing(int sizeOfBuffer = MaxRecvBufferSize)
         {
+            WaitSending();
+
             lock (this)
             {
                 if (connectType != AsyncConnectionState.ConnectSuccess) { return false; }
-
-                WaitSending();
 
                 // make recv buff queue
                 recvBuffArr.Clear();
@@ -414,7 +415,10 @@ namespace ValneVio.Ethernet
                 // Zero bytes means the peer closed the connection, and no further receive is
                 // started.
                 if (receiveBytes == 0)
+                {
+                    object_.Disconnect();
                     return;
+                }
 
                 byte[] recvBuff = object_.GetNextRecvBuffAndSetRealReceivedSize(receiveBytes);
 

@@ -133,7 +133,10 @@ namespace ValneVio.Ethernet
 
                 try
                 {
-                    return connectedSocket.Receive(buffer);
+                    int received = connectedSocket.Receive(buffer);
+                    // 0 bytes from a blocking receive means the peer has closed.
+                    if (received == 0 && buffer.Length > 0) { Disconnect(); }
+                    return received;
                 }
                 catch (SocketException)
                 {

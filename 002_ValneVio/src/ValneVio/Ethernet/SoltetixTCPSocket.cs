@@ -86,6 +86,11 @@ namespace ValneVio.Ethernet
             try
             {
                 receivedSize = connectionSocket.Receive(data);
+                // 0 bytes from a blocking receive means the peer has closed.
+                if (receivedSize == 0 && data.Length > 0)
+                {
+                    Disconnect();
+                }
             }
             catch (SocketException e)
             {
@@ -108,6 +113,11 @@ namespace ValneVio.Ethernet
             try
             {
                 receivedSize = connectionSocket.Receive(data);
+                // 0 bytes from a blocking receive means the peer has closed.
+                if (receivedSize == 0 && data.Length > 0)
+                {
+                    Disconnect();
+                }
             }
             catch (SocketException)
             {
