@@ -42,9 +42,9 @@ namespace ValneVio.Ethernet
         {
             get
             {
-                if (disconParamTimeout > 0)
+                if (disconParamTimeout > 0 && connectType == BlockingConnectionState.ConnectSuccess)
                 {
-                    // Throws if no socket exists while a timeout is set.
+                    // Only a connected socket is polled.
                     if (connectedSocket.Poll(1, SelectMode.SelectWrite))
                     {
                         lastErrorTimeMs = MiscSystemUtils.CurrentTimeMs;
