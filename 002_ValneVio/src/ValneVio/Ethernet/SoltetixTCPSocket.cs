@@ -212,6 +212,8 @@ namespace ValneVio.Ethernet
                     else
                     {
                         activeInitReceiveBuff = th.asyncReceiveBuffers[th.activeReceiveBufferInAsyncReceive];
+                        th.Disconnect();
+                        return;
                     }
                 }
                 try
