@@ -92,7 +92,7 @@ namespace ValneVio.FileUtils
         {
             //Decompress file name
             byte[] intBytes = new byte[4];  //long = 8, int = 4, short = 2, char = 2, byte = 1
-            if (zipStream.Read(intBytes, 0, 4) < 4)
+            if (ReadFully(zipStream, intBytes, 4) < 4)
                 return false;
 
             int iNameLen = BitConverter.ToInt32(intBytes, 0);
@@ -100,7 +100,7 @@ namespace ValneVio.FileUtils
             StringBuilder sb = new StringBuilder();
             for (int i = 0; i < iNameLen; i++)
             {
-                zipStream.Read(nameBytes, 0, 2);
+                ReadFully(zipStream, nameBytes, 2);
                 char c = BitConverter.ToChar(nameBytes, 0);
                 sb.Append(c);
             }
@@ -109,7 +109,7 @@ namespace ValneVio.FileUtils
 
             //Decompress file content
             intBytes = new byte[4];
-            zipStream.Read(intBytes, 0, 4);
+            ReadFully(zipStream, intBytes, 4);
             int iFileLen = BitConverter.ToInt32(intBytes, 0);
             byte[] bytes = new byte[iFileLen];
             int readTotal = 0;
@@ -133,6 +133,19 @@ namespace ValneVio.FileUtils
 
             SystemUtils.LoadingInProgress.NextStep();
             return true;
+        }
+
+        private static int ReadFully(Stream stream, byte[] buffer, int count)
+        {
+            int total = 0;
+            while (total < count)
+            {
+                int read = stream.Read(buffer, total, count - total);
+                if (read <= 0)
+                    break;
+                total += read;
+            }
+            return total;
         }
 
         private static bool IsInsideDirectory(string sDir, string sFilePath)
