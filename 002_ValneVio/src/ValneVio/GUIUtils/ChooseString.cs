@@ -110,7 +110,7 @@ namespace ValneVio.GUIUtils
             }
             // Setting SelectedIndex to an index outside -1..Count-1 throws here, so the selected
             // value passed in must be in range.
-            mListBox.SelectedIndex = mSelected;
+            mListBox.SelectedIndex = (mSorted && mSelected >= 0) ? mListBox.Items.IndexOf(mStrings[mSelected]) : mSelected;
         }
 
         private void ChooseString_FormClosing(object sender, FormClosingEventArgs e)
