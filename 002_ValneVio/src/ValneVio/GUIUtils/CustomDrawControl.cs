@@ -27,6 +27,7 @@ namespace ValneVio.GUIUtils
         protected override void OnLoad(System.EventArgs e)
         {
             OnResize(e);   // Make new bitmap
+            base.OnLoad(e);
         }
         /// <summary>
         /// Left empty so the background is not erased before the bitmap is drawn, which avoids
