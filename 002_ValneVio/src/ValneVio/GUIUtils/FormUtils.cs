@@ -61,9 +61,9 @@ namespace ValneVio.GUIUtils
         public static void AssureFormIsWholeOnScreen(Form form)
         {
             const int WHOLE_AREA_MARGIN = 10;
-            if ((form.Location.X + form.ClientSize.Width + WHOLE_AREA_MARGIN) > SystemInformation.VirtualScreen.Width)
+            if ((form.Location.X + form.ClientSize.Width + WHOLE_AREA_MARGIN) > SystemInformation.VirtualScreen.Right)
             {
-                form.Location = new Point(SystemInformation.VirtualScreen.Width - form.ClientSize.Width - WHOLE_AREA_MARGIN, form.Location.Y);
+                form.Location = new Point(SystemInformation.VirtualScreen.Right - form.ClientSize.Width - WHOLE_AREA_MARGIN, form.Location.Y);
             }
 
             // Left and top checks run after right and bottom ones, so for a form larger than the
@@ -73,9 +73,9 @@ namespace ValneVio.GUIUtils
                 form.Location = new Point(SystemInformation.VirtualScreen.X + WHOLE_AREA_MARGIN, form.Location.Y);
             }
 
-            if ((form.Location.Y + form.ClientSize.Height + WHOLE_AREA_MARGIN) > SystemInformation.VirtualScreen.Height)
+            if ((form.Location.Y + form.ClientSize.Height + WHOLE_AREA_MARGIN) > SystemInformation.VirtualScreen.Bottom)
             {
-                form.Location = new Point(form.Location.X, SystemInformation.VirtualScreen.Height - form.ClientSize.Height - WHOLE_AREA_MARGIN);
+                form.Location = new Point(form.Location.X, SystemInformation.VirtualScreen.Bottom - form.ClientSize.Height - WHOLE_AREA_MARGIN);
             }
 
             if (form.Location.Y < SystemInformation.VirtualScreen.Y)
