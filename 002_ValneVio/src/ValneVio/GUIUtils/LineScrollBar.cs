@@ -30,6 +30,8 @@ namespace ValneVio.GUIUtils
         public LineScrollBar()
         {
             InitializeComponent();
+            if (Size.Width != 0 && Size.Height != 0)
+                _bitmap = new Bitmap(Size.Width, Size.Height);
         }
 
         public float Position
@@ -92,7 +94,7 @@ namespace ValneVio.GUIUtils
         private void UpdateByMouseMove(int x)
         {
             // Example: x 75 on a 150-wide bitmap gives 0.5. Needs the bitmap, which exists only
-            // after a Resize to a non-zero size.
+            // at a non-zero size, from construction or a Resize.
             _position = (float)x / _bitmap.Width;
             MathUtils.PutToRange(ref _position, 0, 1);
             // Raised on every drag move, even with an unchanged value; the event args are always
