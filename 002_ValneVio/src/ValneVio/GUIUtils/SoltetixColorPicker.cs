@@ -79,10 +79,11 @@ namespace ValneVio.GUIUtils
             set
             {
                 colorGroup = value;
-                // LoadColors clears the list only when the key exists, so a missing key appends
-                // defaults to whatever is already loaded.
+                // LoadColors clears the list only when the key exists, so a missing key clears it
+                // here before the defaults are added.
                 if(!LoadColors())
                 {
+                    colors.Clear();
                     AddDefaultColors();
                 }
             }
