@@ -167,8 +167,8 @@ namespace ValneVio.GUIUtils
             sf.Alignment = StringAlignment.Far;
             sf.LineAlignment = StringAlignment.Center;
 
-            // Builds a fixed point format such as F00 for two decimal places.
-            string format = "F";
+            // Builds a fixed point format such as 0.00 for two decimal places.
+            string format = "0.";
             for (int i = 0; i < _numDecimalPlaces; i++)
                 format += "0";
 
