@@ -296,6 +296,7 @@ namespace ValneVio.GUIUtils
             this.Resize += ValueScrollbar_Resize;
             this.Paint += ValueScrollbar_Paint;
             this.MouseUp += ValueScrollbar_MouseUp;
+            ValueScrollbar_Resize(this, EventArgs.Empty);
             this.ResumeLayout(false);
 
 		}
