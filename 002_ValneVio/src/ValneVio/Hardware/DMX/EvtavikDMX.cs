@@ -140,7 +140,7 @@ namespace ValneVio.Hardware.DMX {
 				pendingWriteLength = (uint)frame.Length;
 				return true;
 			}
-			return false;
+			return true;
 		}
 
 		public void Close() {
