@@ -51,7 +51,7 @@ namespace ValneVio.LEDNET3
                 return false;
             }
 
-            using (BinaryWriter bw = new BinaryWriter(File.OpenWrite(filename)))
+            using (BinaryWriter bw = new BinaryWriter(File.Create(filename)))
             {
                 LEC3PixelCountSet.LEC3SpecialSettingsFileHeader head;
                 head = new LEC3PixelCountSet.LEC3SpecialSettingsFileHeader();
