@@ -209,6 +209,10 @@ namespace ValneVio.LEDNET3
             {
                 while (!myCon.IsSent())
                 {
+                    if (!IsConnected())
+                    {
+                        return false;
+                    }
                     Thread.Sleep(1);
                 }
             }
@@ -289,12 +293,13 @@ namespace ValneVio.LEDNET3
         void threadTask()
         {
             Thread.CurrentThread.Name = (GetLogPrefix() + " task");
+            CancellationTokenSource cancelSource = mainTaskCancelSource;
             List<PendingCommand> deliveredFrames = new List<PendingCommand>();
 
             while (true)
             {
                 Thread.Sleep(3);
-                if (mainTaskCancelSource.IsCancellationRequested)
+                if (cancelSource.IsCancellationRequested)
                 {
                     EZLogger.Info(GetLogPrefix() + " closing now..");
                     break;
@@ -557,13 +562,12 @@ namespace ValneVio.LEDNET3
                     impl.SetKey(key);
                 }
       
-                // For product types 1 and 2, only the minor version is compared. Minor 6 or above
-                // gives ProtocolV6Handler, 5 gives ChaChaDeviceLink, 4 gives
-                // FrameEncryptionHandler, and anything lower gives LegacyProtocolHandler. So major
-                // 4 with minor 0 gets LegacyProtocolHandler.
+                // For product types 1 and 2, a major version above 3 gives ProtocolV6Handler. For
+                // major 3, minor 6 or above gives ProtocolV6Handler, 5 gives ChaChaDeviceLink, 4
+                // gives FrameEncryptionHandler, and anything lower gives LegacyProtocolHandler.
                 if(impl.GetConfig().Value.blConfig.productType == 1 || impl.GetConfig().Value.blConfig.productType == 2)
                 {
-                    if(impl.GetConfig().Value.firmwareVersionHigh>=3 && impl.GetConfig().Value.firmwareVersionLow >=6)
+                    if(impl.GetConfig().Value.firmwareVersionHigh>3 || (impl.GetConfig().Value.firmwareVersionHigh>=3 && impl.GetConfig().Value.firmwareVersionLow >=6))
                     {
                         
                         additionalImpl = new ProtocolV6Handler();
