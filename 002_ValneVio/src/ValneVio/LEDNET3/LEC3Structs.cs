@@ -163,7 +163,7 @@ namespace ValneVio.LEDNET3
                 int size = (int)GetSize();
                 byte[] result = new byte[size];
 
-                IntPtr tempPtr = Marshal.AllocHGlobal(size);
+                IntPtr tempPtr = Marshal.AllocHGlobal(Math.Max(size, Marshal.SizeOf(typeof(BLConfig3))));
                 // Marshalling writes the full struct layout, but only GetSize bytes are copied
                 // back, so the copy starts at version and its tail may be cut off.
                 Marshal.StructureToPtr(this, tempPtr, true);
