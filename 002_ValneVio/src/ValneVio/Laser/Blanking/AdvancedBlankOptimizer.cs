@@ -109,6 +109,9 @@ namespace ValneVio.Laser.Blanking
                     break;
 
                 AddBlankedPoints(currentPoints[prevStartIndex], currentPoints[currentStartIndex], optimizedPoints);
+                //wrapped around to the beginning, which is already added
+                if (currentStartIndex < prevStartIndex)
+                    break;
             }
         }
 
