@@ -51,7 +51,7 @@ public class LibraryAreasTests
         new BlankOptimizer().OptimizeFrame(ref frame);
         var pts = frame.Points;
         Assert.Equal(new float[] { 0, 0, 0, 100, 100, 200, 200 }, Array.ConvertAll(pts, p => p.x));
-        Assert.Equal(new[] { false, false, true, true, false, false, true }, Array.ConvertAll(pts, p => p.IsBlank));
+        Assert.Equal(new[] { true, false, true, true, false, false, true }, Array.ConvertAll(pts, p => p.IsBlank));
         Assert.Equal(new byte[] { 10, 0, 15, 0 }, new[] { pts[1].multiplier, pts[2].multiplier, pts[3].multiplier, pts[4].multiplier });
     }
 

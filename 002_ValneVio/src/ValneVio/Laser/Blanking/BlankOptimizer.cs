@@ -93,16 +93,20 @@ namespace ValneVio.Laser.Blanking
             {
                 // Each child node is checked against every name, so value carries the current
                 // reading into each setter.
-                byte value = 0;
+                byte value = (byte)settings.LaserToBlankMultiplier;
                 XmlUtils.TryToLoadByte(xn, "LaserBlankBorder", 0, 50, 10, ref value);
                 settings.LaserToBlankMultiplier = value;
+                value = (byte)settings.BlankToBlankMultiplier;
                 XmlUtils.TryToLoadByte(xn, "BlankBlankBorder", 0, 50, 0, ref value);
                 settings.BlankToBlankMultiplier = value;
+                value = (byte)settings.BlankToLaserMultiplier;
                 XmlUtils.TryToLoadByte(xn, "BlankAxisBorder", 0, 50, 15, ref value);
                 settings.BlankToLaserMultiplier = value;
+                value = (byte)settings.LaserAfterBlankMultiplier;
                 XmlUtils.TryToLoadByte(xn, "LaserAxisBorder", 0, 50, 0, ref value);
                 settings.LaserAfterBlankMultiplier = value;
                 // Allows 0..100, unlike the 0..50 of the other settings.
+                value = (byte)settings.BlankAtStart;
                 XmlUtils.TryToLoadByte(xn, "BlankAtStart", 0, 100, 0, ref value);
                 settings.BlankAtStart = value;
             }
@@ -155,10 +159,10 @@ namespace ValneVio.Laser.Blanking
                     {
                         Trace.WriteLine("usao u poslednju tacku u frejmu ");
                         // When the run starts at index 0 there is no previous point, so only the
-                        // first lit point is added here.
+                        // blanked copy of the first lit point is added here.
                         bp = frame[i];
                         bp.MakeBlank();
-                        FinishPointForLaser(ref frame[i]);
+                        FinishPointForLaser(ref bp);
                     }
 
                     wasPreviousPointBlanked = true;
