@@ -27,12 +27,16 @@ public class LibraryAreasTests
             frame.AddPoint(LPoint.MakePoint(500, 600, 1, 0, 0, 255));
             var exporter = new ILDAExporter();
             Assert.True(exporter.OpenILDAFile(path));
+            // A frame whose only point has multiplier 0 still counts as a frame of its own.
+            var unrepeated = new LFrame();
+            unrepeated.AddPoint(LPoint.MakePoint(0, 0, 0, 255, 0, 0));
+            Assert.True(exporter.AppendFrame(unrepeated, "f0", "test"));
             Assert.True(exporter.AppendFrame(frame, "f1", "test"));
             exporter.Close();
 
             var importer = new ILDAImporterAdapter(path);
-            Assert.Equal(1, importer.GetNumberOfFrames());
-            Assert.True(importer.GetFrame(0, out LFrame loaded));
+            Assert.Equal(2, importer.GetNumberOfFrames());
+            Assert.True(importer.GetFrame(1, out LFrame loaded));
             importer.Close();
             Assert.Equal(frame.Points.Length, loaded.Points.Length);
             for (int i = 0; i < frame.Points.Length; i++)

@@ -28,9 +28,9 @@ namespace ValneVio.Laser.ILDA
             FileStream fs = null;
             try
             {
-                // OpenWrite does not truncate, so a longer existing file keeps its old bytes after
-                // the end of what is written.
-                fs = File.OpenWrite(fileName);
+                // Create truncates an existing file, so no old bytes remain after the end of what
+                // is written.
+                fs = File.Create(fileName);
             }
             catch (System.Exception e)
             {
@@ -121,9 +121,12 @@ namespace ValneVio.Laser.ILDA
         {
             byte[] buff = new byte[8];
 
-            // Points with multiplier 0 are written zero times, so a frame where all multipliers
-            // are zero produces no records.
-            if (frame.Length == 0)
+            int finalCount = 0;
+            for (int i = 0; i < frame.Length; i++)
+                finalCount += frame[i].multiplier;
+            // Points with multiplier 0 are written zero times. A frame with no records to write
+            // gets this one record instead, since a point count of 0 ends an ILDA file.
+            if (finalCount == 0)
             {
                 buff[0] = 0b10000000;
                 buff[1] = 0b00000000;
@@ -138,9 +141,6 @@ namespace ValneVio.Laser.ILDA
                 return;
             }
 
-            int finalCount = 0;
-            for (int i = 0; i < frame.Length; i++)
-                finalCount += frame[i].multiplier;
             if (finalCount > 65535)
                 finalCount = 65535;
             byte[] localBuf = new byte[8 * finalCount];
@@ -198,7 +198,7 @@ namespace ValneVio.Laser.ILDA
             bcache[1] = localBuf[5];
             bcache[2] = localBuf[6];
             bcache[3] = localBuf[7];
-            // When pointCount is 0 this loop is skipped, and the index below becomes -4.
+            // pointCount is at least 1 here, so the index below is never negative.
             for (int i = 0; i < pointCount - 1; i++)
             {
                 localBuf[i * 8 + 4] = localBuf[(i + 1) * 8 + 4];
