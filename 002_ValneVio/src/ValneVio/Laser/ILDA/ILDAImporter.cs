@@ -197,7 +197,7 @@ namespace ValneVio.Laser.ILDA
                     }
 
                     m_CustomPallete = null;
-                    break;
+                    return true;
 
                 case 5:
                     if (LoadFormat5(justSkip, ref ildaReader, out frame) == false)
