@@ -630,7 +630,7 @@ namespace ValneVio.Laser
 
             // A non-numeric attribute throws here instead of returning false.
             int iBufferSize = int.Parse(bufferSize);
-            if (iBufferSize <= 0)
+            if (iBufferSize < 0)
             {
                 return false;
             }
