@@ -78,7 +78,8 @@ public static class LFrameUtils
 		final.Points.IncreaseMaxSizeTo( fr2.PointCount );
 		if ( fr1.PointCount != fr2.PointCount )
 		{
-			Array.Copy( fr2.Points, final.Points.Items, fr2.PointCount );
+			for ( var j = 0; j < fr2.PointCount; j++ )
+				final.Points.Add( fr2.Points[j] );
 			return;
 		}
 
