@@ -794,7 +794,10 @@ internal sealed class LaserFrameRenderer
             return;
         }
 
-        Graphics.FromImage(bitmap).Clear(Color.Black);
+        using (Graphics bitmapGraphics = Graphics.FromImage(bitmap))
+        {
+            bitmapGraphics.Clear(Color.Black);
+        }
         if (frame != null)
         {
             DrawFrame(bitmap);
@@ -816,6 +819,11 @@ internal sealed class LaserFrameRenderer
         LPoint[] points = frame.Points;
         if (points.Length == 0)
         {
+            graphics.Dispose();
+            pen.Dispose();
+            pointBrush.Dispose();
+            multiplierBrush.Dispose();
+            safeFont.Dispose();
             return;
         }
 
@@ -884,6 +892,12 @@ internal sealed class LaserFrameRenderer
             graphics.DrawLine(pen, previousPoint, point);
             previousPoint = point;
         }
+
+        graphics.Dispose();
+        pen.Dispose();
+        pointBrush.Dispose();
+        multiplierBrush.Dispose();
+        safeFont.Dispose();
     }
 
     public bool OnMouseDown(MouseEventArgs e)
@@ -934,7 +948,8 @@ internal sealed class LaserFrameRenderer
 
     public void OnMouseWheel(short delta)
     {
-        zoom += (float)delta / 5f;
+        // A negative delta divides the zoom instead, so it stays positive.
+        zoom = delta >= 0 ? zoom + delta / 5f : zoom / (1f - delta / 5f);
     }
 
     private bool SelectPointAt(Point location)

@@ -118,8 +118,8 @@ namespace ValneVio.Laser.LaserDebug
             if (bitmap == null) return;
             // The bitmap is cleared on every paint so points from the previous frame do not
             // remain.
-            var graphics = Graphics.FromImage(bitmap);
-            graphics.Clear(Color.Black);
+            using (var graphics = Graphics.FromImage(bitmap))
+                graphics.Clear(Color.Black);
             if (frame != null)
                 Draw(bitmap);
             screenGraphics.DrawImage(bitmap, 0, 0);
@@ -137,7 +137,15 @@ namespace ValneVio.Laser.LaserDebug
             var font = ValneVio.GUIUtils.Utils.GetSafeFont(20f);
             var solidBrush2 = new SolidBrush(displayProps.multiplierColor);
             var points = frame.Points;
-            if (points.Length == 0) return;
+            if (points.Length == 0)
+            {
+                graphics.Dispose();
+                pen.Dispose();
+                solidBrush.Dispose();
+                solidBrush2.Dispose();
+                font.Dispose();
+                return;
+            }
             // Runs one step past the last point, with index wrapping to 0, so the closing segment
             // from the last point back to the first is drawn.
             for (var i = 0;
@@ -195,6 +203,12 @@ namespace ValneVio.Laser.LaserDebug
                 graphics.DrawLine(pen, pointF, pointF2);
                 pointF = pointF2;
             }
+
+            graphics.Dispose();
+            pen.Dispose();
+            solidBrush.Dispose();
+            solidBrush2.Dispose();
+            font.Dispose();
         }
 
         public bool MouseDown(MouseEventArgs e)
@@ -238,9 +252,9 @@ namespace ValneVio.Laser.LaserDebug
 
         public void MouseWheel(Int16 wheelDelta)
         {
-            // A delta of 120 adds 24 to the zoom; nothing stops it from reaching zero or going
-            // negative.
-            zoom = zoom + wheelDelta / 5f;
+            // A delta of 120 adds 24 to the zoom; a negative delta divides the zoom instead, so it
+            // stays positive.
+            zoom = wheelDelta >= 0 ? zoom + wheelDelta / 5f : zoom / (1f - wheelDelta / 5f);
         }
 
         private Boolean SelectPointAt(Point location)
