@@ -26,7 +26,7 @@ namespace ValneVio.Laser.MONCHA
         public int GetNumberOfFrames()
         {
             if (framesAddresses != null)
-                return framesAddresses.Count;
+                return Math.Max(0, framesAddresses.Count - 1);
 
             return 0;
         }
@@ -35,9 +35,9 @@ namespace ValneVio.Laser.MONCHA
         {
             frame = null;
 
-            // An index equal to the count is rejected, though the list holds one address past the
-            // last frame.
-            if (index < 0 || index >= framesAddresses.Count)
+            // An index at or past the frame count is rejected, since the list holds one address past
+            // the last frame.
+            if (index < 0 || index >= GetNumberOfFrames())
                 return false;
 
             System.IO.BinaryReader br;
