@@ -368,7 +368,12 @@ public class Device
         // never joined, so it may still be finishing one pass when CloseDevice runs.
         receiveLoopThread = null;
 
-        int result = Midi.CloseDevice(deviceStruct.id);
+        int result;
+
+        lock (Midi.ThreadLocker)
+        {
+            result = Midi.CloseDevice(deviceStruct.id);
+        }
 
         Trace("result = ");
         Trace(result.ToString());
