@@ -189,11 +189,19 @@ namespace ValneVio.MIDI
         public static extern int GetLastEventNote(out NoteEventStruct event_);
 
         /// <summary>
-        /// Declared with the class ControlModeChangeEvent rather than the struct, so this marshals
-        /// through the class type.
+        /// The driver fills a ControlModeChangeEventStruct, which is then wrapped in a
+        /// ControlModeChangeEvent for the caller.
         /// </summary>
         [DllImport("SOLTETIXMidi.dll", EntryPoint = "GetLastEventController")]
-        public static extern int GetLastEventController(out ControlModeChangeEvent event_);
+        private static extern int GetLastEventControllerStruct(out ControlModeChangeEventStruct event_);
+
+        public static int GetLastEventController(out ControlModeChangeEvent event_)
+        {
+            ControlModeChangeEventStruct structEvent;
+            int result = GetLastEventControllerStruct(out structEvent);
+            event_ = new ControlModeChangeEvent(Device.GetOpenDeviceById(structEvent.deviceId), structEvent);
+            return result;
+        }
 
         [DllImport("SOLTETIXMidi.dll", EntryPoint = "GetLastEventPitchBlend")]
         public static extern int GetLastEventPitchBlend(out PitchBlendEventStruct event_);
@@ -238,7 +246,15 @@ namespace ValneVio.MIDI
         public static extern int GetDeviceLastEventNote(out NoteEventStruct event_, int deviceId);
 
         [DllImport("SOLTETIXMidi.dll", EntryPoint = "GetDeviceLastEventController")]
-        public static extern int GetDeviceLastEventController(out ControlModeChangeEvent event_, int deviceId);
+        private static extern int GetDeviceLastEventControllerStruct(out ControlModeChangeEventStruct event_, int deviceId);
+
+        public static int GetDeviceLastEventController(out ControlModeChangeEvent event_, int deviceId)
+        {
+            ControlModeChangeEventStruct structEvent;
+            int result = GetDeviceLastEventControllerStruct(out structEvent, deviceId);
+            event_ = new ControlModeChangeEvent(Device.GetOpenDeviceById(structEvent.deviceId), structEvent);
+            return result;
+        }
 
         [DllImport("SOLTETIXMidi.dll", EntryPoint = "GetDeviceLastEventPitchBlend")]
         public static extern int GetDeviceLastEventPitchBlend(out PitchBlendEventStruct event_, int deviceId);
