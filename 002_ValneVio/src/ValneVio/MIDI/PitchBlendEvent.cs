@@ -62,9 +62,8 @@ namespace ValneVio.MIDI
 
         public override string ToString()
         {
-            // Reads device.Id without a null check, unlike NoteEvent.ToString, so this throws for
-            // an event built with no device.
-            return "Controller:" + device.Id + ";Value:" + Value;
+            // Falls back to the stored device id when the event was built with no device.
+            return "Controller:" + (device == null ? (object)pitchBlend.deviceId : device.Id) + ";Value:" + Value;
         }
 
         public byte Value
