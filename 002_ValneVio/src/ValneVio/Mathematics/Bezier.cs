@@ -239,9 +239,9 @@ namespace ValneVio.Mathematics {
 			ac = new System.Drawing.Point((ab.X + bc.X) / 2, (ab.Y + bc.Y) / 2);
 
 			//Левая кривая:
-			List<System.Drawing.Point> tmp2 = Count3BezierDeCasteljau(a, ab, ac, _rasstoyanieDoPrilglEdKtorihNawli);
+			List<System.Drawing.Point> tmp2 = (ab == b && ac == c) ? null : Count3BezierDeCasteljau(a, ab, ac, _rasstoyanieDoPrilglEdKtorihNawli);
 			List<System.Drawing.Point> ares;
-			ares = Count3BezierDeCasteljau(ac, bc, c, _rasstoyanieDoPrilglEdKtorihNawli);
+			ares = (ac == a && bc == b) ? null : Count3BezierDeCasteljau(ac, bc, c, _rasstoyanieDoPrilglEdKtorihNawli);
 			List<System.Drawing.Point> res = new List<System.Drawing.Point>();
 			if (tmp2 != null)
 				for (int i = 0; i < tmp2.Count; i++)
