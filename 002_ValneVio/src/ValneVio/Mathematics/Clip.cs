@@ -135,7 +135,7 @@ namespace ValneVio.Mathematics {
                         }
 
                         // a -> PL1 -> Black -> PL2 -> c
-                        else {
+                        else if (sectionPlace <= tmpPlace) {
                             LPoint onPlane1;
                             LPoint onPlane2;
 
@@ -289,7 +289,7 @@ namespace ValneVio.Mathematics {
                         }
 
                         // a -> PL1 -> Black -> PL2 -> c
-                        else {
+                        else if (sectionPlace <= tmpPlace) {
                             LPoint onPlane1;
                             LPoint onPlane2;
 
