@@ -291,11 +291,26 @@ namespace ValneVio.Mathematics.LinearFunctions
             // A Bitmap cannot have a zero dimension, so the buffer is dropped instead.
             if (Size.Width == 0 || Size.Height == 0)
             {
+                if (buffer != null)
+                {
+                    buffer.Dispose();
+                }
+
                 buffer = null;
                 return;
             }
 
+            if (buffer != null)
+            {
+                buffer.Dispose();
+            }
+
             buffer = new Bitmap(Size.Width, Size.Height);
+            if (editor != null)
+            {
+                editor.cra(new Rectangle(1, 1, Width - 2, Height - 2));
+            }
+
             Invalidate();
         }
 
