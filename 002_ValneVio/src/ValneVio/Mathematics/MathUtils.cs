@@ -225,7 +225,7 @@ namespace ValneVio.Mathematics
             if (num < 0)
                 num *= -1;
             int digits = 1;
-            int temp = 10;
+            long temp = 10;
             while (temp <= num)
             {
                 temp *= 10;
