@@ -48,8 +48,9 @@ namespace ValneVio.Performance.ByteArrays
         /// </summary>
         public static bool CompareAndCopy(ByteArrayParser src1, ByteArrayParser src2, ByteArrayParser dst, int numOfBytes)
         {
-            // The range is checked against src1 before the compare and against dst before the
+            // The range is checked against src1 and src2 before the compare and against dst before the
             // copy. No position moves.
+            if ((src2.pos + numOfBytes) > src2.size) throw new Exception("範囲外の参照");
             if (!src1.CompareBytes(src2.CurrentPtr, numOfBytes)) return false;
             dst.CopyBytesFrom(src1.CurrentPtr, numOfBytes);
             return true;
