@@ -222,7 +222,7 @@ namespace ValneVio.Performance
                 if (GetFile0Path() == string.Empty)
                     return;
 
-                // A missing or unreadable backup deletes the working copy, so that
+                // A missing or unreadable backup deletes both files, so that
                 // SaveIfIsNotSaved finds neither file and rebuilds both.
                 BitmapSource fileImage = WPFUtils.ReadFromFile(GetFile0Path());
                 if (fileImage == null)
@@ -230,6 +230,7 @@ namespace ValneVio.Performance
                     _cache = null;
 
                     File.Delete(GetFile1Path());
+                    File.Delete(GetFile0Path());
 
                     // SaveIfIsNotSaved sets _cache to null, so the image is read back from the
                     // freshly written file1.
@@ -491,9 +492,9 @@ namespace ValneVio.Performance
                         {
                             for (int enter = e; enter < positionFind; enter++)
                             {
-                                // Removing at index e each time drops positionFind - e entries,
+                                // Removing at index n each time drops positionFind - e entries,
                                 // because the list shifts left after each removal.
-                                subnails.RemoveAt(e);
+                                subnails.RemoveAt(n);
                             }
 
                             e = positionFind;
@@ -537,7 +538,7 @@ namespace ValneVio.Performance
                     // place and the tile is regenerated.
                     if (oldItem.Item != newItem.Item)
                     {
-                        subnails[e] = GetPreviewFrom(newItems[n]);
+                        subnails[n] = GetPreviewFrom(newItems[n]);
                     }
 
                     e++;
