@@ -79,9 +79,11 @@ namespace ValneVio.Performance
         /// </summary>
         public IEnumerator<T> GetEnumerator()
         {
-            // The enumerator is given the raw array and count only, not endIndex, so its order
-            // follows the storage slots rather than the oldest-first order of the indexer.
-            return new QueueEnumerator<T>(this.data, count);
+            // Elements are yielded through the indexer, so the order is oldest first.
+            for (int i = 0; i < count; ++i)
+            {
+                yield return this[i];
+            }
         }
 
         /// <summary>
