@@ -292,9 +292,9 @@ namespace ValneVio.Synchronizers
         /// </summary>
         public override bool Equals(object o)
         {
-            // The cast throws for objects that are not RelativeTime, and a null argument fails
-            // inside the == operator.
-            return this == (RelativeTime)o;
+            // Null and objects that are not RelativeTime compare as not equal.
+            RelativeTime other = o as RelativeTime;
+            return !ReferenceEquals(other, null) && this.timeValue == other.timeValue;
         }
         /// <summary>
         /// get hash code
