@@ -138,6 +138,7 @@ namespace ValneVio.Synchronizers
         {
             // The handlers are attached for each conversion and detached on completion, so a
             // second conversion does not run them twice.
+            this.selectButton.Enabled = false;
             this.worker.DoWork += Worker_DoWork;
             this.worker.RunWorkerCompleted += Worker_RunWorkerCompleted;
             if (progressWindow != null)
@@ -153,6 +154,7 @@ namespace ValneVio.Synchronizers
         {
             worker.DoWork -= Worker_DoWork;
             worker.RunWorkerCompleted -= Worker_RunWorkerCompleted;
+            this.selectButton.Enabled = true;
             // The worker is disposed after each run but kept in the field, and it is reused by the
             // next conversion.
             worker.Dispose();
