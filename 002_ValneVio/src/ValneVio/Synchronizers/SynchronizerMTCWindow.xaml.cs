@@ -32,10 +32,10 @@ namespace ValneVio.Synchronizers
 
         internal void SetDialogTimeMs(long timeMs)
         {
-            _timeOffsetMs = timeMs;
-            // WasChanged is set only while the window is not loaded.
-            if (!this.IsLoaded)
+            // WasChanged is set whenever the offset differs from the current one.
+            if (timeMs != _timeOffsetMs)
                 WasChanged = true;
+            _timeOffsetMs = timeMs;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -83,8 +83,8 @@ namespace ValneVio.Synchronizers
 
         private void ComboBoxMIDIInDevice_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Like SetDialogTimeMs, only changes made before loading set WasChanged.
-            if (!this.IsLoaded)
+            // Like SetDialogTimeMs, only a selection that differs from the current device sets WasChanged.
+            if (this.IsLoaded && (string)deviceCombo.SelectedItem != (_device == null ? string.Empty : _device.Name))
                 WasChanged = true;
         }
 
