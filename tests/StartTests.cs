@@ -30,6 +30,10 @@ public class StartTests
         Assert.False(AppEnvironment.GetFlag());
         AppEnvironment.ApplyArguments(new[] { "-s", "-DisconnectDevice" });
         Assert.True(AppEnvironment.GetFlag());
+        // Drive paths are values, not flags, so two of them with the same tail start the program.
+        AppEnvironment.SetFlag(false);
+        AppEnvironment.ApplyArguments(new[] { @"C:\a", @"D:\a", "-DisconnectDevice" });
+        Assert.True(AppEnvironment.GetFlag());
     }
 
     private class Probe : IFrameSink

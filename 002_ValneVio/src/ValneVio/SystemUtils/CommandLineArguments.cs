@@ -37,6 +37,10 @@ namespace ValneVio.SystemUtils
                 // Look for new parameters (-,/ or --) and a possible enclosed value (=,:)
                 parts = splitter.Split(argument, 3);
 
+                // Without a leading -, -- or /, the whole argument is a value.
+                if (parts[0].Length > 0)
+                    parts = new string[] { argument };
+
                 // One part is a bare value, two is a flag, three is a flag with an attached value.
                 switch (parts.Length)
                 {
