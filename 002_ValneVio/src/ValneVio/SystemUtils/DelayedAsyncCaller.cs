@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Remoting.Messaging;
 
 namespace ValneVio.SystemUtils
 {
@@ -36,7 +37,8 @@ namespace ValneVio.SystemUtils
 
             _asyncWaiting = false;
             // Delegate BeginInvoke is supported only on .NET Framework.
-            _asyncCaller = functionsToCall.BeginInvoke(_asyncParam, InvocationEnded, this);
+            DParamFunc funcs = functionsToCall;
+            _asyncCaller = new DParamFunc(funcs.Invoke).BeginInvoke(_asyncParam, InvocationEnded, this);
         }
 
         public void AddFunc(DParamFunc func)
@@ -50,13 +52,17 @@ namespace ValneVio.SystemUtils
 
             try
             {
-                asyncCaller.functionsToCall.EndInvoke(ar);
+                ((DParamFunc)((AsyncResult)ar).AsyncDelegate).EndInvoke(ar);
             }
-            catch (ArgumentNullException)
-            { }
-
-            // Clears the running marker, so the next AssureCall may start a waiting request.
-            asyncCaller._asyncCaller = null;
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.WriteLine(e);
+            }
+            finally
+            {
+                // Clears the running marker, so the next AssureCall may start a waiting request.
+                asyncCaller._asyncCaller = null;
+            }
         }
 
         public DParamFunc functionsToCall;
