@@ -14,7 +14,14 @@ namespace ValneVio.SystemUtils
 
 			byte[] data = new byte[size];
 
-			s.Read(data, 0, data.Length);
+			int read = 0;
+			while (read < data.Length)
+			{
+				int n = s.Read(data, read, data.Length - read);
+				if (n <= 0)
+					throw new EndOfStreamException();
+				read += n;
+			}
 
 			unsafe
 			{
