@@ -59,7 +59,7 @@ namespace ValneVio.SystemUtils
 
 				for (int i = 0; i < matches.Count; i++)
 				{
-					string directionStr = matches[i].Groups[1].Captures[0].Value;
+					string directionStr = matches[i].Groups[1].Value;
 
 					if (directionStr.IndexOf('{') >= 0)
 					{
@@ -67,12 +67,13 @@ namespace ValneVio.SystemUtils
 						// capture-group number, since each replaced field adds exactly one group.
 						argPos.Add(i);
 						directionStr = Regex.Replace(directionStr, @"[{}]", "");
-						argDirs.Add(directionStr);
+						argDirs.Add(_fieldType(format.Substring(matches[i].Index)));
 					}
 				}
 
 				// Each field is replaced by its type pattern. Each pattern has exactly one capture
 				// group, so group numbers follow field order.
+				format = Regex.Replace(format, @"%\{[-+]?\d+\}", "%");
 				format = Regex.Replace(format, @"%(\d*)[.]?(\d*)s", typePatterns["String"].ToString());
 				format = Regex.Replace(format, @"%(\d*)[.]?(\d*)hd", typePatterns["Int16"].ToString());
 				format = Regex.Replace(format, @"%(\d*)[.]?(\d*)hu", typePatterns["UInt16"].ToString());
@@ -141,7 +142,7 @@ namespace ValneVio.SystemUtils
 
 				for (int i = 0; i < matches.Count; i++)
 				{
-					if (matches[i].Groups[1].Captures[0].Value.IndexOf('{') >= 0)
+					if (matches[i].Groups[4].Value == "$")
 					{
 						argPos.Add(i);
 					}
@@ -245,6 +246,29 @@ namespace ValneVio.SystemUtils
 			}
 
 			return ret;
+		}
+
+		private static string _fieldType(string rest)
+		{
+			Match m = Regex.Match(rest, @"^%(\{[-+]?\d+\}|[-+]?\d+)?\.?(\d+)?(hh[ud]|h[du]|l[duf]|[sdufbcm])");
+			switch (m.Groups[3].Value)
+			{
+				case "s": return "String";
+				case "hd": return "Int16";
+				case "hu": return "UInt16";
+				case "d": return "Int32";
+				case "u": return "UInt32";
+				case "ld": return "Int64";
+				case "lu": return "UInt64";
+				case "f": return "Single";
+				case "lf": return "Double";
+				case "b": return "Boolean";
+				case "hhu": return "Byte";
+				case "hhd": return "SByte";
+				case "c": return "Char";
+				case "m": return "Decimal";
+			}
+			return string.Empty;
 		}
 
 		private string _convert(string type)
