@@ -76,9 +76,16 @@ namespace ValneVio.Video
 
             IBaseFilter[] pBF = new IBaseFilter[1];
 
-            // Next returns 0 only while it fetched a filter. Any other value ends the walk.
-            while (pEnum.Next(1, pBF, IntPtr.Zero) == 0)
+            // Next returns 0 only while it fetched a filter. If rendering added filters, the walk
+            // restarts from the first filter. Any other value ends the walk.
+            int hrNext;
+            while ((hrNext = pEnum.Next(1, pBF, IntPtr.Zero)) == 0 || hrNext == DsResults.E_EnumOutOfSync)
             {
+                if (hrNext != 0)
+                {
+                    pEnum.Reset();
+                    continue;
+                }
                 hr = DoOneFilterPins(gb, pBF[0]);
                 if (hr != 0)
                 {
