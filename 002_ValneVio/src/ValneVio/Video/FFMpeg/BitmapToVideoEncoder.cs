@@ -48,12 +48,12 @@ namespace ValneVio.Video.FFMpeg
                 this.targetVideoSize = new System.Drawing.Size(width, height);
 
                 // With audio, -shortest ends the output at whichever input finishes first.
-                string audioPathComm = string.IsNullOrEmpty(audioPath) == true ? string.Empty : " -i " + audioPath + " -shortest ";
+                string audioPathComm = string.IsNullOrEmpty(audioPath) == true ? string.Empty : " -i \"" + audioPath + "\" -shortest ";
 
                 // FPS goes through DoubleToString so the number uses a dot on every culture, for
                 // example 25 or 29.97.
                 string options = string.Format(
-                " -r {0} -f image2pipe -i pipe:.png " + audioPathComm + "-y -vf format=yuv420p -vcodec libx264 -r {0} -vf \"scale={3}:{4}:flags=bilinear\" {1}", 
+                " -r {0} -f image2pipe -i pipe:.png " + audioPathComm + "-y -vcodec libx264 -r {0} -vf \"scale={3}:{4}:flags=bilinear,format=yuv420p\" \"{1}\"", 
                 
                     DoubleToString(FPS), 
                     fileName, 
@@ -160,6 +160,7 @@ namespace ValneVio.Video.FFMpeg
             }
 
             this.cmd.StandardInput.Close();
+            this.cmd.WaitForExit();
             this.cmd.Close();
         }
 
