@@ -57,9 +57,9 @@ namespace ValneVio.Video.SampleGrabbers
                 // If the image is invalid or the dimensions are wrong, just return
                 if (monitor == null || monitor.Width <= 0 || monitor.Height <= 0)
                 {
-                    // With no frame buffer yet, the caller gets a blank bitmap of the header size
-                    // and false.
-                    bitmap = new Bitmap(m_Bmh.Width, m_Bmh.Height);
+                    // With no frame buffer yet, the caller gets a blank bitmap of the header size,
+                    // when a header is set, and false.
+                    bitmap = m_Bmh != null ? new Bitmap(m_Bmh.Width, m_Bmh.Height) : new Bitmap(1, 1);
                     return false;
                 }
 
@@ -74,7 +74,7 @@ namespace ValneVio.Video.SampleGrabbers
 
                 // To help performance, instead of setting pixel values use the pointers directly to transfer the image
                 var from = monitor.LockBits(m_imageDimensions, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
-                var to = bitmap.LockBits(m_imageDimensions, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+                var to = bitmap.LockBits(m_imageDimensions, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
 
 
                 // The frame buffer holds rows in arrival order, which is bottom-up. Copying from
@@ -137,14 +137,14 @@ namespace ValneVio.Video.SampleGrabbers
 
         public unsafe int BufferCB(double SampleTime, IntPtr pBuffer, int BufferLen)
         {
-            // Returns 0 (S_OK) without copying until Header gives a positive size.
-            if ((m_Bmh.Width <= 0) || (m_Bmh.Height <= 0) || (monitor == null))
-            {
-                return 0;
-            }
-
             lock (this)
             {
+                // Returns 0 (S_OK) without copying until Header gives a positive size.
+                if ((m_Bmh == null) || (m_Bmh.Width <= 0) || (m_Bmh.Height <= 0) || (monitor == null))
+                {
+                    return 0;
+                }
+
                 var pSrc = (byte*)pBuffer.ToPointer();
 
                 // This is the source row length, including padding. For example, an ImageSize of
@@ -152,7 +152,7 @@ namespace ValneVio.Video.SampleGrabbers
                 // row are copied, and each destination row advances by its own Stride.
                 var adjustment = (m_Bmh.ImageSize / m_Bmh.Height);
                 // Copy the image
-                var pBitmap = monitor.LockBits(m_imageDimensions, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+                var pBitmap = monitor.LockBits(m_imageDimensions, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
                 var pDst = (byte*)pBitmap.Scan0.ToPointer();
 
                 // Image is upside down
