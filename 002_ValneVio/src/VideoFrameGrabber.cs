@@ -34,7 +34,11 @@ internal sealed class VideoFrameGrabber : IVideoSampleGrabber
         }
 
         IntPtr ppDib;
-        this.windowlessControl.GetCurrentImage(out ppDib);
+        int hr = this.windowlessControl.GetCurrentImage(out ppDib);
+        if (hr < 0 || ppDib == IntPtr.Zero)
+        {
+            return false;
+        }
         BitmapConverter.cuf(ppDib, ref image);
         // GetCurrentImage hands back memory from the COM task allocator, which the caller has to
         // free after converting it.

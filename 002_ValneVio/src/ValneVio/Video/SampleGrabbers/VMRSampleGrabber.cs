@@ -45,7 +45,11 @@ namespace ValneVio.Video.SampleGrabbers
                 return false;
             }
             IntPtr lpDib;
-            m_wlc.GetCurrentImage(out lpDib);
+            int hr = m_wlc.GetCurrentImage(out lpDib);
+            if (hr < 0 || lpDib == IntPtr.Zero)
+            {
+                return false;
+            }
 
             DIB2Bitmap.Convert(lpDib, ref bitmap);
 
