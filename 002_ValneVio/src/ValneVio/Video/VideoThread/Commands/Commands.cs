@@ -257,7 +257,10 @@ namespace ValneVio.Video.VideoThread.Commands
             // before.
             vcd.controls.MediaControl.Pause();
             vcd.controls.MediaSeeking.SetRate(this.speedRate);
-            vcd.controls.MediaControl.Run();
+            if (vcd.state == VideoPlayback.PlaybackState.Running)
+            {
+                vcd.controls.MediaControl.Run();
+            }
         }
     }
     #endregion SetRate
