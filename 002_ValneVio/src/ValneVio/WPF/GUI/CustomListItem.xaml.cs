@@ -453,7 +453,12 @@ namespace ValneVio.WPF.GUI
                 advancedPanel.Children.Clear();
 
                 if (value != null)
-                    foreach (UIElement item in value) advancedPanel.Children.Add(item);
+                {
+                    var items = new List<UIElement>();
+                    foreach (UIElement item in value) items.Add(item);
+                    value.Clear();
+                    foreach (UIElement item in items) advancedPanel.Children.Add(item);
+                }
             }
         }
 

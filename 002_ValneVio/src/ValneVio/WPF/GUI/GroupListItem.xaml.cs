@@ -195,7 +195,12 @@ namespace ValneVio.WPF.GUI {
             get { return AdvancedControlsPanel.Children; }
             set {
                 AdvancedControlsPanel.Children.Clear();
-                if (value != null) { foreach (UIElement i in value) { AdvancedControlsPanel.Children.Add(i); } }
+                if (value != null) {
+                    var items = new List<UIElement>();
+                    foreach (UIElement i in value) { items.Add(i); }
+                    value.Clear();
+                    foreach (var i in items) { AdvancedControlsPanel.Children.Add(i); }
+                }
             }
         }
 
