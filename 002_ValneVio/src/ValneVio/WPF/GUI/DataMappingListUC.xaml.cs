@@ -208,8 +208,8 @@ namespace ValneVio.WPF.GUI
             if(autoWidth)
             {
                 // With autoWidth, as many whole columns as fit are used; a 310 px width with 30 px
-                // items gives 10 columns, and a width below one item gives 0.
-                editor.Context.Columns = (int)listScroller.ActualWidth / editor.Context.ItemWidth;
+                // items gives 10 columns, and a width below one item still keeps 1.
+                editor.Context.Columns = Math.Max(1, (int)listScroller.ActualWidth / editor.Context.ItemWidth);
                 RedrawColumnTitles();
                 if (editor.Context.Columns != 0)
                     mappingCanvas.Redraw();
