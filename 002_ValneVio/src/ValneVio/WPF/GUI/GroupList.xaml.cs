@@ -182,11 +182,10 @@ namespace ValneVio.WPF.GUI
         public uint Count(string title)
         {
             uint count = 0;
-            // Counts only stackHost, so in wrap mode it returns 0; the same holds for ItemByChild
-            // below.
-            for (int i = 0; i < stackHost.Children.Count; i++)
+            // Counts the visible panel's items; ItemByChild below searches the same panel.
+            for (int i = 0; i < Items.Count; i++)
             {
-                if (((GroupListItem)stackHost.Children[i]).Title == title)
+                if (((GroupListItem)Items[i]).Title == title)
                 {
                     count++;
                 }
@@ -206,7 +205,7 @@ namespace ValneVio.WPF.GUI
         }
         public GroupListItem ItemByChild(System.Windows.Controls.Control child)
         {
-            foreach (GroupListItem listItem in stackHost.Children)
+            foreach (GroupListItem listItem in Items)
             {
                 if (listItem.Child == child)
                 {
