@@ -73,8 +73,8 @@ namespace ValneVio.WPF.GUI {
                 int newValue = _Value;
                 MathUtils.PutToRange(ref newValue, minValue, maxValue);
                 if (newValue != _Value) {
-                    Text = newValue + string.Empty;
                     _Value = newValue;
+                    Text = newValue + string.Empty;
                     if (ValueChanged != null) { ValueChanged(newValue); }
                 }
             }
@@ -86,15 +86,27 @@ namespace ValneVio.WPF.GUI {
                 int newValue = _Value;
                 MathUtils.PutToRange(ref newValue, minValue, maxValue);
                 if (newValue != _Value) {
-                    Text = newValue + string.Empty;
                     _Value = newValue;
+                    Text = newValue + string.Empty;
                     if (ValueChanged != null) { ValueChanged(newValue); }
                 }
             }
         }
 
 
-       
+        protected override void OnTextChanged(TextChangedEventArgs e) {
+            base.OnTextChanged(e);
+            int newValue = 0;
+            if (Text != string.Empty && !int.TryParse(Text, out newValue)) { return; }
+            int parsed = newValue;
+            MathUtils.PutToRange(ref newValue, minValue, maxValue);
+            if (Text == string.Empty) { _Value = newValue; return; }
+            if (newValue != _Value) {
+                _Value = newValue;
+                if (ValueChanged != null) { ValueChanged(newValue); }
+            }
+            if (newValue != parsed) { Text = newValue + string.Empty; this.SelectionStart = Text.Length; }
+        }
 
         protected override void OnPreviewTextInput(TextCompositionEventArgs e) {
             base.OnPreviewTextInput(e);
