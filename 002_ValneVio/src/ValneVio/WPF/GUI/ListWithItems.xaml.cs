@@ -224,6 +224,13 @@ namespace ValneVio.WPF.GUI
         public void Delete(ValneVio.WPF.GUI.ListWithItem.Item item)
         {
             this.childItems.Remove(item);
+            var uc = item.ListItemUC;
+            if (uc != null)
+            {
+                uc.Selected -= this.Item_Selected;
+                uc.Delete -= this.Item_Delete;
+                this.itemsList.Items.Remove(uc);
+            }
             this.Select(null);
         }
 
@@ -290,6 +297,9 @@ namespace ValneVio.WPF.GUI
             // The index is taken before removal, so EventDelete gets the position the item held.
             var index = this.childItems.IndexOf(li);
             this.childItems.RemoveAt(index);
+            uc.Selected -= this.Item_Selected;
+            uc.Delete -= this.Item_Delete;
+            this.itemsList.Items.Remove(uc);
 
             this.Select(null);
             if (this.EventDelete != null)
