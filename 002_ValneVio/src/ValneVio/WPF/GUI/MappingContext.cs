@@ -91,8 +91,8 @@ namespace ValneVio.WPF.GUI
         /// </summary>
         public int AreaHeight {
             get {
-                // Integer division: Size 10 with 4 columns gives 2 * itemHeight.
-                return (mappingList.Size / columns) * itemHeight;
+                // Rounded up: Size 10 with 4 columns gives 3 * itemHeight.
+                return ((mappingList.Size + columns - 1) / columns) * itemHeight;
             }
         }
 
