@@ -54,7 +54,7 @@ namespace ValneVio.WPF.GUI
             var ml =  context.MappingList;
             // Scans forward from the cursor and places the item at the first free run of item.Size
             // slots.
-            for (int i = context.Cursor; i < ml.Size - (item.Size); i++)
+            for (int i = context.Cursor; i <= ml.Size - (item.Size); i++)
             {
                 if (ml.IsFree(i, item.Size))
                 {
