@@ -43,11 +43,12 @@ namespace ValneVio.WPF.GUI
             }
 
             textBox.Text = text;
+            selectedItem = selectedString ?? string.Empty;
             // Focuses and selects the initial text so typing replaces it.
             textBox.Focus();
             textBox.SelectAll();
             bool? ret = ShowDialog();
-            selectedString = string.Empty;
+            selectedString = selectedString ?? string.Empty;
             if (ret == true)
             {
                 text = this.text;
@@ -62,7 +63,7 @@ namespace ValneVio.WPF.GUI
             {
                 listBox.Items.Add(item);
             }
-            // No code shown sets selectedItem before load, so the first entry gets selected; with
+            // The caller's selection is preselected when given; otherwise the first entry gets selected; with
             // an empty list index 0 selects nothing.
             if (selectedItem != string.Empty)
             {
