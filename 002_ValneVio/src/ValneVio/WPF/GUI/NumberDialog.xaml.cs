@@ -383,7 +383,7 @@ namespace ValneVio.WPF.GUI
                 //符号なしで小数点あり
                 else
                 {
-                    filterNoMinus = "^[+]{0,1}(\\d*\\.\\d*)$";
+                    filterNoMinus = "^[+]{0,1}(\\d*\\.{0,1}\\d*)$";
                 }
             }
             else if (slider.MaxValue >= 0)
@@ -396,7 +396,7 @@ namespace ValneVio.WPF.GUI
                 //符号ありの小数点あり
                 else
                 {
-                    filterNoMinus = "^[-|+]{0,1}(\\d*\\.\\d*)$";
+                    filterNoMinus = "^[-|+]{0,1}(\\d*\\.{0,1}\\d*)$";
                 }
             }
             else
@@ -409,7 +409,7 @@ namespace ValneVio.WPF.GUI
                 //負の符号で小数点あり
                 else
                 {
-                    filterNoMinus = "^-(\\d*\\.\\d*)$";
+                    filterNoMinus = "^-(\\d*\\.{0,1}\\d*)$";
                 }
             }
             valueTextBox.Text = valueTextBox.Text.Replace(',', '.');
