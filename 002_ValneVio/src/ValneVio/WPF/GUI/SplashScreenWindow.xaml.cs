@@ -48,7 +48,7 @@ namespace ValneVio.WPF.GUI
             const int maxDim = 600;
 
             // The width or height must be maximum 600 pixels
-            if (this.Width < this.Height)
+            if (this.Width > this.Height)
             {
                 if (maxDim < this.Width)
                 {
