@@ -231,7 +231,7 @@ namespace ValneVio.WPF.GUI.Tasks
     {
         private CancellationToken mCancelToken;
         private object mCustomData;
-        private bool mEndStatus;
+        private bool mEndStatus = true;
         private Exception mEndException = null;
         private RunTaskWindow mRunTaskWindow = null;
 
