@@ -55,6 +55,8 @@ namespace ValneVio.WPF.GUI.Tasks
 
         BackgroundWorker bw = new BackgroundWorker();
 
+        bool isClosing = false;
+
         /// <summary>
         /// Jobs started and not yet seen as completed; every access from the worker and UI threads
         /// goes through lock (runningTasks).
@@ -82,6 +84,8 @@ namespace ValneVio.WPF.GUI.Tasks
         /// </summary>
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
+            isClosing = true;
+
             TasksToRun.ForEach(f => f.ShouldFinish = true);
 
 
@@ -143,7 +147,7 @@ namespace ValneVio.WPF.GUI.Tasks
         /// <summary>
         /// Runs on the worker thread: every 50 ms drops completed jobs, starts new ones up to
         /// MaxParallelTasks in list order, and reports progress. It exits when no job is running
-        /// and none is left to start.
+        /// and none is left to start, or rethrows the exception of a job that faulted.
         /// </summary>
         private void Bw_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -184,6 +188,9 @@ namespace ValneVio.WPF.GUI.Tasks
                     {
                         if (runningTasks[runningJobIndex].task.IsCompleted)
                         {
+                            if (runningTasks[runningJobIndex].task.IsFaulted)
+                                runningTasks[runningJobIndex].task.Wait();
+
                             runningTasks.RemoveAt(runningJobIndex);
                             // Steps back so the element shifted into this slot after RemoveAt is
                             // not skipped.
@@ -223,14 +230,14 @@ namespace ValneVio.WPF.GUI.Tasks
 
         private void Bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A cancelled run comes from Window_Closing, which is already closing the window, so
-            // DialogResult and Close are skipped.
-            if (e.Cancelled)
+            // A cancelled run, or any run ending while Window_Closing is already closing the
+            // window, skips DialogResult and Close.
+            if (e.Cancelled || isClosing)
             {
                 return;
             }
 
-            DialogResult = true;
+            DialogResult = e.Error == null;
 
             this.Close();
         }
