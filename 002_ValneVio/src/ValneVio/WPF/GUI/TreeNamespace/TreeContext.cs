@@ -277,7 +277,7 @@ namespace ValneVio.WPF.GUI.TreeNamespace
                 {
                     if (searched.HasParent(node))
                     {
-                        var rec = ViewRecFindItem(searched, node, new Rect(area.X + Style.ItemMargin.Left, yAdd, width - Style.ItemMargin.Left - Style.ItemMargin.Right, treeNodeHeight - Style.ItemMargin.Top - Style.ItemMargin.Bottom));
+                        var rec = ViewRecFindItem(searched, node, new Rect(Style.ItemMargin.Left, yAdd - area.Y, width - Style.ItemMargin.Left - Style.ItemMargin.Right, treeNodeHeight - Style.ItemMargin.Top - Style.ItemMargin.Bottom));
                         rec.X += area.X;
                         rec.Y += area.Y;
 
