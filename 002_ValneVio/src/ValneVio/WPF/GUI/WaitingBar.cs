@@ -9,6 +9,8 @@ namespace ValneVio.WPF.GUI
         System.Threading.Thread thread;
         WaitingWindow dialog;
         string ti = string.Empty;
+        readonly object gate = new object();
+        bool closeRequested;
 
         public string Title
         {
@@ -16,7 +18,8 @@ namespace ValneVio.WPF.GUI
             set
             {
                 ti = value;
-                if (dialog != null) dialog.Title = ti;
+                var d = dialog;
+                if (d != null) d.Dispatcher.Invoke(new System.Action(() => d.Title = value));
             }
         }
 
@@ -44,10 +47,18 @@ namespace ValneVio.WPF.GUI
 
         /// <summary>
         /// Closes on the dialog's own thread. Calling it before ThreadStart has created the dialog
-        /// finds dialog still null.
+        /// keeps the dialog from being shown.
         /// </summary>
         public void Close()
         {
+            lock (gate)
+            {
+                if (dialog == null)
+                {
+                    closeRequested = true;
+                    return;
+                }
+            }
             dialog.Dispatcher.Invoke(new MiscSystemUtils.DVoid(Close__), new object[] { });
         }
 
@@ -58,7 +69,11 @@ namespace ValneVio.WPF.GUI
 
         private void ThreadStart()
         {
-            dialog = new WaitingWindow();
+            lock (gate)
+            {
+                if (closeRequested) return;
+                dialog = new WaitingWindow();
+            }
             dialog.Title = ti;
             dialog.Left = stageLeft - dialog.Width / 2;
             dialog.Top = stageTop - dialog.Height / 2;
