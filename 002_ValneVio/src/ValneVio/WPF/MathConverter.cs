@@ -21,7 +21,7 @@ namespace ValneVio.WPF
         {
             string cleaned = (parameter as string);
             cleaned = cleaned.Replace(" ", string.Empty);
-            cleaned = cleaned.Replace("x", value.ToString());
+            cleaned = cleaned.Replace("x", value.ToString().StartsWith("-") ? "(0" + value.ToString() + ")" : value.ToString());
 
             List<double> expr = new List<double>();
             // Splitting on operators and brackets leaves the numbers in their written order. Empty
@@ -82,6 +82,7 @@ namespace ValneVio.WPF
                     string nextToken = NextToken(s);
                     if (nextToken == "(")
                     {
+                        s = s.Remove(0, nextToken.Length);
                         Calc(ref s, ref expr, index + 1);
                     }
                     // The next number token must equal expr[index + 1], which keeps the string and
