@@ -203,8 +203,10 @@ namespace ValneVio.WPF
         {
             System.Drawing.Imaging.PixelFormat pixelFormat;
             // Only 32 and 24 bits per pixel map to a GDI+ format. Anything else, such as an 8-bit
-            // indexed source, returns null. 32-bit sources are copied byte for byte into
-            // premultiplied ARGB with no conversion.
+            // indexed source, returns null. 32-bit sources are first brought to Pbgra32, the
+            // layout of premultiplied ARGB.
+            if (source.Format.BitsPerPixel == 32 && source.Format != PixelFormats.Pbgra32)
+                source = new FormatConvertedBitmap(source, PixelFormats.Pbgra32, null, 0);
             if (source.Format.BitsPerPixel == 32)
                 pixelFormat = System.Drawing.Imaging.PixelFormat.Format32bppPArgb;
             else if (source.Format.BitsPerPixel == 24)
@@ -234,8 +236,10 @@ namespace ValneVio.WPF
         {
             if (source == null)
                 return null;
-            // The bitmap is always 32 bpp premultiplied ARGB, and CopyPixels writes the source's
-            // own bytes without converting them.
+            // The bitmap is always 32 bpp premultiplied ARGB, so the source is first brought to
+            // Pbgra32 to make the bytes CopyPixels writes match that layout.
+            if (source.Format != PixelFormats.Pbgra32)
+                source = new FormatConvertedBitmap(source, PixelFormats.Pbgra32, null, 0);
             Bitmap bitmap = new Bitmap(
                             source.PixelWidth,
                             source.PixelHeight,
@@ -681,8 +685,8 @@ namespace ValneVio.WPF
             int scaleHeight = originalImage.Height * newSize / originalImage.Width;
             if (scaleHeight > newSize)
             {
-                newSize = originalImage.Width * newSize / originalImage.Height;
                 scaleHeight = newSize;
+                newSize = originalImage.Width * newSize / originalImage.Height;
             }
             return originalImage.GetThumbnailImage(newSize, scaleHeight, null, IntPtr.Zero);
         }
