@@ -57,8 +57,7 @@ namespace ValneVio.Xml
             try
             {
                 _doc = new XmlDocument();
-                // The XML declaration is expected as the first child. The node after it is taken
-                // as the root.
+                // The document element is taken as the root.
                 _doc.Load(fileName);          // load root node
 
                 if (_doc.FirstChild == null)
@@ -66,9 +65,8 @@ namespace ValneVio.Xml
                     throw new Exception("XML doc. does not exist first child");
                 }
 
-                // If the file has no declaration, this picks whatever node follows the real root
-                // element. The root name check below then fails.
-                _rootNode = _doc.FirstChild.NextSibling;   // load first non-declaration node
+                // The document element is used whether or not a declaration or comments precede it.
+                _rootNode = _doc.DocumentElement;   // load root element
 
                 if (_rootNode == null)
                 {
@@ -146,7 +144,7 @@ namespace ValneVio.Xml
                 throw new Exception("XML doc. does not exist first child");
             }
 
-            _rootNode = _doc.FirstChild.NextSibling;   // load first non-declaration node
+            _rootNode = _doc.DocumentElement;   // load root element
 
             if (_rootNode == null)
             {
