@@ -45,7 +45,7 @@ namespace ValneVio.Xml
             while (type != typeof(object))
             {
                 var fields = type.GetFields(
-                        BindingFlags.NonPublic | BindingFlags.Instance)
+                        BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)
                    .Where(f => Attribute.IsDefined(f, typeof(XmlStclSerialized)));
                 foreach (var field in fields)
                 {
