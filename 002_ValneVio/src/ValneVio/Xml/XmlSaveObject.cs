@@ -43,16 +43,17 @@ namespace ValneVio.Xml
             Boolean success = true;
 
             Type type = o.GetType();
-            // Walks from the runtime type up through each base class, stopping at Object, so
+            // Walks from the runtime type up through each base class, stopping at Object or
+            // ValueType, so
             // private fields declared on ancestors are saved too; GetFields with DeclaredOnly
             // semantics per level is needed because private inherited fields are not returned from
             // the derived type.
-            for (; type != typeof(Object); type = type.BaseType)
+            for (; type != typeof(Object) && type != typeof(ValueType); type = type.BaseType)
             {
                  // Still classes to serialized
 
                 var fieldValueOptions = type.GetFields(
-                    BindingFlags.NonPublic | BindingFlags.Instance)
+                    BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)
                     .Where(field =>
                          Attribute.IsDefined(field, typeof(XmlStclSerialized)));
 
@@ -112,10 +113,10 @@ namespace ValneVio.Xml
 
                                 if (!xSPR(objElem, saveFile, newElt, att, sl))
                                 {
-                                    // Only the first generic argument is checked, so this applies
-                                    // to List<T>-like fields; a non-generic collection or an array
-                                    // field would throw here because GetGenericArguments is empty.
-                                    if (fieldType.GetGenericArguments()[0].IsAbstract)
+                                    // The element type of an array, otherwise the first generic
+                                    // argument, is checked; a non-generic collection field would
+                                    // throw here because GetGenericArguments is empty.
+                                    if ((fieldType.IsArray ? fieldType.GetElementType() : fieldType.GetGenericArguments()[0]).IsAbstract)
                                     {
                                         // Save also the type if needed
                                         newElt.SetAttribute(
