@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 using ValneVio.SystemUtils;
 using System.Windows;
@@ -39,10 +40,11 @@ namespace VelveZo.SystemUtils
         /// </summary>
         /// <param name="parentType">Parent type. Inherited types must inherit from this type</param>
         /// <returns>Class Types inherited from parentType</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Type[] FindInheritedTypes(Type parentType)
         {
-            // GetExecutingAssembly returns the assembly containing InheritedFinder itself.
-            return FindInheritedTypes(parentType, Assembly.GetExecutingAssembly());
+            // GetCallingAssembly returns the assembly of the method that called this one.
+            return FindInheritedTypes(parentType, Assembly.GetCallingAssembly());
         }
 
         /// <summary>
