@@ -59,11 +59,11 @@ internal sealed class VideoSampleGrabber : IVideoSampleGrabber, ISampleGrabberCB
 
         lock (this)
         {
-            // With no frame buffer, a blank bitmap is returned along with false; mInfoHeader must
-            // already be set, or this dereferences null.
+            // With no frame buffer, a blank bitmap is returned along with false; it is sized from
+            // mInfoHeader when one is set.
             if (bmp == null || (bmp.Width <= 0) || (bmp.Height <= 0))
             {
-                out_bmp = new Bitmap(mInfoHeader.Width, mInfoHeader.Height);
+                out_bmp = mInfoHeader != null ? new Bitmap(mInfoHeader.Width, mInfoHeader.Height) : new Bitmap(1, 1);
 
                 return result;
             }
@@ -83,7 +83,7 @@ internal sealed class VideoSampleGrabber : IVideoSampleGrabber, ISampleGrabberCB
 
             BitmapData desData = out_bmp.LockBits(mBufferRect,
 
-            ImageLockMode.ReadOnly,
+            ImageLockMode.WriteOnly,
             PixelFormat.Format24bppRgb);
 
             int SizeOfImage = srcData.Stride * srcData.Height;
@@ -136,13 +136,13 @@ internal sealed class VideoSampleGrabber : IVideoSampleGrabber, ISampleGrabberCB
     public int BufferCB(double in_time, IntPtr in_ptr, int in_len)
     {
 
-        // Frames that arrive before SetBitmapInfoHeader, or after Close, are dropped.
-        if (mInfoHeader.Width <= 0 || mInfoHeader.Height <= 0 || bmp == null)
-
-            return 0;
-
         lock (this)
         {
+            // Frames that arrive before SetBitmapInfoHeader, or after Close, are dropped.
+            if (mInfoHeader == null || mInfoHeader.Width <= 0 || mInfoHeader.Height <= 0 || bmp == null)
+
+                return 0;
+
             int i = 0;
 
 
@@ -167,7 +167,7 @@ internal sealed class VideoSampleGrabber : IVideoSampleGrabber, ISampleGrabberCB
 
                 data = bmp.LockBits(mBufferRect,
 
-                          ImageLockMode.ReadOnly,
+                          ImageLockMode.WriteOnly,
 
                           PixelFormat.Format24bppRgb);
 
