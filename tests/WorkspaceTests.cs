@@ -131,12 +131,12 @@ public class WorkspaceTests : IDisposable
         Assert.NotSame(red, copy);
         Assert.Equal("Red", copy.Name);
         Assert.False(copy.HotKey.IsUsed);
-        SceneAddress selected = AppServices.GetSceneAddressState().GetSelectedAddress();
+        SceneAddress selected = AppServices.GetSceneAddressState().GetAddress();
         Assert.Equal(1, selected.SceneIndex);
 
         DeleteSceneCommand.RemoveScene(ws.GetElem<WEBanks>(), selected, copy);
         Assert.Equal(new List<Scene> { red }, Banks[0].Scenes);
-        Assert.Equal(-1, AppServices.GetSceneAddressState().GetSelectedAddress().SceneIndex);
+        Assert.Equal(-1, AppServices.GetSceneAddressState().GetAddress().SceneIndex);
         Assert.True(ws.WorkspaceHasChanged);
     }
 
@@ -197,7 +197,7 @@ public class WorkspaceTests : IDisposable
         Assert.NotEqual(Devices[0].BG[0].GetOrAssignCurveId(), Devices[1].BG[0].GetOrAssignCurveId());
         Assert.Equal(50, Devices[0].ConvertToFrame().Curves[0].Segments.Sum(s => s.Points.Count));
         Assert.IsType<SceneGrabber>(Banks[0][0]);
-        Assert.Equal(0, AppServices.GetSceneAddressState().GetSelectedAddress().SceneIndex);
+        Assert.Equal(0, AppServices.GetSceneAddressState().GetAddress().SceneIndex);
         Assert.True(ws.WorkspaceHasChanged);
     }
 }

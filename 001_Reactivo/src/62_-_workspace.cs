@@ -117,7 +117,7 @@ sealed class PasteSceneCommand : CommandBase
 
         // The active bank index is checked against the list first, because pasting into a missing
         // bank would throw.
-        Reactivo.Data.Scenes.SceneAddress active_scene_address = AppServices.GetSceneAddressState().ve();
+        Reactivo.Data.Scenes.SceneAddress active_scene_address = AppServices.GetSceneAddressState().GetAddress();
         if (!Arrays.IsInArrayRange(active_scene_address.BankIndex, radar_banks.Banks))
         {
             EZLogger.Error("Error! Cannot paste to bank " + active_scene_address.BankIndex.ToString());
@@ -149,7 +149,7 @@ sealed class SceneSettingsCommand : CommandBase
     {
         EZLogger.LogFunctionNameInfo();
 
-        active_scene = SceneLookup.GetScene(AppServices.GetSceneAddressState().ve());
+        active_scene = SceneLookup.GetScene(AppServices.GetSceneAddressState().GetAddress());
    
         if (active_scene == null)
         {
@@ -172,7 +172,7 @@ sealed class SceneSettingsCommand : CommandBase
             EZLogger.Info("Revert to previous scene");
             // The stored scene is replaced by the snapshot, the edited one is cleared, and the
             // snapshot becomes the active scene.
-            SceneLookup.ReplaceScene(AppServices.GetSceneAddressState().ve(), prev_scene);
+            SceneLookup.ReplaceScene(AppServices.GetSceneAddressState().GetAddress(), prev_scene);
             // Update the thumbnail for the reverted scene
             active_scene.Clear();
             active_scene = prev_scene;

@@ -31,7 +31,7 @@ internal sealed class AddSceneCommand : CommandBase
 		{
 			return;
 		}
-		var workingBankIndex1 = AppServices.GetSceneAddressState().GetWorkingAddress();
+		var workingBankIndex1 = AppServices.GetSceneAddressState().GetAddress();
 		var bs = AppServices.GetWorkspace().GetElem<Data.WEBanks>();
 		// An out-of-range working bank falls back to bank 0; with no banks at all, the scene is
 		// not added.
@@ -42,7 +42,7 @@ internal sealed class AddSceneCommand : CommandBase
 				EZLogger.Error(StringTable.GetString(1176691242) + workingBankIndex1.BankIndex.ToString());
 				return;
 			}
-			AppServices.GetSceneAddressState().GetWorkingAddress().BankIndex = 0;
+			AppServices.GetSceneAddressState().GetAddress().BankIndex = 0;
 			workingBankIndex1.BankIndex = 0;
 		}
 

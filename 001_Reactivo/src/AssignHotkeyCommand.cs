@@ -24,7 +24,7 @@ internal sealed class AssignHotkeyCommand : CommandBase
         EZLogger.LogFunctionNameInfo();
 
         // Does nothing when no scene is at the current address.
-        Scene curScene = SceneLookup.GetScene(AppServices.GetSceneAddressState().GetCurrentAddress());
+        Scene curScene = SceneLookup.GetScene(AppServices.GetSceneAddressState().GetAddress());
         if (curScene == null)
         {
             return;

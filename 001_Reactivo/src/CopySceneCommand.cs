@@ -10,7 +10,7 @@ internal sealed class CopySceneCommand : CommandBase
     {
         ValneVio.SystemUtils.EZLogger.LogFunctionNameInfo();
         // Copy current scene to clipboard
-        Reactivo.Data.Scenes.Scene currScene = SceneLookup.GetScene(AppServices.GetSceneAddressState().ve());
+        Reactivo.Data.Scenes.Scene currScene = SceneLookup.GetScene(AppServices.GetSceneAddressState().GetAddress());
         if( currScene == null )
         {
             return;

@@ -15,14 +15,14 @@ internal sealed class DeleteSceneCommand : CommandBase
         Reactivo.Data.WEBanks banks = AppServices.GetWorkspace().GetElem<Reactivo.Data.WEBanks>();
 
         // Returns with no change when no scene is selected.
-        Reactivo.Data.Scenes.Scene scene = SceneLookup.GetScene(AppServices.GetSceneAddressState().GetSelectedAddress());
+        Reactivo.Data.Scenes.Scene scene = SceneLookup.GetScene(AppServices.GetSceneAddressState().GetAddress());
         if (scene == null)
             return;
 
         if (banks.Banks.Count == 0)
             return;
 
-        Reactivo.Data.Scenes.SceneAddress address = AppServices.GetSceneAddressState().GetSelectedAddress();
+        Reactivo.Data.Scenes.SceneAddress address = AppServices.GetSceneAddressState().GetAddress();
         // A bank index out of range is logged and nothing is removed.
         if (!ValneVio.SystemUtils.Arrays.IsInArrayRange(
                 address.BankIndex, banks.Banks))

@@ -71,7 +71,7 @@ internal sealed class OpenWorkspaceCommand2 : CommandBase
             workspaceElementSettings.Banks.Add(new Bank());
 
         // Bank 0 always exists at this point because an empty bank list was filled above.
-        AppServices.GetSceneAddressState().ve().BankIndex = 0;
+        AppServices.GetSceneAddressState().GetAddress().BankIndex = 0;
         AppServices.GetMainViewModel().UpdateListOfScenes();
         RenderSceneCommand renderScene = new RenderSceneCommand();
         renderScene.Execute();

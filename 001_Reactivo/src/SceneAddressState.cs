@@ -20,13 +20,5 @@ sealed class SceneAddressState
     m_scene_address = ad;
     }
 
-  // Callers name the one address by these names too.
-  public SceneAddress ve() => GetAddress();
-  public SceneAddress GetWorkingAddress() => GetAddress();
-  public SceneAddress GetCurrentAddress() => GetAddress();
-  public SceneAddress GetCurrentSceneAddress() => GetAddress();
-  public SceneAddress GetSelectedAddress() => GetAddress();
-  public void SetSelectedAddress( SceneAddress ad ) => SetAddress(ad);
-
 
   }

@@ -37,7 +37,7 @@ internal sealed class SelectSceneCommand : CommandBase
             };
         }
 
-        AppServices.GetSceneAddressState().SetSelectedAddress(address);
+        AppServices.GetSceneAddressState().SetAddress(address);
 
         AppServices.GetMainViewModel().UpdateSelectedScene();
 

@@ -142,7 +142,7 @@ namespace Reactivo.GUI
         /// </summary>
         public Scene SelectedScene
         {
-            get => SceneLookup.GetScene(AppServices.GetSceneAddressState().GetCurrentSceneAddress());
+            get => SceneLookup.GetScene(AppServices.GetSceneAddressState().GetAddress());
             set
             {
                 var cmd = new SelectSceneCommand();
