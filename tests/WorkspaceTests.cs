@@ -66,7 +66,7 @@ public class WorkspaceTests : IDisposable
         new SaveXmlCommand(first).Execute();
 
         ws.Clear();
-        OpenWorkspaceCommand2 open = new OpenWorkspaceCommand2(first);
+        LoadWorkspaceFileCommand open = new LoadWorkspaceFileCommand(first);
         open.LoadWorkspace();
 
         Assert.True(open.IsLoaded());
@@ -89,7 +89,7 @@ public class WorkspaceTests : IDisposable
         EZLogger.CreateLogger(log, false, 65535u);
         foreach (string file in new[] { foreign, broken })
         {
-            OpenWorkspaceCommand2 open = new OpenWorkspaceCommand2(file);
+            LoadWorkspaceFileCommand open = new LoadWorkspaceFileCommand(file);
             open.LoadWorkspace();
             Assert.False(open.IsLoaded());
         }

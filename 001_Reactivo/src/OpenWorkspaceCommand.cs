@@ -62,6 +62,6 @@ internal sealed class OpenWorkspaceCommand : CommandBase
     {
         AppServices.GetWorkspace().WorkspaceHasChanged = false;
         new NewWorkspaceCommand().Execute();
-        new OpenWorkspaceCommand2(fileName).Execute();
+        new LoadWorkspaceFileCommand(fileName).Execute();
     }
 }

@@ -3,7 +3,7 @@ using ValneVio.SystemUtils;
 using ValneVio.Xml;
 
 /// <summary>
-/// Saves the workspace under the root OpenWorkspaceCommand2 reads into the given file and logs an error when the file
+/// Saves the workspace under the root LoadWorkspaceFileCommand reads into the given file and logs an error when the file
 /// cannot be opened.
 /// </summary>
 internal sealed class SaveXmlCommand : CommandBase

@@ -16,6 +16,6 @@ internal sealed class InitializeCommand : CommandBase
         b.Enqueue(c);
         // Hotkeys need the main window's handle, so the window must already be shown.
         AppServices.SetHotKeyHost(new Reactivo.GUI.HotKeyHost((HwndSource)PresentationSource.FromVisual(Application.Current.MainWindow)));
-        new OpenWorkspaceCommand2(AppServices.GetIniItems().GetItem<ProgramIniItems>().LastWorkspaceFilename).Execute();
+        new LoadWorkspaceFileCommand(AppServices.GetIniItems().GetItem<ProgramIniItems>().LastWorkspaceFilename).Execute();
     }
 }

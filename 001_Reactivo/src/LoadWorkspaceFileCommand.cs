@@ -8,14 +8,14 @@ using ValneVio.Xml;
 /// <summary>
 /// Load workspace from XML File
 /// </summary>
-internal sealed class OpenWorkspaceCommand2 : CommandBase
+internal sealed class LoadWorkspaceFileCommand : CommandBase
 {
     private bool mIsSuccessful;
     /// <summary>
     /// File path where to load the file
     /// </summary>
     private string mFilePath;
-    public OpenWorkspaceCommand2(string f)
+    public LoadWorkspaceFileCommand(string f)
     {
         mFilePath = f;
     }
