@@ -44,10 +44,9 @@ namespace ValneVio.Xml
 
             Type type = o.GetType();
             // Walks from the runtime type up through each base class, stopping at Object or
-            // ValueType, so
-            // private fields declared on ancestors are saved too; GetFields with DeclaredOnly
-            // semantics per level is needed because private inherited fields are not returned from
-            // the derived type.
+            // ValueType, so private fields declared on ancestors are saved too; GetFields with
+            // DeclaredOnly semantics per level is needed because private inherited fields are not
+            // returned from the derived type.
             for (; type != typeof(Object) && type != typeof(ValueType); type = type.BaseType)
             {
                  // Still classes to serialized
