@@ -211,7 +211,6 @@ namespace ValneVio.Ethernet
                     }
                     else
                     {
-                        activeInitReceiveBuff = th.asyncReceiveBuffers[th.activeReceiveBufferInAsyncReceive];
                         th.Disconnect();
                         return;
                     }
