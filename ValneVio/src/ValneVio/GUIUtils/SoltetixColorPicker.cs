@@ -93,8 +93,8 @@ namespace ValneVio.GUIUtils
         {
             CreateColorPanels();
             UpdateLayout();
-            // Setting the sliders raises ValueChanged, which rebuilds selectedColor from the three
-            // sliders and raises ColorChanged.
+            // Setting the sliders only moves them; ValueScrollbar raises ValueChanged for the
+            // user's own moves alone.
             redScrollbar.Value = selectedColor.R;
             greenScrollbar.Value = selectedColor.G;
             blueScrollbar.Value = selectedColor.B;
@@ -248,8 +248,8 @@ namespace ValneVio.GUIUtils
             {
                 return;
             }
-            // Loading the sliders fires ValueChanged three times, each writing the partly updated
-            // color back into the selected swatch until all three are set.
+            // Setting the sliders raises no ValueChanged, so the swatch keeps its color while all
+            // three are set.
             redScrollbar.Value = colors[selectedIndex].R;
             greenScrollbar.Value = colors[selectedIndex].G;
             blueScrollbar.Value = colors[selectedIndex].B;
