@@ -22,76 +22,76 @@ internal sealed class CurveRenderer
     /// Draws every shape, then labels each segment of the selected curve with its LED count;
     /// returns early after the shapes when nothing is selected.
     /// </summary>
-    public static void DrawCurve(DrawingContext b, ToolContext c)
+    public static void DrawCurve(DrawingContext drawingContext, ToolContext context)
     {
-        CanvasDrawStyles d = c.GetDrawStyle();
-        RenderState ep = new RenderState();
-        ep.SetDrawingContext(b);
+        CanvasDrawStyles styles = context.GetDrawStyle();
+        RenderState renderState = new RenderState();
+        renderState.SetDrawingContext(drawingContext);
         // Strip thickness follows the tightest LED spacing of all shapes, so every strip is drawn
         // at the same width.
-        ep.SetScale(GetMinimumSpacing(c.GetShapes()));
-        ep.SetSettings(c.GetDrawStyle());
+        renderState.SetScale(GetMinimumSpacing(context.GetShapes()));
+        renderState.SetSettings(context.GetDrawStyle());
 
         // Clamp to one pixel so strips never shrink below a visible width when LEDs are packed
         // very closely.
-        if (ep.GetScale() < c.GetDrawStyle().PixelSize)
+        if (renderState.GetScale() < context.GetDrawStyle().PixelSize)
         {
-            ep.SetScale(c.GetDrawStyle().PixelSize);
+            renderState.SetScale(context.GetDrawStyle().PixelSize);
         }
-        foreach (Curve s in c.GetShapes())
+        foreach (Curve shape in context.GetShapes())
         {
-            bool w = c.ContainsShape(s);
-            Pen ci = w ? c.GetDrawStyle().GetVioletPen() : c.GetDrawStyle().GetSkyBluePen();
-            LedLine p = null;
-            foreach (BezierCurve i in s.GetStrokes())
+            bool isShapeSelected = context.ContainsShape(shape);
+            Pen shapePen = isShapeSelected ? context.GetDrawStyle().GetVioletPen() : context.GetDrawStyle().GetSkyBluePen();
+            LedLine previousPoint = null;
+            foreach (BezierCurve stroke in shape.GetStrokes())
             {
                 // Joins the end of the previous stroke to the start of this one, showing the order
                 // in which strokes of the same shape are wired.
-                if (w && p != null)
+                if (isShapeSelected && previousPoint != null)
                 {
-                    b.DrawLine(d.GetOutlinePen(), p.GetMainPoint(), i.GetPoints()[0].GetMainPoint());
-                    DrawArrows(b, p, i.GetPoints()[0], d.GetOutlinePen(), d.GetHandleSize());
+                    drawingContext.DrawLine(styles.GetOutlinePen(), previousPoint.GetMainPoint(), stroke.GetPoints()[0].GetMainPoint());
+                    DrawArrows(drawingContext, previousPoint, stroke.GetPoints()[0], styles.GetOutlinePen(), styles.GetHandleSize());
                 }
-                bool y = c.IsCurveSelected(s, i);
-                Pen z = y ? d.GetAccentPen() : ci;
-                ep.SetSelected(y);
-                ep.SetCurve(i);
-                ep.SetPen(z);
-                DrawSegments(ep);
-                if (w)
+                bool isStrokeSelected = context.IsCurveSelected(shape, stroke);
+                Pen strokePen = isStrokeSelected ? styles.GetAccentPen() : shapePen;
+                renderState.SetSelected(isStrokeSelected);
+                renderState.SetCurve(stroke);
+                renderState.SetPen(strokePen);
+                DrawSegments(renderState);
+                if (isShapeSelected)
                 {
-                    DrawArrows(b, i, z, d.GetHandleSize());
+                    DrawArrows(drawingContext, stroke, strokePen, styles.GetHandleSize());
                 }
                 // Remembered so the next stroke of the same shape can be linked back to this end
                 // point.
-                p = i.GetPoints().Last();
+                previousPoint = stroke.GetPoints().Last();
             }
         }
-        BezierCurve o = c.GetSelectedCurve();
-        if (o == null)
+        BezierCurve selectedCurve = context.GetSelectedCurve();
+        if (selectedCurve == null)
         {
             return;
         }
-        Typeface bg = new Typeface(new FontFamily("Calibri"), FontStyles.Normal, FontWeights.Bold, default(FontStretch));
-        CultureInfo by = new CultureInfo("en-US");
+        Typeface typeface = new Typeface(new FontFamily("Calibri"), FontStyles.Normal, FontWeights.Bold, default(FontStretch));
+        CultureInfo culture = new CultureInfo("en-US");
         // One label per segment, so a curve with N points gets N-1 labels.
-        for (int e = 0; e < o.GetPoints().Count - 1; e++)
+        for (int i = 0; i < selectedCurve.GetPoints().Count - 1; i++)
         {
-            d.ToPixels(8d);
-            (Point, Vector) cs = GeometryUtils.GetPointAndDirection(o[e], o[e + 1], 0.5);
-            int @as = o[e].GetLedCount();
-            if (e == 0)
+            styles.ToPixels(8d);
+            (Point, Vector) labelPosition = GeometryUtils.GetPointAndDirection(selectedCurve[i], selectedCurve[i + 1], 0.5);
+            int ledCount = selectedCurve[i].GetLedCount();
+            if (i == 0)
             {
                 // The first segment also counts its starting point; later segments share that
                 // point with the previous one, so it is counted only once.
-                @as++;
+                ledCount++;
             }
-            FormattedText x = new FormattedText(@as.ToString(), by, FlowDirection.LeftToRight, bg, d.GetLargeHandleSize(), d.GetWhiteBrush(), 1d);
-            x.TextAlignment = TextAlignment.Center;
+            FormattedText label = new FormattedText(ledCount.ToString(), culture, FlowDirection.LeftToRight, typeface, styles.GetLargeHandleSize(), styles.GetWhiteBrush(), 1d);
+            label.TextAlignment = TextAlignment.Center;
             // Shifts the text up by half its baseline so it sits roughly centred on the segment
             // midpoint.
-            cs.Item1.Y -= x.Baseline / 2d;
-            b.DrawText(x, cs.Item1);
+            labelPosition.Item1.Y -= label.Baseline / 2d;
+            drawingContext.DrawText(label, labelPosition.Item1);
         }
     }
 
@@ -99,83 +99,83 @@ internal sealed class CurveRenderer
     /// Returns the smallest distance between neighbouring LEDs over all segments, capped at 0.02.
     /// Example: 10 LEDs over a length of 0.09 gives 0.09 / 9 = 0.01.
     /// </summary>
-    private static double GetMinimumSpacing(List<Curve> b)
+    private static double GetMinimumSpacing(List<Curve> shapes)
     {
-        int c;
-        double d = 0.02d;
-        foreach (Curve w in b)
+        int i;
+        double minimumSpacing = 0.02d;
+        foreach (Curve shape in shapes)
         {
-            foreach (BezierCurve e in w.GetStrokes())
+            foreach (BezierCurve stroke in shape.GetStrokes())
             {
-                for (c = 0; c < e.GetPoints().Count - 1; c++)
+                for (i = 0; i < stroke.GetPoints().Count - 1; i++)
                 {
-                    LedLine h = e.GetPoints()[c];
+                    LedLine point = stroke.GetPoints()[i];
                     // Segments with fewer than two LEDs have no gap between LEDs and would divide
                     // by zero below.
-                    if (h.GetLedCount() >= 2)
+                    if (point.GetLedCount() >= 2)
                     {
-                        Vector i = e.GetPoints()[c + 1].GetMainPoint() - h.GetMainPoint();
-                        double o = Vectors.VectorSize(i);
+                        Vector segment = stroke.GetPoints()[i + 1].GetMainPoint() - point.GetMainPoint();
+                        double spacing = Vectors.VectorSize(segment);
                         // Skips near-zero-length segments so they cannot force the spacing down to
                         // zero.
-                        if (!(o < 0.0001f))
+                        if (!(spacing < 0.0001f))
                         {
-                            o /= h.GetLedCount() - 1;
-                            if (o < d)
+                            spacing /= point.GetLedCount() - 1;
+                            if (spacing < minimumSpacing)
                             {
-                                d = o;
+                                minimumSpacing = spacing;
                             }
                         }
                     }
                 }
             }
         }
-        return d;
+        return minimumSpacing;
     }
 
     /// <summary>
     /// Draws one stroke: nothing when empty, a small square for a single point, otherwise the LED
     /// strip with its straight segments on top.
     /// </summary>
-    private static void DrawSegments(RenderState b)
+    private static void DrawSegments(RenderState state)
     {
-        if (b.GetCurve().GetPoints().Count == 0)
+        if (state.GetCurve().GetPoints().Count == 0)
         {
             return;
         }
-        if (b.GetCurve().GetPoints().Count == 1)
+        if (state.GetCurve().GetPoints().Count == 1)
         {
-            Point c = b.GetCurve().GetPoints()[0].GetMainPoint();
-            b.GetDrawingContext().DrawRectangle(null, b.GetPen(), new Rect(c.X - b.GetPixelSize(), c.Y - b.GetPixelSize(), 3 * b.GetPixelSize(), 3 * b.GetPixelSize()));
+            Point point = state.GetCurve().GetPoints()[0].GetMainPoint();
+            state.GetDrawingContext().DrawRectangle(null, state.GetPen(), new Rect(point.X - state.GetPixelSize(), point.Y - state.GetPixelSize(), 3 * state.GetPixelSize(), 3 * state.GetPixelSize()));
             return;
         }
-        DrawLedStrips(b);
-        for (int d = 0; d < b.GetCurve().GetPoints().Count - 1; d++)
+        DrawLedStrips(state);
+        for (int i = 0; i < state.GetCurve().GetPoints().Count - 1; i++)
         {
-            DrawSegment(b, d);
+            DrawSegment(state, i);
         }
     }
 
-    public static void DrawEndpointMarkers(DrawingContext b, BezierCurve c, Pen d, double e)
+    public static void DrawEndpointMarkers(DrawingContext drawingContext, BezierCurve curve, Pen pen, double size)
     {
-        if (c.GetPoints().Count == 0)
+        if (curve.GetPoints().Count == 0)
         {
             return;
         }
-        Point h = c.GetPoints()[0].GetMainPoint();
-        b.DrawRectangle(null, d, new Rect(h.X - e, h.Y - e, 3 * e, 3 * e));
-        h = c.GetPoints().Last().GetMainPoint();
-        b.DrawRectangle(null, d, new Rect(h.X - e, h.Y - e, 3 * e, 3 * e));
+        Point point = curve.GetPoints()[0].GetMainPoint();
+        drawingContext.DrawRectangle(null, pen, new Rect(point.X - size, point.Y - size, 3 * size, 3 * size));
+        point = curve.GetPoints().Last().GetMainPoint();
+        drawingContext.DrawRectangle(null, pen, new Rect(point.X - size, point.Y - size, 3 * size, 3 * size));
     }
 
-    private static void DrawSegment(RenderState b, int c)
+    private static void DrawSegment(RenderState state, int index)
     {
-        LedLine d = b.GetCurve()[c];
-        LedLine e = b.GetCurve()[c + 1];
+        LedLine start = state.GetCurve()[index];
+        LedLine end = state.GetCurve()[index + 1];
         // Only straight segments get an outline here; other line types show only their LED strip.
-        if (d.GetLineType() == LedLine.LineCurve.Linear)
+        if (start.GetLineType() == LedLine.LineCurve.Linear)
         {
-            b.GetDrawingContext().DrawLine(b.GetPen(), d.GetMainPoint(), e.GetMainPoint());
+            state.GetDrawingContext().DrawLine(state.GetPen(), start.GetMainPoint(), end.GetMainPoint());
         }
     }
 
@@ -183,139 +183,139 @@ internal sealed class CurveRenderer
     /// Draws each segment as a rotated band: first all shadows, then all dot fills, so no shadow
     /// covers a neighbouring segment's dots.
     /// </summary>
-    private static void DrawLedStrips(RenderState b)
+    private static void DrawLedStrips(RenderState state)
     {
-        int d;
-        LedLine e;
-        List<(Rect, int, Point, double)> i = new List<(Rect, int, Point, double)>();
-        for (d = 0; d < b.GetCurve().GetPointCount() - 1; d++)
+        int i;
+        LedLine start;
+        List<(Rect, int, Point, double)> bands = new List<(Rect, int, Point, double)>();
+        for (i = 0; i < state.GetCurve().GetPointCount() - 1; i++)
         {
-            e = b.GetCurve()[d];
-            Vector y = b.GetCurve()[d + 1].GetMainPoint() - e.GetMainPoint();
-            double w = y.Length;
+            start = state.GetCurve()[i];
+            Vector segment = state.GetCurve()[i + 1].GetMainPoint() - start.GetMainPoint();
+            double length = segment.Length;
             // Zero-length segments have no direction, so they are skipped instead of producing an
             // undefined angle.
-            if (!(w == 0))
+            if (!(length == 0))
             {
                 // The band starts half a strip width before the first point and extends half a
                 // width past the end, so its height equals the strip scale.
-                Rect cs = new Rect(e.GetMainX() - b.GetScale() / 2, e.GetMainY() - b.GetScale() / 2, w + b.GetScale(), b.GetScale());
-                double o = Vectors.VectorAngleInRad(y, new Vector(1, 0));
+                Rect bandRect = new Rect(start.GetMainX() - state.GetScale() / 2, start.GetMainY() - state.GetScale() / 2, length + state.GetScale(), state.GetScale());
+                double angleRad = Vectors.VectorAngleInRad(segment, new Vector(1, 0));
                 // The angle between vectors has no sign; flipping it for upward vectors gives the
                 // full rotation in both directions.
-                if (y.Y < 0)
+                if (segment.Y < 0)
                 {
-                    o = -o;
+                    angleRad = -angleRad;
                 }
-                double z = MathUtils.RadToDeg(o);
-                int p = e.GetLedCount();
+                double angleDeg = MathUtils.RadToDeg(angleRad);
+                int ledCount = start.GetLedCount();
                 // Matches the label count: only the first segment counts its start point.
-                if (d == 0)
+                if (i == 0)
                 {
-                    p++;
+                    ledCount++;
                 }
-                i.Add((cs, p, (Point)e, z));
+                bands.Add((bandRect, ledCount, (Point)start, angleDeg));
             }
         }
-        foreach ((Rect, int, Point, double) h in i)
+        foreach ((Rect, int, Point, double) band in bands)
         {
-            b.GetDrawingContext().PushTransform(new RotateTransform(h.Item4, h.Item3.X, h.Item3.Y));
-            b.GetDrawingContext().DrawRectangle(b.GetSettings().GetShadowBrush(), null, h.Item1);
-            b.GetDrawingContext().Pop();
+            state.GetDrawingContext().PushTransform(new RotateTransform(band.Item4, band.Item3.X, band.Item3.Y));
+            state.GetDrawingContext().DrawRectangle(state.GetSettings().GetShadowBrush(), null, band.Item1);
+            state.GetDrawingContext().Pop();
         }
-        BitmapFrame x = GetDotBitmap(b.GetSettings().GetFaintWhiteBrush());
-        foreach ((Rect, int, Point, double) c in i)
+        BitmapFrame dotImage = GetDotBitmap(state.GetSettings().GetFaintWhiteBrush());
+        foreach ((Rect, int, Point, double) band in bands)
         {
             // Tile width as a fraction of the band, leaving out one band height for the rounded
             // ends. Example: height 1, width 10, 9 LEDs gives (1 - 0.1) / 9 = 0.1.
-            double bg = (1d - (c.Item1.Height / c.Item1.Width)) / c.Item2;
-            ImageBrush by = new ImageBrush(x) { AlignmentX = AlignmentX.Left, AlignmentY = AlignmentY.Center, Stretch = Stretch.Uniform, Viewport = new Rect(0, 0, bg, 1), TileMode = TileMode.Tile };
-            b.GetDrawingContext().PushTransform(new RotateTransform(c.Item4, c.Item3.X, c.Item3.Y));
-            b.GetDrawingContext().DrawRectangle(by, null, c.Item1);
-            b.GetDrawingContext().Pop();
+            double tileWidth = (1d - (band.Item1.Height / band.Item1.Width)) / band.Item2;
+            ImageBrush dotBrush = new ImageBrush(dotImage) { AlignmentX = AlignmentX.Left, AlignmentY = AlignmentY.Center, Stretch = Stretch.Uniform, Viewport = new Rect(0, 0, tileWidth, 1), TileMode = TileMode.Tile };
+            state.GetDrawingContext().PushTransform(new RotateTransform(band.Item4, band.Item3.X, band.Item3.Y));
+            state.GetDrawingContext().DrawRectangle(dotBrush, null, band.Item1);
+            state.GetDrawingContext().Pop();
         }
     }
 
-    public static void DrawHandle(DrawingContext b, double c, Pen d, Point e)
+    public static void DrawHandle(DrawingContext drawingContext, double scale, Pen pen, Point center)
     {
-        double h = 8;
+        double size = 8;
         // Square of side 8 times the scale, centred on the point.
-        Rect i = new Rect(e.X - h / 2 * c, e.Y - h / 2 * c, h * c, h * c);
-        b.DrawRectangle(null, d, i);
+        Rect rect = new Rect(center.X - size / 2 * scale, center.Y - size / 2 * scale, size * scale, size * scale);
+        drawingContext.DrawRectangle(null, pen, rect);
     }
 
     /// <summary>
     /// Renders a drawing callback off-screen into a bitmap of the given pixel size and DPI.
     /// </summary>
-    public static BitmapSource RenderToBitmap(int b, int c, double d, Action<DrawingContext> e)
+    public static BitmapSource RenderToBitmap(int width, int height, double dpi, Action<DrawingContext> draw)
     {
-        DrawingVisual h = new DrawingVisual();
-        using (DrawingContext i = h.RenderOpen()) 
+        DrawingVisual visual = new DrawingVisual();
+        using (DrawingContext drawingContext = visual.RenderOpen()) 
         {
-            e.Invoke(i);
+            draw.Invoke(drawingContext);
         }
-        RenderTargetBitmap o = new RenderTargetBitmap(b, c, d, d, PixelFormats.Default);
-        o.Render(h);
-        return o;
+        RenderTargetBitmap bitmap = new RenderTargetBitmap(width, height, dpi, dpi, PixelFormats.Default);
+        bitmap.Render(visual);
+        return bitmap;
     }
 
-    public static void DrawArrows(DrawingContext b, BezierCurve c, Pen d, double e)
+    public static void DrawArrows(DrawingContext drawingContext, BezierCurve curve, Pen pen, double size)
     {
-        for (int h = 0; h < c.GetPoints().Count - 1; h++)
+        for (int i = 0; i < curve.GetPoints().Count - 1; i++)
         {
-            DrawArrows(b, c[h], c[h + 1], d, e);
+            DrawArrows(drawingContext, curve[i], curve[i + 1], pen, size);
         }
     }
 
-    public static void DrawArrows(DrawingContext b, LedLine c, LedLine d, Pen e, double h)
+    public static void DrawArrows(DrawingContext drawingContext, LedLine start, LedLine end, Pen pen, double size)
     {
-        (Point, Vector) w = GeometryUtils.GetPointAndDirection(c, d, 0.33);
-        Point i = w.Item1;
-        Vector o = w.Item2;
-        ShapeHitTest.Normalize(ref o, h);
+        (Point, Vector) pointAndDirection = GeometryUtils.GetPointAndDirection(start, end, 0.33);
+        Point position = pointAndDirection.Item1;
+        Vector direction = pointAndDirection.Item2;
+        ShapeHitTest.Normalize(ref direction, size);
         // Each wing is the direction vector turned by a fixed angle either way, giving a symmetric
         // arrowhead.
-        Point p = GeometryUtils.RotatePoint(o, 2.199114820062152d);
-        Point s = GeometryUtils.RotatePoint(o, -2.199114820062152d);
-        b.DrawLine(e, new Point(i.X + o.X, i.Y + o.Y), new Point(i.X + p.X, i.Y + p.Y));
-        b.DrawLine(e, new Point(i.X + o.X, i.Y + o.Y), new Point(i.X + s.X, i.Y + s.Y));
+        Point firstWing = GeometryUtils.RotatePoint(direction, 2.199114820062152d);
+        Point secondWing = GeometryUtils.RotatePoint(direction, -2.199114820062152d);
+        drawingContext.DrawLine(pen, new Point(position.X + direction.X, position.Y + direction.Y), new Point(position.X + firstWing.X, position.Y + firstWing.Y));
+        drawingContext.DrawLine(pen, new Point(position.X + direction.X, position.Y + direction.Y), new Point(position.X + secondWing.X, position.Y + secondWing.Y));
     }
 
-    public static void DrawPointMarker(DrawingContext b, LedLine c, Pen d, double e)
+    public static void DrawPointMarker(DrawingContext drawingContext, LedLine point, Pen pen, double radius)
     {
-        b.DrawEllipse(d.Brush, d, (Point)c, e, e);
+        drawingContext.DrawEllipse(pen.Brush, pen, (Point)point, radius, radius);
     }
 
-    public static void DrawStraightLine(DrawingContext b, LedLine c, LedLine d, Pen e)
+    public static void DrawStraightLine(DrawingContext drawingContext, LedLine start, LedLine end, Pen pen)
     {
-        b.DrawLine(e, c.GetMainPoint(), d.GetMainPoint());
+        drawingContext.DrawLine(pen, start.GetMainPoint(), end.GetMainPoint());
     }
 
     /// <summary>
     /// The dot bitmap is made once and cached; later calls ignore the brush passed in.
     /// </summary>
-    private static BitmapFrame GetDotBitmap(Brush b)
+    private static BitmapFrame GetDotBitmap(Brush brush)
     {
         if (dotBitmap != null)
         {
             return dotBitmap;
         }
-        CreateDotBitmap(b);
+        CreateDotBitmap(brush);
         return dotBitmap;
     }
 
-    private static void CreateDotBitmap(Brush b)
+    private static void CreateDotBitmap(Brush brush)
     {
-        DrawingVisual c = new DrawingVisual();
-        DrawingContext e = c.RenderOpen();
-        int d = 40;
-        e.DrawEllipse(b, null, new Point(d / 2, d / 2), d / 2, d / 2);
-        e.Close();
+        DrawingVisual visual = new DrawingVisual();
+        DrawingContext drawingContext = visual.RenderOpen();
+        int size = 40;
+        drawingContext.DrawEllipse(brush, null, new Point(size / 2, size / 2), size / 2, size / 2);
+        drawingContext.Close();
         // 40x40 pixels at 96 DPI with premultiplied alpha, so the space around the circle stays
         // transparent when tiled.
-        RenderTargetBitmap h = new RenderTargetBitmap(d, d, 96, 96, PixelFormats.Pbgra32);
-        h.Render(c);
-        dotBitmap = BitmapFrame.Create(h);
+        RenderTargetBitmap bitmap = new RenderTargetBitmap(size, size, 96, 96, PixelFormats.Pbgra32);
+        bitmap.Render(visual);
+        dotBitmap = BitmapFrame.Create(bitmap);
         RenderOptions.SetBitmapScalingMode(dotBitmap, BitmapScalingMode.LowQuality);
     }
 
@@ -344,9 +344,9 @@ internal sealed class CurveRenderer
             return drawingContext;
         }
 
-        public void SetDrawingContext(DrawingContext b)
+        public void SetDrawingContext(DrawingContext context)
         {
-            drawingContext = b;
+            drawingContext = context;
         }
 
         public CanvasDrawStyles GetSettings()
@@ -354,9 +354,9 @@ internal sealed class CurveRenderer
             return settings;
         }
 
-        public void SetSettings(CanvasDrawStyles b)
+        public void SetSettings(CanvasDrawStyles styles)
         {
-            settings = b;
+            settings = styles;
         }
 
         public BezierCurve GetCurve()
@@ -364,9 +364,9 @@ internal sealed class CurveRenderer
             return curve;
         }
 
-        public void SetCurve(BezierCurve b)
+        public void SetCurve(BezierCurve newCurve)
         {
-            curve = b;
+            curve = newCurve;
         }
 
         public Pen GetPen()
@@ -374,9 +374,9 @@ internal sealed class CurveRenderer
             return pen;
         }
 
-        public void SetPen(Pen b)
+        public void SetPen(Pen newPen)
         {
-            pen = b;
+            pen = newPen;
         }
 
         public double GetPixelSize()
@@ -389,9 +389,9 @@ internal sealed class CurveRenderer
             return scale;
         }
 
-        public void SetScale(double b)
+        public void SetScale(double newScale)
         {
-            scale = b;
+            scale = newScale;
         }
 
         public bool IsSelected()
@@ -399,9 +399,9 @@ internal sealed class CurveRenderer
             return selected;
         }
 
-        public void SetSelected(bool b)
+        public void SetSelected(bool isSelected)
         {
-            selected = b;
+            selected = isSelected;
         }
     }
     #endregion
