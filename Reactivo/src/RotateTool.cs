@@ -14,7 +14,7 @@ internal sealed class RotateTool : BaseCurveTool
 {
     private RotationState? rotationState;
 
-    public RotateTool(ToolContext b) : base(b)
+    public RotateTool(ToolContext context) : base(context)
     {
     }
 
@@ -22,10 +22,10 @@ internal sealed class RotateTool : BaseCurveTool
 
     public override BitmapImage ToolIcon => new BitmapImage(new Uri(@"pack://application:,,,/Reactivo;component/Resources/Images/Rotate.png", UriKind.Absolute));
 
-    protected override void DrawOverlay(DrawingContext b)
+    protected override void DrawOverlay(DrawingContext drawingContext)
     {
-        Rect? c = GetCurvesBounds();
-        if (!c.HasValue)
+        Rect? curvesBounds = GetCurvesBounds();
+        if (!curvesBounds.HasValue)
         {
             return;
         }
@@ -34,43 +34,43 @@ internal sealed class RotateTool : BaseCurveTool
         {
             return;
         }
-        Rect d = c.Value;
-        CanvasDrawStyles e = GetOwner().GetDrawStyle();
-        DrawCorner(b, d.TopLeft, 5d * e.PixelSize);
-        DrawCorner(b, d.TopRight, 5d * e.PixelSize);
-        DrawCorner(b, d.BottomLeft, 5d * e.PixelSize);
-        DrawCorner(b, d.BottomRight, 5d * e.PixelSize);
+        Rect bounds = curvesBounds.Value;
+        CanvasDrawStyles styles = GetOwner().GetDrawStyle();
+        DrawCorner(drawingContext, bounds.TopLeft, 5d * styles.PixelSize);
+        DrawCorner(drawingContext, bounds.TopRight, 5d * styles.PixelSize);
+        DrawCorner(drawingContext, bounds.BottomLeft, 5d * styles.PixelSize);
+        DrawCorner(drawingContext, bounds.BottomRight, 5d * styles.PixelSize);
     }
 
-    private void DrawCorner(DrawingContext b, Point c, double d)
+    private void DrawCorner(DrawingContext drawingContext, Point corner, double size)
     {
-        b.DrawEllipse(GetOwner().GetDrawStyle().GetPinkBrush(), null, c, 2d * d, 2d * d);
+        drawingContext.DrawEllipse(GetOwner().GetDrawStyle().GetPinkBrush(), null, corner, 2d * size, 2d * size);
     }
 
-    protected override bool CanStartEdit(PointerState b)
+    protected override bool CanStartEdit(PointerState pointer)
     {
-        Rect? c = GetCurvesBounds();
-        if (!c.HasValue) 
+        Rect? curvesBounds = GetCurvesBounds();
+        if (!curvesBounds.HasValue) 
         {
             return false;
         }
 
-        Rect d = c.Value;
+        Rect bounds = curvesBounds.Value;
         // Rotation centre is the bounds centre at the moment the drag starts and stays fixed for
         // the whole drag.
-        Point e = new Point(d.X + d.Width / 2d, d.Y + d.Height / 2d);
-        List<RotationHandle> f = new List<RotationHandle>();
-        f.Add(new RotationHandle(d.TopLeft, e, true, true));
-        f.Add(new RotationHandle(d.TopRight, e, true, true));
-        f.Add(new RotationHandle(d.BottomLeft, e, true, true));
-        f.Add(new RotationHandle(d.BottomRight, e, true, true));
-        foreach (RotationHandle g in f)
+        Point center = new Point(bounds.X + bounds.Width / 2d, bounds.Y + bounds.Height / 2d);
+        List<RotationHandle> handles = new List<RotationHandle>();
+        handles.Add(new RotationHandle(bounds.TopLeft, center, true, true));
+        handles.Add(new RotationHandle(bounds.TopRight, center, true, true));
+        handles.Add(new RotationHandle(bounds.BottomLeft, center, true, true));
+        handles.Add(new RotationHandle(bounds.BottomRight, center, true, true));
+        foreach (RotationHandle candidate in handles)
         {
-            if (ShapeHitTest.IsWithinTolerance(g.handle, b.GetPosition(), (DrawSettings)GetOwner().GetDrawStyle()))
+            if (ShapeHitTest.IsWithinTolerance(candidate.handle, pointer.GetPosition(), (DrawSettings)GetOwner().GetDrawStyle()))
             {
-                RotationState h = default(RotationState);
-                h.SetHandle(g);
-                rotationState = h;
+                RotationState state = default(RotationState);
+                state.SetHandle(candidate);
+                rotationState = state;
                 SetPendingMessage("Rotating...");
                 // Originals are kept so each drag step rotates from the starting shape, which
                 // avoids adding up rounding error.
@@ -81,62 +81,62 @@ internal sealed class RotateTool : BaseCurveTool
         return false;
     }
 
-    protected override void OnDragging(PointerState b)
+    protected override void OnDragging(PointerState pointer)
     {
-        RotateCallback c = new RotateCallback();
-        c.owner = this;
+        RotateCallback callback = new RotateCallback();
+        callback.owner = this;
         if (!rotationState.HasValue) 
         {
             return;
         }
 
-        RotationState d = rotationState.Value;
-        Vector e = d.GetHandle().handle - d.GetHandle().center;
-        Vector f = b.GetPosition() - d.GetHandle().center;
-        d.angle = Vectors.VectorAngleInRad(e, f);
+        RotationState state = rotationState.Value;
+        Vector handleVector = state.GetHandle().handle - state.GetHandle().center;
+        Vector pointerVector = pointer.GetPosition() - state.GetHandle().center;
+        state.angle = Vectors.VectorAngleInRad(handleVector, pointerVector);
         // Gives the angle a sign so the rotation follows the pointer's direction.
-        if (Vectors.V1IsLeftOfV2(e, f))
+        if (Vectors.V1IsLeftOfV2(handleVector, pointerVector))
         {
-            d.angle = -d.angle;
+            state.angle = -state.angle;
         }
-        if (b.GetShiftPressed()) 
+        if (pointer.GetShiftPressed()) 
         {
-            double h = MathUtils.RadToDeg(d.angle);
+            double degrees = MathUtils.RadToDeg(state.angle);
             // With Shift held, snaps to the nearest step of 22.5 degrees: 50 degrees gives 45.
-            h = Math.Round(h / 22.5, MidpointRounding.AwayFromZero) * 22.5;
-            d.angle = MathUtils.DegToRad(h);
+            degrees = Math.Round(degrees / 22.5, MidpointRounding.AwayFromZero) * 22.5;
+            state.angle = MathUtils.DegToRad(degrees);
         }
-        rotationState = d;
+        rotationState = state;
         // Resets the index into the saved originals, which are visited in the same order as the
         // selected strokes.
-        c.index = 0;
-        ForEachSelectedPoint(c.ApplyRotation, null);
+        callback.index = 0;
+        ForEachSelectedPoint(callback.ApplyRotation, null);
     }
 
     /// <summary>
     /// Rotates the main point and both side points, so curve handles turn with their point.
     /// </summary>
-    private void RotateCurve(BezierCurve b)
+    private void RotateCurve(BezierCurve curve)
     {
-        b.GetPoints().ForEach(delegate(LedLine c)
+        curve.GetPoints().ForEach(delegate(LedLine line)
         {
-            Point d = RotateAroundCenter(c.GetMainPoint(), rotationState.Value);
-            Point e = RotateAroundCenter(c.GetLeftPoint(), rotationState.Value);
-            Point f = RotateAroundCenter(c.GetRightPoint(), rotationState.Value);
-            c.MoveMainPoint(d);
-            c.SetLeftPoint(e);
-            c.SetRightPoint(f);
+            Point mainPoint = RotateAroundCenter(line.GetMainPoint(), rotationState.Value);
+            Point leftPoint = RotateAroundCenter(line.GetLeftPoint(), rotationState.Value);
+            Point rightPoint = RotateAroundCenter(line.GetRightPoint(), rotationState.Value);
+            line.MoveMainPoint(mainPoint);
+            line.SetLeftPoint(leftPoint);
+            line.SetRightPoint(rightPoint);
         });
     }
 
-    private static Point RotateAroundCenter(Point b, RotationState c)
+    private static Point RotateAroundCenter(Point point, RotationState state)
     {
-        double d = b.X - c.GetHandle().center.X;
-        double e = b.Y - c.GetHandle().center.Y;
-        Vectors.Rotate(ref d, ref e, Math.Cos(c.angle), Math.Sin(c.angle));
-        b.X = d + c.GetHandle().center.X;
-        b.Y = e + c.GetHandle().center.Y;
-        return b;
+        double offsetX = point.X - state.GetHandle().center.X;
+        double offsetY = point.Y - state.GetHandle().center.Y;
+        Vectors.Rotate(ref offsetX, ref offsetY, Math.Cos(state.angle), Math.Sin(state.angle));
+        point.X = offsetX + state.GetHandle().center.X;
+        point.Y = offsetY + state.GetHandle().center.Y;
+        return point;
     }
     #region Nested Types
 
@@ -146,12 +146,12 @@ internal sealed class RotateTool : BaseCurveTool
 
         public int index;
 
-        internal void ApplyRotation(int b, Curve c, object d)
+        internal void ApplyRotation(int strokeIndex, Curve shape, object arg)
         {
             // Restores the stroke from its saved original before rotating, so the rotation is
             // absolute rather than stacked on the last step.
-            c.GetStrokes()[b] = owner.GetOriginalCurves()[index++].Clone();
-            owner.RotateCurve(c.GetStrokes()[b]);
+            shape.GetStrokes()[strokeIndex] = owner.GetOriginalCurves()[index++].Clone();
+            owner.RotateCurve(shape.GetStrokes()[strokeIndex]);
         }
     }
 
@@ -165,12 +165,12 @@ internal sealed class RotateTool : BaseCurveTool
 
         public bool isEnabled;
 
-        public RotationHandle(Point b, Point c, bool d, bool e)
+        public RotationHandle(Point handlePoint, Point centerPoint, bool rotatable, bool enabled)
         {
-            handle = b;
-            center = c;
-            isRotatable = d;
-            isEnabled = e;
+            handle = handlePoint;
+            center = centerPoint;
+            isRotatable = rotatable;
+            isEnabled = enabled;
         }
     }
 
@@ -185,9 +185,9 @@ internal sealed class RotateTool : BaseCurveTool
             return handle;
         }
 
-        public void SetHandle(RotationHandle b)
+        public void SetHandle(RotationHandle rotationHandle)
         {
-            handle = b;
+            handle = rotationHandle;
         }
     }
     #endregion
