@@ -29,14 +29,14 @@ internal sealed class FrameDispatcher : OutputDevice
 
     private IPAddress GetForcedAddress(int serial)
     {
-        ForcedIP f = forcedIps.FirstOrDefault(x => x.Serial == serial);
+        ForcedIP forcedIp = forcedIps.FirstOrDefault(x => x.Serial == serial);
         IPAddress ip;
-        return f != null && IPAddress.TryParse(f.IPAddress, out ip) ? ip : null;
+        return forcedIp != null && IPAddress.TryParse(forcedIp.IPAddress, out ip) ? ip : null;
     }
 
-    public void Present(RenderFrame b)
+    public void Present(RenderFrame frame)
     {
-        RebuildOutputsIfNeeded(b);
+        RebuildOutputsIfNeeded(frame);
         // The counter wraps from 255 to 1 and never uses 0.
         frameCounter++;
         if (frameCounter == 0)
@@ -44,14 +44,14 @@ internal sealed class FrameDispatcher : OutputDevice
             frameCounter = 1;
         }
         // Devices are sent in parallel; every send shares the same counter value.
-        Parallel.ForEach(b.Frames, delegate(DeviceFrame e)
+        Parallel.ForEach(frame.Frames, delegate(DeviceFrame item)
         {
-            DeviceFrame c = e;
-            outputs.ForEach(delegate(ArtNetOutput d)
+            DeviceFrame deviceFrame = item;
+            outputs.ForEach(delegate(ArtNetOutput output)
             {
-                if (d.GetDeviceIdentifier() == c.ID)
+                if (output.GetDeviceIdentifier() == deviceFrame.ID)
                 {
-                    d.SendFrame(c, frameCounter);
+                    output.SendFrame(deviceFrame, frameCounter);
                 }
             });
         });
@@ -61,36 +61,36 @@ internal sealed class FrameDispatcher : OutputDevice
     /// Closes and rebuilds all outputs only when a frame's device has no output yet; devices that
     /// vanish keep their outputs until then.
     /// </summary>
-    private void RebuildOutputsIfNeeded(RenderFrame b)
+    private void RebuildOutputsIfNeeded(RenderFrame frame)
     {
-        if (!HasNewDevices(b))
+        if (!HasNewDevices(frame))
         {
             return;
         }
         outputs.ForEach(CloseCallbacks.closeAction ?? (CloseCallbacks.closeAction = CloseCallbacks.Instance.CloseBinding));
         outputs.Clear();
-        DeviceFrame[] frames = b.Frames;
+        DeviceFrame[] frames = frame.Frames;
         for (int i = 0; i < frames.Length; i++)
         {
-            DeviceFrame e = frames[i];
+            DeviceFrame deviceFrame = frames[i];
             // Only Reactivo devices get an Art-Net output; other devices are ignored here.
-            if (e.ID.Type == DeviceIdentifier.DevType.Reactivo)
+            if (deviceFrame.ID.Type == DeviceIdentifier.DevType.Reactivo)
             {
-                ArtNetOutput p = new ArtNetOutput();
-                p.SetDeviceIdentifier(e.ID.Clone());
-                outputs.Add(p);
+                ArtNetOutput output = new ArtNetOutput();
+                output.SetDeviceIdentifier(deviceFrame.ID.Clone());
+                outputs.Add(output);
             }
         }
     }
 
-    private bool HasNewDevices(RenderFrame b)
+    private bool HasNewDevices(RenderFrame frame)
     {
-        DeviceFrame[] frames = b.Frames;
+        DeviceFrame[] frames = frame.Frames;
         for (int i = 0; i < frames.Length; i++)
         {
-            FrameMatcher @class = new FrameMatcher();
-            @class.frame = frames[i];
-            if (@class.frame.ID.Type == DeviceIdentifier.DevType.Reactivo && outputs.FirstOrDefault(@class.MatchesFrame) == null)
+            FrameMatcher frameMatcher = new FrameMatcher();
+            frameMatcher.frame = frames[i];
+            if (frameMatcher.frame.ID.Type == DeviceIdentifier.DevType.Reactivo && outputs.FirstOrDefault(frameMatcher.MatchesFrame) == null)
             {
                 return true;
             }
@@ -98,39 +98,39 @@ internal sealed class FrameDispatcher : OutputDevice
         return false;
     }
 
-    public void ApplyDeviceEntries(List<DeviceEntry> b)
+    public void ApplyDeviceEntries(List<DeviceEntry> entries)
     {
-        foreach (DeviceEntry item in b)
+        foreach (DeviceEntry item in entries)
         {
-            EntryMatcher @class = new EntryMatcher();
-            @class.entry = item;
-            BindingUpdater class2 = new BindingUpdater();
-            class2.binding = outputs.FirstOrDefault(@class.MatchesEntry);
-            if (class2.binding != null)
+            EntryMatcher entryMatcher = new EntryMatcher();
+            entryMatcher.entry = item;
+            BindingUpdater updater = new BindingUpdater();
+            updater.binding = outputs.FirstOrDefault(entryMatcher.MatchesEntry);
+            if (updater.binding != null)
             {
                 // The channel list is replaced, not merged, before reconnecting to the entry's
                 // address.
-                class2.binding.GetUniverses().Clear();
-                if (@class.entry.HasChannels())
+                updater.binding.GetUniverses().Clear();
+                if (entryMatcher.entry.HasChannels())
                 {
-                    @class.entry.GetChannels().ForEach(class2.AddChannel);
+                    entryMatcher.entry.GetChannels().ForEach(updater.AddChannel);
                 }
-                class2.binding.Connect(GetForcedAddress(@class.entry.Serial) ?? @class.entry.GetAddress());
+                updater.binding.Connect(GetForcedAddress(entryMatcher.entry.Serial) ?? entryMatcher.entry.GetAddress());
             }
         }
-        foreach (ArtNetOutput o in outputs)
+        foreach (ArtNetOutput output in outputs)
         {
-            IPAddress forced = GetForcedAddress(o.GetDeviceIdentifier().Serial);
+            IPAddress forced = GetForcedAddress(output.GetDeviceIdentifier().Serial);
             if (forced != null)
-                o.Connect(forced);
+                output.Connect(forced);
         }
     }
 
     public void Close()
     {
-        outputs.ForEach(delegate(ArtNetOutput b)
+        outputs.ForEach(delegate(ArtNetOutput output)
         {
-            b.Disconnect();
+            output.Disconnect();
         });
         outputs.Clear();
     }
@@ -140,11 +140,11 @@ internal sealed class FrameDispatcher : OutputDevice
     {
         public DeviceEntry entry;
 
-        internal bool MatchesEntry(ArtNetOutput b)
+        internal bool MatchesEntry(ArtNetOutput output)
         {
-            if (b.GetDeviceIdentifier().Serial == entry.Serial)
+            if (output.GetDeviceIdentifier().Serial == entry.Serial)
             {
-                return b.GetDeviceIdentifier().Output == entry.Output;
+                return output.GetDeviceIdentifier().Output == entry.Output;
             }
             return false;
         }
@@ -159,9 +159,9 @@ internal sealed class FrameDispatcher : OutputDevice
 
         public static Action<ArtNetOutput> cachedAction;
 
-        internal void CloseBinding(ArtNetOutput b)
+        internal void CloseBinding(ArtNetOutput output)
         {
-            b.Disconnect();
+            output.Disconnect();
         }
     }
 
@@ -169,9 +169,9 @@ internal sealed class FrameDispatcher : OutputDevice
     {
         public DeviceFrame frame;
 
-        internal bool MatchesFrame(ArtNetOutput b)
+        internal bool MatchesFrame(ArtNetOutput output)
         {
-            return b.GetDeviceIdentifier() == frame.ID;
+            return output.GetDeviceIdentifier() == frame.ID;
         }
     }
 
@@ -179,9 +179,9 @@ internal sealed class FrameDispatcher : OutputDevice
     {
         public ArtNetOutput binding;
 
-        internal void AddChannel(int b)
+        internal void AddChannel(int channel)
         {
-            binding.GetUniverses().Add(b);
+            binding.GetUniverses().Add(channel);
         }
     }
     #endregion
