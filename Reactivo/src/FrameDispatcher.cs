@@ -44,9 +44,8 @@ internal sealed class FrameDispatcher : OutputDevice
             frameCounter = 1;
         }
         // Devices are sent in parallel; every send shares the same counter value.
-        Parallel.ForEach(frame.Frames, delegate(DeviceFrame item)
+        Parallel.ForEach(frame.Frames, delegate(DeviceFrame deviceFrame)
         {
-            DeviceFrame deviceFrame = item;
             outputs.ForEach(delegate(ArtNetOutput output)
             {
                 if (output.GetDeviceIdentifier() == deviceFrame.ID)
