@@ -16,15 +16,15 @@ public sealed class Curve
     /// Compares stroke by stroke in order; the same strokes in a different order count as
     /// different.
     /// </summary>
-    public static bool AreEqual(Curve b, Curve c)
+    public static bool AreEqual(Curve first, Curve second)
     {
-        if (b.strokes.Count != c.strokes.Count)
+        if (first.strokes.Count != second.strokes.Count)
         {
             return false;
         }
-        for (int d = 0; d < b.strokes.Count; d++)
+        for (int i = 0; i < first.strokes.Count; i++)
         {
-            if (!BezierCurve.SameShape(b.strokes[d], c.strokes[d]))
+            if (!BezierCurve.SameShape(first.strokes[i], second.strokes[i]))
             {
                 return false;
             }
@@ -33,11 +33,11 @@ public sealed class Curve
     }
 
     [IndexerName("arc")]
-    public BezierCurve this[int b]
+    public BezierCurve this[int index]
     {
         get
         {
-            return strokes[b];
+            return strokes[index];
         }
     }
 
@@ -51,12 +51,12 @@ public sealed class Curve
     /// </summary>
     public int CountPoints()
     {
-        int b = 0;
-        foreach (BezierCurve d in strokes)
+        int count = 0;
+        foreach (BezierCurve stroke in strokes)
         {
-            b += d.GetSampleCount();
+            count += stroke.GetSampleCount();
         }
-        return b;
+        return count;
     }
 
     /// <summary>
@@ -65,40 +65,40 @@ public sealed class Curve
     /// </summary>
     public Point GetCenter()
     {
-        Point e = new Point(double.MaxValue, double.MaxValue);
-        Point h = new Point(double.MinValue, double.MinValue);
-        foreach (BezierCurve i in strokes)
+        Point min = new Point(double.MaxValue, double.MaxValue);
+        Point max = new Point(double.MinValue, double.MinValue);
+        foreach (BezierCurve stroke in strokes)
         {
-            foreach (LedLine b in i.GetPoints())
+            foreach (LedLine point in stroke.GetPoints())
             {
-                if (b.GetMainX() < e.X)
+                if (point.GetMainX() < min.X)
                 {
-                    e.X = b.GetMainX();
+                    min.X = point.GetMainX();
                 }
-                if (b.GetMainY() < e.Y)
+                if (point.GetMainY() < min.Y)
                 {
-                    e.Y = b.GetMainY();
+                    min.Y = point.GetMainY();
                 }
-                if (h.X < b.GetMainX())
+                if (max.X < point.GetMainX())
                 {
-                    h.X = b.GetMainX();
+                    max.X = point.GetMainX();
                 }
-                if (h.Y < b.GetMainY())
+                if (max.Y < point.GetMainY())
                 {
-                    h.Y = b.GetMainY();
+                    max.Y = point.GetMainY();
                 }
             }
         }
-        return new Point((h.X + e.X) / 2, (h.Y + e.Y) / 2);
+        return new Point((max.X + min.X) / 2, (max.Y + min.Y) / 2);
     }
 
     public Curve Clone()
     {
-        Curve b = new Curve();
-        foreach (BezierCurve d in strokes)
+        Curve clone = new Curve();
+        foreach (BezierCurve stroke in strokes)
         {
-            b.GetStrokes().Add(d.Clone());
+            clone.GetStrokes().Add(stroke.Clone());
         }
-        return b;
+        return clone;
     }
 }
