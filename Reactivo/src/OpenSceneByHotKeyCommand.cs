@@ -10,9 +10,9 @@ internal sealed class OpenSceneByHotKeyCommand : CommandBase
     {
         return hotKey;
     }
-    public void SetHotKey(Reactivo.GUI.HotKey b)
+    public void SetHotKey(Reactivo.GUI.HotKey value)
     {
-        hotKey = b;
+        hotKey = value;
     }
 
     /// <summary>
@@ -27,15 +27,15 @@ internal sealed class OpenSceneByHotKeyCommand : CommandBase
             return;
         }
         Scene match = null;
-        AppServices.GetWorkspace().GetElem<WEBanks>().Banks.ForEach(delegate(Bank b)
+        AppServices.GetWorkspace().GetElem<WEBanks>().Banks.ForEach(delegate(Bank bank)
         {
-            b.Scenes.ForEach(delegate(Scene c)
+            bank.Scenes.ForEach(delegate(Scene scene)
             {
-                if (c.HotKey.IsUsed && c.HotKey.Key == GetHotKey().Key && c.HotKey.Modifiers == GetHotKey().Modifiers)
+                if (scene.HotKey.IsUsed && scene.HotKey.Key == GetHotKey().Key && scene.HotKey.Modifiers == GetHotKey().Modifiers)
                 {
                     // No early exit, so when several scenes share a hotkey the last one found
                     // wins.
-                    match = c;
+                    match = scene;
                 }
             });
         });
@@ -43,8 +43,8 @@ internal sealed class OpenSceneByHotKeyCommand : CommandBase
         {
             return;
         }
-        SelectSceneCommand @class = new SelectSceneCommand();
-        @class.SetScene(match);
-        @class.Execute();
+        SelectSceneCommand command = new SelectSceneCommand();
+        command.SetScene(match);
+        command.Execute();
     }
 }
