@@ -53,18 +53,18 @@ internal sealed class DeviceEntry
     {
         return channels;
     }
-    public void SetChannels(List<int> b)
+    public void SetChannels(List<int> value)
     {
-        channels = b;
+        channels = value;
     }
 
     public IPAddress GetAddress()
     {
         return address;
     }
-    public void SetAddress(IPAddress b)
+    public void SetAddress(IPAddress value)
     {
-        address = b;
+        address = value;
     }
 
     /// <summary>
@@ -73,26 +73,26 @@ internal sealed class DeviceEntry
     /// </summary>
     public override string ToString()
     {
-        StringBuilder b = new StringBuilder();
-        b.Append(Serial.ToString());
+        StringBuilder builder = new StringBuilder();
+        builder.Append(Serial.ToString());
         if (GetAddress() != null)
         {
-            b.Append(' ');
-            b.Append(GetAddress().ToString());
+            builder.Append(' ');
+            builder.Append(GetAddress().ToString());
         }
         if (Output != 0)
         {
-            b.Append(" Output:");
-            b.Append(Output.ToString());
+            builder.Append(" Output:");
+            builder.Append(Output.ToString());
         }
         if (GetChannels() != null)
         {
             if (GetChannels().Count > 0)
             {
-                b.Append(" LightIDs:");
-                b.Append(GetChannels().Count.ToString());
+                builder.Append(" LightIDs:");
+                builder.Append(GetChannels().Count.ToString());
             }
         }
-        return b.ToString();
+        return builder.ToString();
     }
 }
