@@ -120,7 +120,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
     public override void OnRender(DrawingContext drawingContext)
     {
         base.OnRender(drawingContext);
-        CanvasDrawStyles bs = GetOwner().GetDrawStyle();
+        CanvasDrawStyles styles = GetOwner().GetDrawStyle();
 
         // Draw the bounds of the selected curves, unless a selection box is drawn
         Rect? selectedBounds = GetCurvesBounds();
@@ -129,7 +129,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
         if (selectedBounds.HasValue && m_ActionFlag != PointerMode.DrawBox)
         {
             Rect bound = selectedBounds.Value;
-            drawingContext.DrawRectangle(null, bs.GetMagentaPen(), bound);
+            drawingContext.DrawRectangle(null, styles.GetMagentaPen(), bound);
         }
         if (m_ActionFlag != PointerMode.DrawBox)
         {
@@ -138,7 +138,7 @@ internal abstract class BaseCurveTool : Shell.ToolBase
         // Draw selection box ?
         if (m_ActionFlag == PointerMode.DrawBox && m_PreventiveBoundingRect.HasValue)
         {
-            drawingContext.DrawRectangle(null, bs.GetSoftPinkPen(), m_PreventiveBoundingRect.Value);
+            drawingContext.DrawRectangle(null, styles.GetSoftPinkPen(), m_PreventiveBoundingRect.Value);
         }
     }
 
@@ -429,9 +429,9 @@ internal abstract class BaseCurveTool : Shell.ToolBase
             // Each stroke is replaced by a fresh clone of its original, so offsets never add up
             // over several mouse moves.
             shape.GetStrokes()[iElemIndex] = m_PreventiveListOfMovedPointSets[copyIndex++].Clone();
-            shape.GetStrokes()[iElemIndex].GetPoints().ForEach(delegate (LedLine b)
+            shape.GetStrokes()[iElemIndex].GetPoints().ForEach(delegate (LedLine point)
             {
-                b.MoveMainPoint(b.GetMainPoint() + DeltaMotion);
+                point.MoveMainPoint(point.GetMainPoint() + DeltaMotion);
             });
         }, null);
         GetOwner().RaiseRefreshRequested();
