@@ -12,16 +12,16 @@ internal sealed class RenderSceneCommand : CommandBase
 {
     public override void Execute()
     {
-        WEDevices elem = AppServices.GetWorkspace().GetElem<WEDevices>();
+        WEDevices devices = AppServices.GetWorkspace().GetElem<WEDevices>();
         List<DeviceFrame> frames = new List<DeviceFrame>();
-        elem.Devices.ForEach(delegate(ReactivoDevice b)
+        devices.Devices.ForEach(delegate(ReactivoDevice device)
         {
-            frames.Add(b.ConvertToFrame());
+            frames.Add(device.ConvertToFrame());
         });
-        WEDevices3RD elem2 = AppServices.GetWorkspace().GetElem<WEDevices3RD>();
-        elem2.Devices.ForEach(delegate(IDevice3RD b)
+        WEDevices3RD devices3rd = AppServices.GetWorkspace().GetElem<WEDevices3RD>();
+        devices3rd.Devices.ForEach(delegate(IDevice3RD device)
         {
-            DeviceFrame deviceFrame = b.ConvertToFrame();
+            DeviceFrame deviceFrame = device.ConvertToFrame();
             // Third-party devices may return no frame; those are skipped, yet their renderers are
             // still added below.
             if (deviceFrame != null)
@@ -30,17 +30,17 @@ internal sealed class RenderSceneCommand : CommandBase
             }
         });
         List<IDevice3RDRenderer> renderers = new List<IDevice3RDRenderer>();
-        elem2.Devices.ForEach(delegate(IDevice3RD b)
+        devices3rd.Devices.ForEach(delegate(IDevice3RD device)
         {
-            renderers.Add(b.GetRenderer());
+            renderers.Add(device.GetRenderer());
         });
-        RenderLoop elem3 = AppServices.GetRenderLoop();
+        RenderLoop renderLoop = AppServices.GetRenderLoop();
         RenderFrameHandler renderer = new RenderFrameHandler();
         renderer.SetRenderFrame(new RenderFrame
         {
             Frames = frames.ToArray()
         });
         renderer.SetRenderers(renderers);
-        elem3.Enqueue(renderer);
+        renderLoop.Enqueue(renderer);
     }
 }
