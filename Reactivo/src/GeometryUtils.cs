@@ -70,31 +70,31 @@ public sealed partial class GeometryUtils
     }
 
     /// <summary>
-    /// True when b2 is on the same side of all three edges of triangle b, c, c2, in either winding.
+    /// True when point is on the same side of all three edges of triangle p1, p2, p3, in either winding.
     /// </summary>
-    public static bool IsInTriangle(Point b, Point c, Point c2, Point b2)
+    public static bool IsInTriangle(Point p1, Point p2, Point p3, Point point)
     {
-        return IsLeftOf(b2, b, c) && IsLeftOf(b2, c, c2) && IsLeftOf(b2, c2, b) ||
-            !IsLeftOf(b2, b, c) && !IsLeftOf(b2, c, c2) && !IsLeftOf(b2, c2, b);
+        return IsLeftOf(point, p1, p2) && IsLeftOf(point, p2, p3) && IsLeftOf(point, p3, p1) ||
+            !IsLeftOf(point, p1, p2) && !IsLeftOf(point, p2, p3) && !IsLeftOf(point, p3, p1);
     }
 
     /// <summary>
-    /// Tests point b against quad c[0..3] in both windings; c needs at least four points.
+    /// Tests point against quad corners[0..3] in both windings; corners needs at least four points.
     /// </summary>
-    public static bool IsInQuad(Point[] c, Point b)
+    public static bool IsInQuad(Point[] corners, Point point)
     {
         // check in one orientation
-        if (!IsLeftOf(b, c[0], c[3]) &&
-                IsLeftOf(b, c[1], c[2]) &&
-                !IsLeftOf(b, c[1], c[0]) &&
-                IsLeftOf(b, c[2], c[3]))
+        if (!IsLeftOf(point, corners[0], corners[3]) &&
+                IsLeftOf(point, corners[1], corners[2]) &&
+                !IsLeftOf(point, corners[1], corners[0]) &&
+                IsLeftOf(point, corners[2], corners[3]))
             return true;
 
         // check in other orientation
-        if (!IsLeftOf(b, c[3], c[0]) &&
-                IsLeftOf(b, c[2], c[1]) &&
-                !IsLeftOf(b, c[0], c[1]) &&
-                IsLeftOf(b, c[3], c[2]))
+        if (!IsLeftOf(point, corners[3], corners[0]) &&
+                IsLeftOf(point, corners[2], corners[1]) &&
+                !IsLeftOf(point, corners[0], corners[1]) &&
+                IsLeftOf(point, corners[3], corners[2]))
             return true;
 
         return false;
