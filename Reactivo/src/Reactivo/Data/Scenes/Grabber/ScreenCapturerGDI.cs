@@ -51,11 +51,7 @@ namespace Reactivo.Data.Scenes.Grabber
 
 			// Format32bppArgb is BGRA in memory, the same 4-byte layout as the DirectX capturers.
 			// The pointer is valid only during the callback.
-			var bitmapData = memBitmap.LockBits(new Rectangle(0, 0, memBitmap.Width, memBitmap.Height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-
-			grabberFunc(new GrabBitmapData { Data = bitmapData.Scan0, Width = bitmapData.Width, Height = bitmapData.Height, Stride = bitmapData.Stride });
-
-			memBitmap.UnlockBits(bitmapData);
+			ParseBitmapPixels(grabberFunc, memBitmap);
 
 			return true;
 		}
