@@ -93,20 +93,20 @@ namespace ValneVio.Laser.Blanking
             {
                 // Each child node is checked against every name, so value carries the current
                 // reading into each setter.
-                byte value = (byte)settings.LaserToBlankMultiplier;
+                byte value = settings.LaserToBlankMultiplier;
                 XmlUtils.TryToLoadByte(xn, "LaserBlankBorder", 0, 50, 10, ref value);
                 settings.LaserToBlankMultiplier = value;
-                value = (byte)settings.BlankToBlankMultiplier;
+                value = settings.BlankToBlankMultiplier;
                 XmlUtils.TryToLoadByte(xn, "BlankBlankBorder", 0, 50, 0, ref value);
                 settings.BlankToBlankMultiplier = value;
-                value = (byte)settings.BlankToLaserMultiplier;
+                value = settings.BlankToLaserMultiplier;
                 XmlUtils.TryToLoadByte(xn, "BlankAxisBorder", 0, 50, 15, ref value);
                 settings.BlankToLaserMultiplier = value;
-                value = (byte)settings.LaserAfterBlankMultiplier;
+                value = settings.LaserAfterBlankMultiplier;
                 XmlUtils.TryToLoadByte(xn, "LaserAxisBorder", 0, 50, 0, ref value);
                 settings.LaserAfterBlankMultiplier = value;
                 // Allows 0..100, unlike the 0..50 of the other settings.
-                value = (byte)settings.BlankAtStart;
+                value = settings.BlankAtStart;
                 XmlUtils.TryToLoadByte(xn, "BlankAtStart", 0, 100, 0, ref value);
                 settings.BlankAtStart = value;
             }
