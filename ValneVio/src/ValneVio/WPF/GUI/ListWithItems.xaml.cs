@@ -297,9 +297,6 @@ namespace ValneVio.WPF.GUI
             // The index is taken before removal, so EventDelete gets the position the item held.
             var index = this.childItems.IndexOf(li);
             this.childItems.RemoveAt(index);
-            uc.Selected -= this.Item_Selected;
-            uc.Delete -= this.Item_Delete;
-            this.itemsList.Items.Remove(uc);
 
             this.Select(null);
             if (this.EventDelete != null)
