@@ -48,6 +48,23 @@ public class NanoleafTests
     }
 
     [Fact]
+    public void StreamMode_ReplyThatIsNotJsonGivesNoSettings()
+    {
+        using (var http = new HttpListener())
+        {
+            http.Prefixes.Add("http://127.0.0.1:16021/");
+            http.Start();
+            http.GetContextAsync().ContinueWith(t =>
+            {
+                byte[] body = System.Text.Encoding.ASCII.GetBytes("Service Unavailable");
+                t.Result.Response.OutputStream.Write(body, 0, body.Length);
+                t.Result.Response.Close();
+            });
+            Assert.Null(new NanoleafHandler { IP = "127.0.0.1", Token = "standintoken01" }.GoToStreamMode());
+        }
+    }
+
+    [Fact]
     public void StreamMode_RenderLoopSendsTheSceneColourToEachPanel()
     {
         IPAddress pollAddress = ArtNetPeriodicPoll.PollAddress;

@@ -208,9 +208,9 @@ namespace Reactivo.Data.Devices.Nanoleaf.Communication
 			string req = JSONSerializer.Serialize(new StartStream());
 			request.AddParameter("application/json", req, ParameterType.RequestBody);
 			IRestResponse response = client.Execute(request);
-			JsonConvert.DeserializeObject(response.Content);
 			try
 			{
+				JsonConvert.DeserializeObject(response.Content);
 				return JsonConvert.DeserializeObject<StreamModeSettings>(response.Content);
 			}
 			catch (Exception ex)
