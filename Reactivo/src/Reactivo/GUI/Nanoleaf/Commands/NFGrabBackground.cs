@@ -30,10 +30,11 @@ namespace Reactivo.GUI.Nanoleaf.Commands
             System.Drawing.Bitmap bmp = GrabBackgroundUtils.GrabPrimaryScreenBitmap();
             if (bmp == null)
             {
-                // On failure both windows come back and nothing is saved or loaded.
-                await DialogManager.ShowMessageAsync(context.ParentWindow, "Error grabbing background", "Grabbing");
+                // On failure both windows come back, so the message can be seen and closed, and
+                // nothing is saved or loaded.
                 AppServices.GetMainWindow().Show();
                 context.ParentWindow.Show();
+                await DialogManager.ShowMessageAsync(context.ParentWindow, "Error grabbing background", "Grabbing");
                 return;
             }
 

@@ -35,9 +35,10 @@ namespace Reactivo.GUI.Settings.Commands
             var b = GrabBackgroundUtils.GrabPrimaryScreenBitmap();
             if (b == null)
             {
-                await context.ParentWindow.ShowMessageAsync("Cannot grab screen.", "Grab background");
+                // The windows come back first, so the message can be seen and closed.
                 AppServices.GetMainWindow().Show();
                 context.ParentWindow.Show();
+                await context.ParentWindow.ShowMessageAsync("Cannot grab screen.", "Grab background");
                 return;
             }
 
