@@ -55,13 +55,14 @@ namespace ValneVio.LEDNET3
                     // Each LED takes three bytes, so a strip of 100 LEDs covers 300 bytes.
                     int realNumOfLEDs = stripHeader->numOfLEDs * 3;
 
+                    // The copy checks that the strip fits in frame3; the blend then overwrites it.
+                    p3.CopyBytesFrom(p1.CurrentPtr, stripHeader->numOfLEDs * 3);
                     for (bite = 0; bite < realNumOfLEDs; bite++)
                     {
                         // This is a linear blend per byte. With percentOfInter 0.25, the values
                         // 100 and 200 give 125, and the cast drops any fraction.
                         p3.CurrentPtr[bite] = (byte)(p1.CurrentPtr[bite] + ((percentOfInter) * (p2.CurrentPtr[bite] - p1.CurrentPtr[bite])));
                     }
-                    p3.CopyBytesFrom(p1.CurrentPtr, stripHeader->numOfLEDs * 3);
                     mp.Move(stripHeader->numOfLEDs * 3);
                 }
             }
