@@ -175,7 +175,8 @@ namespace ValneVio.LEDNET3
                 MeasureDuration timer = new MeasureDuration() { IsEnabled = true };
                 timer.ResetAndStart();
 
-                while (true)
+                // The first reply may already hold the whole file, or the file may be empty.
+                while (_downloadedSize < _sizeToDownload)
                 {
 
                     int rawDataLen = 0;
@@ -249,6 +250,7 @@ namespace ValneVio.LEDNET3
             RecvDownloadFileStarted(b, length, out _sizeToDownload);
             // The first 12 bytes of the first reply are the command header; the rest is file data.
             s.Write(b, 12, length - 12);
+            _downloadedSize += length - 12;
         }
 
         /// <summary>
