@@ -299,7 +299,7 @@ namespace ValneVio.LEDNET3
                     LEC3Command confirmation = new LEC3Command();
                     StatusText ="waiting for confirmation";
                    
-                    if (tcpSocket.Recv(_recvData, out _recvLen, 1000) == false)
+                    if (tcpSocket.Recv(_recvData, out _recvLen, (int)_confirmationWaitTimeout) == false)
                     {
                         throw new Exception("fail to Recv UploadFile response");
                     }
@@ -480,7 +480,7 @@ namespace ValneVio.LEDNET3
                 LEC3Command confirmation = new LEC3Command();
                 StatusText = "waiting for confirmation";
 
-                if (tcpSocket.Recv(_recvData, out _recvLen, 1000) == false)
+                if (tcpSocket.Recv(_recvData, out _recvLen, (int)_confirmationWaitTimeout) == false)
                 {
                     throw new Exception("fail to Recv UploadFile response");
                 }
