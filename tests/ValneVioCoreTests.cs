@@ -52,6 +52,18 @@ public class ValneVioCoreTests
     }
 
     [Fact]
+    public void XmlUtils_FontKeepsACombinedStyle()
+    {
+        var doc = new XmlDocument();
+        XmlElement root = doc.CreateElement("Root");
+        var style = System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic;
+        XmlUtils.SaveFont(doc, root, new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 12, style, System.Drawing.GraphicsUnit.Pixel), "Font");
+        System.Drawing.Font loaded = null;
+        Assert.True(XmlUtils.TryToLoadFont(root.FirstChild, "Font", ref loaded));
+        Assert.Equal(style, loaded.Style);
+    }
+
+    [Fact]
     public void ArtNetOutPacket_BytesFollowArtDmxLayout()
     {
         var packet = new ArtNetOutPacket();

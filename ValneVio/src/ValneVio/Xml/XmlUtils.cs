@@ -818,10 +818,9 @@ namespace ValneVio.Xml
 				// A Size that fails to parse resets size to 10. Parsed sizes are clamped to
 				// 0..10000.
 				TryToLoadFloat( tempN, "Size", 0, 10000, 10, ref size );
-				// FontStyle values are checked one by one against the defined members. A combined
-				// style such as Bold|Italic (3) matches none of them, so it is not accepted and
-				// Regular stays.
-				if ( TryToLoadEnumAsInt( tempN, "Style", typeof( System.Drawing.FontStyle ), out val ) )
+				// FontStyle is a set of flags: any combination of Bold, Italic, Underline and
+				// Strikeout (bits 0..3), such as Bold|Italic (3), is accepted; other bits are not.
+				if ( TryToLoadInt( tempN, "Style", Int32.MinValue, Int32.MaxValue, ref val ) && ( val & ~15 ) == 0 )
 				{
 					style = (System.Drawing.FontStyle)val;
 				}
@@ -1124,10 +1123,10 @@ namespace ValneVio.Xml
 
 		public static bool TryToLoadWPFColor( XmlNode node, String nodeName, ref System.Windows.Media.Color color )
 		{
-			// color is reset to Transparent before any check, so even a name mismatch changes it.
-			color = Colors.Transparent;
 			if ( node.Name != nodeName )
 				return false;
+			// color is reset to Transparent once the name matches, so a failed parse leaves it so.
+			color = Colors.Transparent;
 
 			// Create Position and initialize it
 			string strR, strG, strB, strA;
