@@ -339,18 +339,19 @@ namespace ValneVio.WPF.GUI
             // typed or pasted before the caret.
             bool hasSignRemovalAtFirstPosition = tmpCaretPosition != 0 && _lastString.Length < valueTextBox.Text.Length;
             char signToRemove = hasSignRemovalAtFirstPosition ? valueTextBox.Text[tmpCaretPosition - 1] : ' ';
-            // Typing a non-zero digit strips leading zeros, e.g. "05" becomes "5" and "-07"
-            // becomes "-7", moving the caret back one per removed character.
+            // Typing anything but a zero strips leading zeros that stand before a digit, e.g. "05"
+            // becomes "5" and "-07" becomes "-7", moving the caret back one per removed character;
+            // "0." and "0.5" keep their zero.
             if (hasSignRemovalAtFirstPosition && signToRemove != '0')
             {
-                while (System.Text.RegularExpressions.Regex.IsMatch(valueTextBox.Text, "^0"))
+                while (System.Text.RegularExpressions.Regex.IsMatch(valueTextBox.Text, "^0\\d"))
                 {
 
                     valueTextBox.Text = valueTextBox.Text.Substring(1, valueTextBox.Text.Length - 1);
                     tmpCaretPosition--;
                     valueTextBox.SelectionStart = tmpCaretPosition;
                 }
-                while (System.Text.RegularExpressions.Regex.IsMatch(valueTextBox.Text, "^-0"))
+                while (System.Text.RegularExpressions.Regex.IsMatch(valueTextBox.Text, "^-0\\d"))
                 {
                     valueTextBox.Text = "-" + valueTextBox.Text.Substring(2, valueTextBox.Text.Length - 2);
                     tmpCaretPosition--;
