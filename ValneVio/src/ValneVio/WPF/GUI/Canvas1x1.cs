@@ -81,10 +81,10 @@ namespace ValneVio.WPF.GUI
             if (lockRedrawCount == 0)
             {
                 isEnableDrawing = allowDrawing;
+                // Taking the outermost lock starts with no redraw pending; a nested lock keeps one.
+                isDrawingLocked = false;
             }
             lockRedrawCount++;
-            // Taking a lock discards any redraw already marked pending.
-            isDrawingLocked = false;
         }
 
         /// <summary>
