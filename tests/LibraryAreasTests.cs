@@ -82,7 +82,7 @@ public class LibraryAreasTests
     class Master : ICommandMaster
     {
         public List<string> Order = new List<string>();
-        public void Execute(ValneVio.Abstract_Classes.ICommand c) { Order.Add(((Cmd)c).Name); }
+        public void Execute(ValneVio.Abstract_Classes.ICommand c) { Order.Add(((Cmd)c).Name); if (((Cmd)c).Name == "fails") throw new InvalidOperationException(); }
     }
 
     [Fact]
@@ -94,6 +94,13 @@ public class LibraryAreasTests
         machine.Run(new Prerequisite { Name = "first" });
         machine.ExecuteAllCommands();
         Assert.Equal(new[] { "first", "dependent" }, master.Order);
+
+        // A command that throws doesn't stop the ones queued after it.
+        master.Order.Clear();
+        machine.Run(new Cmd { Name = "fails" });
+        machine.Run(new Cmd { Name = "next" });
+        machine.ExecuteAllCommands();
+        Assert.Equal(new[] { "fails", "next" }, master.Order);
     }
 
     class Recorder : IArtNetReceiver

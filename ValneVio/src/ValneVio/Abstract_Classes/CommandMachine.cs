@@ -64,8 +64,16 @@ namespace ValneVio.Abstract_Classes
                 {
                     if (command.RequiredExecutedCmd == null)
                     {
-                        _master.Execute(command);
-                        AddTypeToExecutedList(command.GetType());
+                        // A command that throws is logged and the rest of the batch still runs.
+                        try
+                        {
+                            _master.Execute(command);
+                            AddTypeToExecutedList(command.GetType());
+                        }
+                        catch (Exception e)
+                        {
+                            ValneVio.SystemUtils.EZLogger.Info("Exception in CommandMachine.ExecuteAllCommands, message: " + e.ToString());
+                        }
                     }
                     else
                     {
@@ -90,8 +98,15 @@ namespace ValneVio.Abstract_Classes
 
                     if (execut)
                     {
-                        _master.Execute(command);
-                        AddTypeToExecutedList(command.GetType());
+                        try
+                        {
+                            _master.Execute(command);
+                            AddTypeToExecutedList(command.GetType());
+                        }
+                        catch (Exception e)
+                        {
+                            ValneVio.SystemUtils.EZLogger.Info("Exception in CommandMachine.ExecuteAllCommands, message: " + e.ToString());
+                        }
                         // Nulled rather than removed so the loop index stays valid. Nulls are
                         // skipped when re-queuing.
                         commandForRepetition[i] = null;
@@ -110,8 +125,8 @@ namespace ValneVio.Abstract_Classes
             }
             catch (Exception e)
             {
-                // Any exception ends the batch and is only logged. Commands of the snapshot not
-                // yet run are not re-queued.
+                // A command's own exception is caught where it runs; any other ends the batch and
+                // is only logged.
                 ValneVio.SystemUtils.EZLogger.Info("Exception in CommandMachine.ExecuteAllCommands, message: " + e.ToString());
             }
         }
