@@ -85,6 +85,27 @@ public class LibraryAreasTests
         public void Execute(ValneVio.Abstract_Classes.ICommand c) { Order.Add(((Cmd)c).Name); if (((Cmd)c).Name == "fails") throw new InvalidOperationException(); }
     }
 
+    class PositionControl : ValneVio.GUIUtils.PositionUC
+    {
+        public void Hold(int x, int y, int ms)
+        {
+            OnMouseDown(new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, x, y, 0));
+            for (var until = DateTime.Now.AddMilliseconds(ms); DateTime.Now < until; Thread.Sleep(10))
+                System.Windows.Forms.Application.DoEvents();
+            OnMouseUp(new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, x, y, 0));
+        }
+    }
+
+    [Fact]
+    public void PositionUC_HoldingTheTopScrollButtonRaisesY()
+    {
+        using (var control = new PositionControl { Size = new System.Drawing.Size(200, 200) })
+        {
+            control.Hold(195, 5, 300);
+            Assert.True(control.Position.Y > 0, "Y is " + control.Position.Y);
+        }
+    }
+
     [Fact]
     public void CommandMachine_RunsDependentCommandAfterItsPrerequisite()
     {

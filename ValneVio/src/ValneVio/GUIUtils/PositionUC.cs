@@ -391,8 +391,8 @@ namespace ValneVio.GUIUtils
         {
             if (this.topScrollbarButtonVRect().Contains(x, y))
             {
-                // The top button moves down in value terms, as screen Y is flipped; the names
-                // follow the button and not the sign.
+                // Y is drawn flipped, so the top button raises the value and moves the tick and
+                // cross up, as the Up key does.
                 buttonDelegate = new ValneVio.SystemUtils.MiscSystemUtils.DVoid(plusPilusButton);
                 return true;
             }
@@ -433,7 +433,7 @@ namespace ValneVio.GUIUtils
         private void plusPilusButton()
         {
             int p = this.position.Y;
-            p -= this.buttonstep;
+            p += this.buttonstep;
             MathUtils.PutToRange(ref p, rangeLow, rangeHigh);
             this.position.Y = p;
         }
@@ -441,7 +441,7 @@ namespace ValneVio.GUIUtils
         private void minusPilusButton()
         {
             int p = this.position.Y;
-            p += this.buttonstep;
+            p -= this.buttonstep;
             MathUtils.PutToRange(ref p, rangeLow, rangeHigh);
             this.position.Y = p;
         }
