@@ -110,7 +110,15 @@ namespace ValneVio.Performance.FrameTrackers
                 SolidBrush grayBr = new SolidBrush(Color.LightGray);
                 for (int ti = 0; ti < trackers.Count; ti++)
                 {
-                    List<FrameTimeTracker.TickPoint> ticks = trackers[ti].TickPoints;
+                    List<FrameTimeTracker.TickPoint> ticks;
+                    List<long> durations;
+                    // Ticks may be added on another thread, which the tracker does under
+                    // lock(this), so the ticks and their durations are copied under that lock.
+                    lock (trackers[ti])
+                    {
+                        ticks = trackers[ti].TickPoints.ToList();
+                        durations = trackers[ti].Durations;
+                    }
                     // Row ti is centred at LineHeight/2 + (ti+1)·LineHeight; at height 40, row 1
                     // sits at 100 px.
                     float y = LineHeight / 2 + (1 + ti) * LineHeight;
@@ -125,7 +133,7 @@ namespace ValneVio.Performance.FrameTrackers
                         // Ticks inside the window map to 0..1, and the range check below skips the
                         // others; minT 1000, maxT 3000 and t 2500 give 0.75.
                         float x = (float)(t - minT) / (float)(maxT - minT);
-                        float ms = trackers[ti].Durations[i - 1] / 1000.0f;
+                        float ms = durations[i - 1] / 1000.0f;
                         float sy = y - LineHeight / 2;
                         // With several counters, the label shows the time since the counter's
                         // earliest tick in any tracker, shifted 9 px down. The earliest tick
@@ -172,18 +180,22 @@ namespace ValneVio.Performance.FrameTrackers
             perCounterInitTimeUs.Clear();
             foreach (var t in trackers)
             {
-                foreach (var tt in t.TickPoints)
+                // Under the tracker's lock, as ticks may be added on another thread.
+                lock (t)
                 {
-                    if (perCounterInitTimeUs.ContainsKey(tt.Counter))
+                    foreach (var tt in t.TickPoints)
                     {
-                        if (perCounterInitTimeUs[tt.Counter] > tt.TimeUs)
+                        if (perCounterInitTimeUs.ContainsKey(tt.Counter))
                         {
-                            perCounterInitTimeUs[tt.Counter] = tt.TimeUs;
+                            if (perCounterInitTimeUs[tt.Counter] > tt.TimeUs)
+                            {
+                                perCounterInitTimeUs[tt.Counter] = tt.TimeUs;
+                            }
                         }
-                    }
-                    else
-                    {
-                        perCounterInitTimeUs.Add(tt.Counter, tt.TimeUs);
+                        else
+                        {
+                            perCounterInitTimeUs.Add(tt.Counter, tt.TimeUs);
+                        }
                     }
                 }
             }
