@@ -131,4 +131,26 @@ public class ValneVioCoreTests
                 Assert.NotEqual(port, SocketUtils.GetFreeUDPPort(port));
         }
     }
+
+    [Fact]
+    public void TcpSocket_AsyncReceiveReportsHowManyBytesCame()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var socket = new SoltetixTCPSocket();
+        try
+        {
+            Assert.True(socket.ConnectBlocking(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port));
+            using (var peer = listener.AcceptSocket())
+            {
+                Assert.True(socket.BeginAsyncReceiveing(16));
+                peer.Send(new byte[] { 1, 2, 3 });
+                var buffer = new byte[16];
+                int size = 0;
+                for (int i = 0; i < 200 && !socket.CopyReceivedData(buffer, out size); i++) System.Threading.Thread.Sleep(10);
+                Assert.Equal(3, size);
+            }
+        }
+        finally { socket.Disconnect(); listener.Stop(); }
+    }
 }

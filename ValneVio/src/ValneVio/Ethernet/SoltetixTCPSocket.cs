@@ -129,6 +129,7 @@ namespace ValneVio.Ethernet
 
         bool newDataReceivedFromAsynchRecv;
         int activeReceiveBufferInAsyncReceive;
+        int receivedSizeInAsyncReceive;
         byte[][] asyncReceiveBuffers = new byte[2][];
         object receiveAsyncLockObject = new object();
 
@@ -164,16 +165,19 @@ namespace ValneVio.Ethernet
         /// Bufer must be initialized and have suffisient space.
         /// </summary>
         /// <param name="copyToBuff"></param>
+        /// <param name="receivedDataSize">How many of the copied bytes were received.</param>
         /// <returns></returns>
-        public bool CopyReceivedData(byte[] copyToBuff)
+        public bool CopyReceivedData(byte[] copyToBuff, out int receivedDataSize)
         {
             lock (receiveAsyncLockObject)
             {
+                receivedDataSize = 0;
                 if (!newDataReceivedFromAsynchRecv)
                 {
                     return false;
                 }
                 newDataReceivedFromAsynchRecv = false;
+                receivedDataSize = receivedSizeInAsyncReceive;
                 int activeSwitchedBuff = (activeReceiveBufferInAsyncReceive + 1) % 2;
                 asyncReceiveBuffers[activeSwitchedBuff].CopyTo(copyToBuff, 0);
                 return true;
@@ -205,6 +209,7 @@ namespace ValneVio.Ethernet
                     if (rec > 0)
                     {
                         th.newDataReceivedFromAsynchRecv = true;
+                        th.receivedSizeInAsyncReceive = rec;
                         th.activeReceiveBufferInAsyncReceive = (th.activeReceiveBufferInAsyncReceive + 1) % 2;
                         activeInitReceiveBuff = th.asyncReceiveBuffers[th.activeReceiveBufferInAsyncReceive];
                         // go to listen on second received buffer
