@@ -3,7 +3,7 @@ using Reactivo.Data.Scenes.Grabber;
 using ValneVio.SystemUtils;
 
 /// <summary>
-/// Reload the last used workspace
+/// Saves the workspace to the last used file, as the program exits (App.OnExit)
 /// </summary>
 sealed class LoadLastWorkspaceCommand : CommandBase
 {
@@ -15,7 +15,7 @@ sealed class LoadLastWorkspaceCommand : CommandBase
         // Stop render loop
         AppServices.GetRenderLoop().Stop();
 
-        // Stops the render loop first so no frame renders while the workspace is replaced.
+        // Stops the render loop first so no frame renders while the workspace is saved.
         var ini = AppServices.GetIniItems().GetItem<ProgramIniItems>();
 
         // Empty workspace name
@@ -27,7 +27,7 @@ sealed class LoadLastWorkspaceCommand : CommandBase
             ini.LastWorkspaceFilename = app_path;
         }
 
-        // Load workspace
+        // Save workspace
         new SaveXmlCommand(ini.LastWorkspaceFilename).Execute();
 
         // Saves the ini so the chosen file name is kept.

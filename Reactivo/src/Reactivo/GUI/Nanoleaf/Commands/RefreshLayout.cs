@@ -47,8 +47,8 @@ namespace Reactivo.GUI.Nanoleaf.Commands
                 return;
             }
 
-            // The layout is replaced only on success; on either failure the old one remains. Only
-            // the data-changed notification follows, with no core update.
+            // The layout is replaced only on success; on either failure the old one remains. The
+            // data-changed notification redraws and hands the devices to the core.
             sel.Layout = layout;
             context.CallDataChanged();
         }
