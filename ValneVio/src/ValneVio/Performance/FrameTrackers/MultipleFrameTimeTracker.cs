@@ -83,8 +83,11 @@ namespace ValneVio.Performance.FrameTrackers
                 long maxT = long.MaxValue;
                 if (DrawLastXUs > 0)
                 {
-                    if (trackers.Count == 0 || trackers[0].TickPoints.Count == 0) return;
-                    maxT = trackers[0].TickPoints.Last().TimeUs;
+                    lock (trackers[0])
+                    {
+                        if (trackers.Count == 0 || trackers[0].TickPoints.Count == 0) return;
+                        maxT = trackers[0].TickPoints.Last().TimeUs;
+                    }
                     minT = maxT - DrawLastXUs;
                 }
                 else
