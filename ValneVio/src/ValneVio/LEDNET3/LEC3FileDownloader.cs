@@ -207,11 +207,6 @@ namespace ValneVio.LEDNET3
                     s.Write(rawData, 0, writeCount);
                    
                     _downloadedSize += writeCount;
-                    if (_downloadedSize >= _sizeToDownload)
-                    {
-
-                        break;
-                    }
                 }
 
                 // A zero size still counts as success; the status text only marks the file as
