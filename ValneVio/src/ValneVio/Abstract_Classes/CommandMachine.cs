@@ -64,16 +64,7 @@ namespace ValneVio.Abstract_Classes
                 {
                     if (command.RequiredExecutedCmd == null)
                     {
-                        // A command that throws is logged and the rest of the batch still runs.
-                        try
-                        {
-                            _master.Execute(command);
-                            AddTypeToExecutedList(command.GetType());
-                        }
-                        catch (Exception e)
-                        {
-                            ValneVio.SystemUtils.EZLogger.Info("Exception in CommandMachine.ExecuteAllCommands, message: " + e.ToString());
-                        }
+                        ExecuteCommand(command);
                     }
                     else
                     {
@@ -98,15 +89,7 @@ namespace ValneVio.Abstract_Classes
 
                     if (execut)
                     {
-                        try
-                        {
-                            _master.Execute(command);
-                            AddTypeToExecutedList(command.GetType());
-                        }
-                        catch (Exception e)
-                        {
-                            ValneVio.SystemUtils.EZLogger.Info("Exception in CommandMachine.ExecuteAllCommands, message: " + e.ToString());
-                        }
+                        ExecuteCommand(command);
                         // Nulled rather than removed so the loop index stays valid. Nulls are
                         // skipped when re-queuing.
                         commandForRepetition[i] = null;
@@ -127,6 +110,23 @@ namespace ValneVio.Abstract_Classes
             {
                 // A command's own exception is caught where it runs; any other ends the batch and
                 // is only logged.
+                ValneVio.SystemUtils.EZLogger.Info("Exception in CommandMachine.ExecuteAllCommands, message: " + e.ToString());
+            }
+        }
+
+        /// <summary>
+        /// Runs one command and records its type. A command that throws is logged and its type is
+        /// not recorded, and the rest of the batch still runs.
+        /// </summary>
+        private void ExecuteCommand(ICommand command)
+        {
+            try
+            {
+                _master.Execute(command);
+                AddTypeToExecutedList(command.GetType());
+            }
+            catch (Exception e)
+            {
                 ValneVio.SystemUtils.EZLogger.Info("Exception in CommandMachine.ExecuteAllCommands, message: " + e.ToString());
             }
         }
