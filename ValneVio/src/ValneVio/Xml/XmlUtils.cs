@@ -818,9 +818,8 @@ namespace ValneVio.Xml
 				// A Size that fails to parse resets size to 10. Parsed sizes are clamped to
 				// 0..10000.
 				TryToLoadFloat( tempN, "Size", 0, 10000, 10, ref size );
-				// FontStyle is a set of flags: any combination of Bold, Italic, Underline and
-				// Strikeout (bits 0..3), such as Bold|Italic (3), is accepted; other bits are not.
-				if ( TryToLoadInt( tempN, "Style", Int32.MinValue, Int32.MaxValue, ref val ) && ( val & ~15 ) == 0 )
+				// FontStyle is a flags enum, so a combined style such as Bold|Italic (3) is accepted.
+				if ( TryToLoadEnumAsInt( tempN, "Style", typeof( System.Drawing.FontStyle ), out val ) )
 				{
 					style = (System.Drawing.FontStyle)val;
 				}
@@ -859,6 +858,7 @@ namespace ValneVio.Xml
 
 			// Check if the values is a valid value for a given enum type
 			Array values = Enum.GetValues( enumType );
+			int allFlags = 0;
 			for ( int i = 0; i < values.Length; i++ )
 			{
 				// The unboxing cast works only for enums whose underlying type is int. Other enum
@@ -867,8 +867,10 @@ namespace ValneVio.Xml
 				{
 					return true;
 				}
+				allFlags |= (int)values.GetValue( i );
 			}
-			return false;
+			// A flags enum also accepts any combination of its members.
+			return enumType.IsDefined( typeof( FlagsAttribute ), false ) && ( loadedValue & ~allFlags ) == 0;
 		}
 
 		public static bool TryToLoadFloat( XmlNode node, String nodeName, ref float value )
