@@ -52,15 +52,17 @@ public class ValneVioCoreTests
     }
 
     [Fact]
-    public void XmlUtils_FontKeepsACombinedStyle()
+    public void XmlUtils_FontKeepsACombinedStyleAndItsSize()
     {
         var doc = new XmlDocument();
         XmlElement root = doc.CreateElement("Root");
         var style = System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic;
-        XmlUtils.SaveFont(doc, root, new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 12, style, System.Drawing.GraphicsUnit.Pixel), "Font");
+        var font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 12, style);
+        XmlUtils.SaveFont(doc, root, font, "Font");
         System.Drawing.Font loaded = null;
         Assert.True(XmlUtils.TryToLoadFont(root.FirstChild, "Font", ref loaded));
         Assert.Equal(style, loaded.Style);
+        Assert.Equal(font.SizeInPoints, loaded.SizeInPoints);
     }
 
     [Fact]

@@ -793,6 +793,7 @@ namespace ValneVio.Xml
 			AppendElement( doc, xe3, "Style", ((Int32)font.Style).ToString() );
 			// GdiCharSet is a byte; the loader clamps it to 0..255.
 			AppendElement( doc, xe3, "FontCharSet", font.GdiCharSet.ToString() );
+			AppendElement( doc, xe3, "Unit", ((Int32)font.Unit).ToString() );
 			parent.AppendChild( xe3 );
 		}
 
@@ -808,6 +809,7 @@ namespace ValneVio.Xml
 			float size = 10;
 			System.Drawing.FontStyle style = System.Drawing.FontStyle.Regular;
 			byte fontCharSet = 0;
+			System.Drawing.GraphicsUnit unit = System.Drawing.GraphicsUnit.Pixel;
 			for ( ; tempN != null; tempN = tempN.NextSibling )
 			{
 				if ( tempN.Name == "Name" )
@@ -827,18 +829,22 @@ namespace ValneVio.Xml
 				{
 					fontCharSet = (byte)val;
 				}
+				if ( TryToLoadEnumAsInt( tempN, "Unit", typeof( System.Drawing.GraphicsUnit ), out val ) )
+				{
+					unit = (System.Drawing.GraphicsUnit)val;
+				}
 			}
 
-			// Only Name is required. A missing Size, Style or FontCharSet keeps its default (10,
-			// Regular, 0).
+			// Only Name is required. A missing Size, Style, FontCharSet or Unit keeps its default
+			// (10, Regular, 0, Pixel).
 			if ( numLoaded == 0 )
 				return false;
 
 			try
 			{
-				// Size is read back as pixels, whatever unit the saved font used. On
-				// ArgumentException, loadedFont is left as it was.
-				loadedFont = new System.Drawing.Font( fontName, size, style, System.Drawing.GraphicsUnit.Pixel, fontCharSet );
+				// Size is read back in the saved unit. On ArgumentException, loadedFont is left as
+				// it was.
+				loadedFont = new System.Drawing.Font( fontName, size, style, unit, fontCharSet );
 			}
 			catch (System.ArgumentException)
 			{
