@@ -549,7 +549,9 @@ namespace ValneVio.WPF.GUI {
                     vScrollBar.Value = initVScroll;
                     double zoom = ZoomMult;
                     double scrlZoom = 1 - 1 / zoom;
-                    var mousePos = touches[0].Position;
+                    // Read again once the scrollbars are back at the press, so the finger is
+                    // measured under the same transform as initMousePos, as the mouse drag does.
+                    var mousePos = e.GetTouchPoints(transformCanvas)[0].Position;
                     if (scrlZoom != 0) {
                         hScrollBar.Value += (initMousePos.X - mousePos.X) / scrlZoom;
                         vScrollBar.Value += (initMousePos.Y - mousePos.Y) / scrlZoom;
